@@ -1,0 +1,4 @@
+namespace blindgirl.Game
+{
+    enum BeastState{ Sleeping, Alert, Moving, InPit }
+}

@@ -1,0 +1,4 @@
+namespace blindgirl.GameStates
+{
+    enum GameStateDialogType{ Dialog, DialogOK, InputManagerError, NoStorageError, None }
+}

@@ -1,0 +1,7 @@
+using LorvoTec;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace blindgirl.Game
+{
+}

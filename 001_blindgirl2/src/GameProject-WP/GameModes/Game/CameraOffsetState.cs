@@ -1,0 +1,63 @@
+using System;
+using LorvoTec;
+
+namespace blindgirl.Game
+{
+    class CameraOffsetState
+    {
+        CameraState m_State;
+        Timer m_Timer;
+
+        // Construction
+        public CameraOffsetState()
+        {
+            m_State = CameraState.Normal;
+            m_Timer = new Timer(0.1f);
+        }
+
+        public void SetZoomIn(float fTime)
+        {
+            m_Timer = new Timer(fTime);
+            m_State = CameraState.ZoomIn;
+        }
+
+        public void SetZoomOut(float fTime)
+        {
+            m_Timer = new Timer(fTime);
+            m_State = CameraState.ZoomOut;
+        }
+
+        public void Update(float fDeltaTime)
+        {
+            m_Timer.Update(fDeltaTime);
+            if (m_Timer.IsFinished())
+            {
+                switch (m_State)
+                {
+                    case CameraState.ZoomIn:
+                        m_State = CameraState.Normal;
+                        break;
+                }
+            }
+        }
+
+        // useful version for camera
+        public float FractionHeight()
+        {
+            switch (m_State)
+            {
+                case CameraState.Normal:
+                    return 0.0f;
+
+                case CameraState.ZoomIn:
+                    return 1.0f - m_Timer.Progress();
+
+                case CameraState.ZoomOut:
+                    return m_Timer.Progress();
+            }
+            return 0.0f;
+        }
+
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace blindgirl.Game
+{
+    class EntityMonster : Entity
+    {
+        public EntityMonster()
+            : base()
+        {
+        }
+    }
+}

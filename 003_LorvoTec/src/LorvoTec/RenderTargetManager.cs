@@ -1,0 +1,44 @@
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework;
+
+namespace LorvoTec
+{
+	public class RenderTargetManager
+	{
+
+		private static RenderTargetManager Inst;
+		public static RenderTargetManager GetInstance()
+		{
+			if (Inst == null)
+			{
+				Inst = new RenderTargetManager();
+			}
+			return Inst;
+		}
+		RenderTarget2D[] m_Targets;
+		private RenderTargetManager()
+		{
+			m_Targets = new RenderTarget2D[6];
+
+		}
+		public void Initialise(GraphicsDeviceManager gfx,int Widht, int Height)
+		{
+			//Main render target for composite
+			int quality = gfx.GraphicsDevice.PresentationParameters.MultiSampleQuality;
+			m_Targets[0] = new RenderTarget2D(gfx.GraphicsDevice, Widht, Height, 1, SurfaceFormat.Color, MultiSampleType.FourSamples, quality);
+
+			//full square - mask uvs to to real resolution in shaders
+			m_Targets[1] = new RenderTarget2D(gfx.GraphicsDevice, Widht, Height, 1, SurfaceFormat.Color);
+
+			m_Targets[2] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, 1, SurfaceFormat.Color);
+			m_Targets[3] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, 1, SurfaceFormat.Color);
+			m_Targets[4] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, 1, SurfaceFormat.Color);
+			m_Targets[5] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, 1, SurfaceFormat.Color);
+		}
+
+		public RenderTarget2D Target(RT TargetID)
+		{
+			return m_Targets[(int)TargetID];
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace LorvoTec.Renderable
+{
+	class Frame
+	{
+		public Frame()
+		{
+
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace LorvoTec
+{
+    internal struct CustomVertex4
+    {
+        public Vector4 PositionScale;
+        public Vector4 Rotation;
+
+        /// <summary>
+        /// Gets the size of the vertex.
+        /// </summary>
+        /// <value>The size of the vertex.</value>
+        public static int SizeInBytes { get { return sizeof(float) * 4 * 2; } }
+
+        public static readonly VertexElement[] VertexElements = new VertexElement[]
+         { new VertexElement(0, 0,VertexElementFormat.Vector4,VertexElementMethod.Default,VertexElementUsage.Position,0),
+           new VertexElement(0,16,VertexElementFormat.Vector4,VertexElementMethod.Default,VertexElementUsage.Position,1)};
+    }
+
+
+    // Used to get to declare per instance parameters.
+    public struct CustomVertex3
+    {
+        public Vector3 TexCoord;
+
+        /// <summary>
+        /// Gets the size of the vertex.
+        /// </summary>
+        /// <value>The size of the vertex.</value>
+        public static int SizeInBytes { get { return sizeof(float) * 3; } }
+        public static readonly VertexElement[] VertexElements = new VertexElement[]
+        {
+            new VertexElement( 0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0 )
+        };
+    }
+
+}

@@ -1,0 +1,10 @@
+using Microsoft.Xna.Framework;
+
+namespace LorvoTec.Collision
+{
+    public enum CollisionDynamic2DType
+    {
+        Circle,
+        SegList
+    }
+}

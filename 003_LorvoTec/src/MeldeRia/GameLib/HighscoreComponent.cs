@@ -1,0 +1,4 @@
+namespace LorvoTec
+{
+    public delegate void HighscoresChanged(HighscoreComponent sender, Highscore highestScore);
+}

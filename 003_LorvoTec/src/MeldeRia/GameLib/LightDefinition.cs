@@ -1,0 +1,11 @@
+using Microsoft.Xna.Framework;
+
+namespace LorvoTec
+{
+    public enum LightType
+    {
+        None,
+        DirectionalHemi,
+        Point
+    }
+}

@@ -1,0 +1,9 @@
+namespace LorvoTec.Reuse
+{
+    public enum BucketBlend
+    {
+        None,           // opaque
+        Normal,         // alpha blend
+        Additive,       // lighten blend
+    }
+}

@@ -1,0 +1,9 @@
+namespace blindgirl.Game
+{
+    enum BeastState
+    {
+        Sleeping,
+        Alert,
+        Moving
+    }
+}

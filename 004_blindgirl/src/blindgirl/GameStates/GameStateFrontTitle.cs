@@ -1,0 +1,18 @@
+using LorvoTec;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+
+namespace blindgirl.GameStates
+{
+    enum FrontTitleState
+    {
+        FadeIn,
+        FadeOut,
+        Sustain
+    }
+}
