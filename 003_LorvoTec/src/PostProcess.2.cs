@@ -24,7 +24,7 @@ namespace LorvoTec
         Effect m_ColourBlind;
 
         Vector2 m_TexOffset;
-        public SpriteBlendMode m_Blend;
+        public BlendState m_Blend;
         public bool m_Clear;
 
         Matrix m_LMSToRGB;
@@ -151,7 +151,7 @@ namespace LorvoTec
             m_Offsets = new Vector2[16];
             m_Weights = new Vector4[16];
 
-            m_Blend = SpriteBlendMode.None;
+            m_Blend = BlendState.Opaque;
             m_TexOffset = new Vector2(0.0f,0.0f);
         }
 
@@ -168,24 +168,14 @@ namespace LorvoTec
             }
 
            
-            graphics.GraphicsDevice.SetRenderTarget(0, Destination);
+            graphics.GraphicsDevice.SetRenderTarget(Destination);
             if (m_Clear)
             {
                 m_Clear = false;
                 graphics.GraphicsDevice.Clear(Color.Black);
             }
-            m_SpriteBatch.Begin(m_Blend, SpriteSortMode.Deferred, SaveStateMode.None);
-            if (Eff != null) 
-            {
-                Eff.Begin();
-                Eff.CurrentTechnique.Passes[0].Begin();
-            }
-            m_SpriteBatch.Draw(Source.GetTexture(), DstRect, SourceRect, Col);
-            if (Eff != null)
-            {
-                Eff.CurrentTechnique.Passes[0].End();
-                Eff.End();
-            }
+            m_SpriteBatch.Begin(SpriteSortMode.Deferred, m_Blend, null, null, null, Eff);
+            m_SpriteBatch.Draw(Source, DstRect, SourceRect, Col);
             m_SpriteBatch.End();
         }
         public void ImageCopy(RenderTarget2D Source, RenderTarget2D Dest, Color Col)
@@ -254,6 +244,10 @@ namespace LorvoTec
         }
         public void ColorBlind(RenderTarget2D Source, RenderTarget2D Dest, int Type)
         {
+            ColorBlind(Source, Dest, Type, m_ColourBlind);
+        }
+        public void ColorBlind(RenderTarget2D Source, RenderTarget2D Dest, int Type, Effect Eff)
+        {
             Matrix CBMat0 = CalculateCBMatrix(Type, 0);
             Matrix CBMat1 = CalculateCBMatrix(Type, 1);
 
@@ -275,14 +269,14 @@ namespace LorvoTec
                     break;
 
             }
-            m_ColourBlind.Parameters["RGBToLMS"].SetValue(m_RGBToLMS);
-            m_ColourBlind.Parameters["LMSToRGB"].SetValue(m_LMSToRGB);
-            m_ColourBlind.Parameters["Correction0"].SetValue(CBMat0);
-            m_ColourBlind.Parameters["Correction1"].SetValue(CBMat1);
-            m_ColourBlind.Parameters["Select0"].SetValue(Sel0);
-            m_ColourBlind.Parameters["Select1"].SetValue(Sel1);
+            Eff.Parameters["RGBToLMS"].SetValue(m_RGBToLMS);
+            Eff.Parameters["LMSToRGB"].SetValue(m_LMSToRGB);
+            Eff.Parameters["Correction0"].SetValue(CBMat0);
+            Eff.Parameters["Correction1"].SetValue(CBMat1);
+            Eff.Parameters["Select0"].SetValue(Sel0);
+            Eff.Parameters["Select1"].SetValue(Sel1);
             
-            DrawQuadFull(m_ColourBlind, Source, Dest, Color.White);
+            DrawQuadFull(Eff, Source, Dest, Color.White);
         }
         public void Median(RenderTarget2D Source, RenderTarget2D Dest, float Spread)
         {
@@ -345,9 +339,9 @@ namespace LorvoTec
         private void DrawTarget(RenderTarget2D Source)
         {
             Rectangle SourceRect = new Rectangle(0, 0, Source.Width, Source.Height);
-            m_SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            m_SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
             
-            m_SpriteBatch.Draw(Source.GetTexture(), SourceRect, null, Color.Gray);
+            m_SpriteBatch.Draw(Source, SourceRect, null, Color.Gray);
             m_SpriteBatch.End();
         }
         private float GaussianDistribution(float x, float y, float rho)

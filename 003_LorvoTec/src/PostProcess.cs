@@ -11,8 +11,8 @@ namespace LorvoTec.Gpu
 
         public SlabUnit(GraphicsDevice device, int Width, int Height, SurfaceFormat format)
         {
-            m_Current = new RenderTarget2D(device, Width, Height, 1, format);
-            m_Next = new RenderTarget2D(device, Width, Height, 1, format);
+            m_Current = new RenderTarget2D(device, Width, Height, false, format, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
+            m_Next = new RenderTarget2D(device, Width, Height, false, format, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
         }
 
         public void Swap()
@@ -22,7 +22,7 @@ namespace LorvoTec.Gpu
             m_Next = temp;
         }
 
-        public Texture2D Texture { get { return m_Next.GetTexture(); } }
+        public Texture2D Texture { get { return m_Next; } }
         public RenderTarget2D Target { get { return m_Current; } }
     }
 
@@ -97,7 +97,7 @@ namespace LorvoTec.Gpu
 
         public void Process(GraphicsDevice Device, SpriteBatch Batch)
         {
-            Device.SetRenderTarget(0, m_Result.Target);
+            Device.SetRenderTarget(m_Result.Target);
 
             DoProcess(Device, Batch);
 
@@ -109,13 +109,7 @@ namespace LorvoTec.Gpu
 
         protected virtual void DoProcess(GraphicsDevice Device, SpriteBatch Batch)
         {
-            Batch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-
-            if( m_Effect != null )
-            {
-                m_Effect.Begin();
-                m_Effect.CurrentTechnique.Passes[0].Begin();
-            }
+            Batch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, m_Effect);
 
             // Draw a quad the size of the render target, using the image, and do the blur effect on top
             Texture2D texture = m_Input.Texture;
@@ -123,12 +117,6 @@ namespace LorvoTec.Gpu
             Rectangle rect = new Rectangle(0, 0, texture.Width, texture.Height);
 
             Batch.Draw(texture, rect, rect, Color.White);
-
-            if( m_Effect != null)
-            {
-                m_Effect.CurrentTechnique.Passes[0].End();
-                m_Effect.End();
-            }
 
             Batch.End();
         }

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using LorvoTec;
-using LorvoTec.Animation;
-using LorvoTec.Gui;
 using LorvoTec.Hud;
 using blindgirl.Game;
 

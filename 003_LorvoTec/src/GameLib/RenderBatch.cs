@@ -24,9 +24,8 @@ namespace LorvoTec
 
 		public void Draw(GraphicsDeviceManager graphics, Matrix ViewProjection, Vector3 eye, Light light)
 		{
-			graphics.GraphicsDevice.Vertices[0].SetSource(vbuff, 0, vsize);
+			graphics.GraphicsDevice.SetVertexBuffer(vbuff);
 			graphics.GraphicsDevice.Indices = ibuff;
-			graphics.GraphicsDevice.VertexDeclaration = vdecl;
 
 			RenderShader r = Material.Apply();
 
@@ -37,12 +36,9 @@ namespace LorvoTec
 
 			r.ShaderEffect.CurrentTechnique = light.Apply(r);
 
-			r.ShaderEffect.Begin();
 			EffectPass pass = r.ShaderEffect.CurrentTechnique.Passes[0];
-			pass.Begin();
-			graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, BaseVertex, 0, vcount, StartIndex, NumPrimitives);
-			pass.End();
-			r.ShaderEffect.End();
+			pass.Apply();
+			graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, BaseVertex, StartIndex, NumPrimitives);
 		}
 	}
 }

@@ -60,10 +60,10 @@ namespace LorvoTec
 			for (int i = 0; i < 36; i++)
 				indices[i] = (short)i;
 
-			m_IndexBuffer = new IndexBuffer(graphics.GraphicsDevice, 2 * 36, BufferUsage.None, IndexElementSize.SixteenBits);
+			m_IndexBuffer = new IndexBuffer(graphics.GraphicsDevice, IndexElementSize.SixteenBits, 36, BufferUsage.None);
 			m_IndexBuffer.SetData(indices);
 
-			m_VertexDeclaration = new VertexDeclaration(graphics.GraphicsDevice, VertexPositionTexture.VertexElements);
+			m_VertexDeclaration = m_VertexBuffer.VertexDeclaration;
 
 			m_Primitives = 12;
 			m_VertexCount = 36;
@@ -105,15 +105,15 @@ namespace LorvoTec
 					new VertexPositionNormalTexture(D, p4.Normal, UVC)
 				};
 
-			m_VertexBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionNormalTexture.SizeInBytes * 12, BufferUsage.None);
+			m_VertexBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionNormalTexture.VertexDeclaration, 12, BufferUsage.None);
 			m_VertexBuffer.SetData(vertices);
 
 			short[] indices = new short[] { 0, 1, 2, 3, 5, 4, 6, 7, 8, 9, 10, 11 };
 
-			m_IndexBuffer = new IndexBuffer(graphics.GraphicsDevice, 12 * sizeof(short), BufferUsage.None, IndexElementSize.SixteenBits);
+			m_IndexBuffer = new IndexBuffer(graphics.GraphicsDevice, IndexElementSize.SixteenBits, 12, BufferUsage.None);
 			m_IndexBuffer.SetData(indices);
 
-			m_VertexDeclaration = new VertexDeclaration(graphics.GraphicsDevice, VertexPositionTexture.VertexElements);
+			m_VertexDeclaration = m_VertexBuffer.VertexDeclaration;
 
 			m_Primitives = 4;
 			m_VertexCount = 12;
@@ -150,12 +150,12 @@ namespace LorvoTec
 
 						renderBatch.Material = m_Material;
 
-						renderBatch.ibuff = mesh.IndexBuffer;
-						renderBatch.vbuff = mesh.VertexBuffer;
-						renderBatch.vdecl = part.VertexDeclaration;
-						renderBatch.vsize = part.VertexStride;
+						renderBatch.ibuff = part.IndexBuffer;
+						renderBatch.vbuff = part.VertexBuffer;
+						renderBatch.vdecl = part.VertexBuffer.VertexDeclaration;
+						renderBatch.vsize = part.VertexBuffer.VertexDeclaration.VertexStride;
 						renderBatch.vcount = part.NumVertices;
-						renderBatch.BaseVertex = part.BaseVertex;
+						renderBatch.BaseVertex = part.VertexOffset;
 						renderBatch.StartIndex = part.StartIndex;
 						renderBatch.NumPrimitives = part.PrimitiveCount;
 
@@ -176,7 +176,7 @@ namespace LorvoTec
 				renderBatch.ibuff = m_IndexBuffer;
 				renderBatch.vbuff = m_VertexBuffer;
 				renderBatch.vdecl = m_VertexDeclaration;
-				renderBatch.vsize = VertexPositionNormalTexture.SizeInBytes;
+				renderBatch.vsize = VertexPositionNormalTexture.VertexDeclaration.VertexStride;
 				renderBatch.vcount = m_VertexCount;
 				renderBatch.BaseVertex = 0;
 				renderBatch.StartIndex = 0;

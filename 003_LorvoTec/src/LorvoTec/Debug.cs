@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using RenteVel;
 
 
 namespace LorvoTec
@@ -66,15 +65,15 @@ namespace LorvoTec
         {
             m_Initialised = true;
 
-            m_VertexDecl = new VertexDeclaration(device, VertexPositionColor.VertexElements);
+            m_VertexDecl = VertexPositionColor.VertexDeclaration;
 
-            int NumBytes = VertexPositionColor.SizeInBytes * MaxLines * 2;
+            int NumVerts = MaxLines * 2;
             m_VertexBuffer =
-               new DynamicVertexBuffer(device, NumBytes,
+               new DynamicVertexBuffer(device, m_VertexDecl, NumVerts,
                                        BufferUsage.WriteOnly);
 
             m_VertexBuffer2D =
-               new DynamicVertexBuffer(device, NumBytes,
+               new DynamicVertexBuffer(device, m_VertexDecl, NumVerts,
                                        BufferUsage.WriteOnly);
 
             m_Effect2D = content.Load<Effect>("UntexturedRaw2D");
@@ -118,7 +117,7 @@ namespace LorvoTec
 
         public void DrawPrims(GraphicsDevice device, Matrix ViewProjection)
         {
-            int NumBytes = VertexPositionColor.SizeInBytes;
+            int NumBytes = VertexPositionColor.VertexDeclaration.VertexStride;
 
             if (m_VertCount != 0)
             {
@@ -128,18 +127,14 @@ namespace LorvoTec
                 }
 
                 m_VertexBuffer.SetData<VertexPositionColor>(m_LastVert * NumBytes, m_LineVertices, 0, m_VertCount, NumBytes, SetDataOptions.NoOverwrite);
-                device.Vertices[0].SetSource(m_VertexBuffer, 0, VertexPositionColor.SizeInBytes);
-                device.VertexDeclaration = m_VertexDecl;
+                device.SetVertexBuffer(m_VertexBuffer);
 
                 m_ShaderViewProj.SetValue(ViewProjection);
                 m_Effect.CurrentTechnique = m_Effect.Techniques[0];
-                m_Effect.Begin();
                 EffectPass pass = m_Effect.CurrentTechnique.Passes[0];
 
-                pass.Begin();
+                pass.Apply();
                 device.DrawPrimitives(PrimitiveType.LineList, m_LastVert, m_VertCount/2);
-                pass.End();
-                m_Effect.End();
 
                 m_LastVert += m_VertCount;
             }
@@ -147,7 +142,7 @@ namespace LorvoTec
 
         public void Draw2D(GraphicsDevice device)
         {
-            int NumBytes = VertexPositionColor.SizeInBytes;
+            int NumBytes = VertexPositionColor.VertexDeclaration.VertexStride;
 
             if (m_VertCount2D != 0)
             {
@@ -157,17 +152,13 @@ namespace LorvoTec
                 }
 
                 m_VertexBuffer2D.SetData<VertexPositionColor>(m_LastVert2D * NumBytes, m_LineVertices2D, 0, m_VertCount2D, NumBytes, SetDataOptions.NoOverwrite);
-                device.Vertices[0].SetSource(m_VertexBuffer2D, 0, VertexPositionColor.SizeInBytes);
-                device.VertexDeclaration = m_VertexDecl;
+                device.SetVertexBuffer(m_VertexBuffer2D);
 
                 m_Effect2D.CurrentTechnique = m_Effect2D.Techniques[0];
-                m_Effect2D.Begin();
                 EffectPass pass = m_Effect2D.CurrentTechnique.Passes[0];
 
-                pass.Begin();
+                pass.Apply();
                 device.DrawPrimitives(PrimitiveType.LineList, m_LastVert2D, m_VertCount2D / 2);
-                pass.End();
-                m_Effect2D.End();
 
                 m_LastVert2D += m_VertCount2D;
             }

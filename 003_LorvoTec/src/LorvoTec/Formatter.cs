@@ -82,7 +82,7 @@ namespace LorvoTec
             }
         }
 
-        public void AddFormatInt(int Value, int ForceCnt)
+        public void AddFormatInt(int Value, int ForceCnt = -1)
         {
             /* deal with 0 */
             if (Value == 0)

@@ -17,11 +17,11 @@ namespace LorvoTec
 
         public void Init(GraphicsDevice device)
         {
-            m_VertexDecl = new VertexDeclaration(device, VertexPositionColor.VertexElements);
+            m_VertexDecl = VertexPositionColor.VertexDeclaration;
 
-            int NumBytes = VertexPositionColor.SizeInBytes * MaxLines * 2;
+            int NumVerts = MaxLines * 2;
             m_VertexBuffer = 
-               new DynamicVertexBuffer(device, NumBytes, 
+               new DynamicVertexBuffer(device, m_VertexDecl, NumVerts, 
                                        BufferUsage.WriteOnly);
 
             m_Effect = ShaderManager.GetInstance().Shader("UntexturedRaw");
@@ -53,21 +53,17 @@ namespace LorvoTec
                 m_LastVert = 0;
             }
 
-            int NumBytes = VertexPositionColor.SizeInBytes;
+            int NumBytes = VertexPositionColor.VertexDeclaration.VertexStride;
 
             m_VertexBuffer.SetData<VertexPositionColor>(m_LastVert * NumBytes, m_LineVertices, 0, m_VertCount, NumBytes, SetDataOptions.NoOverwrite);
-            device.Vertices[0].SetSource(m_VertexBuffer, 0, VertexPositionColor.SizeInBytes);
-            device.VertexDeclaration = m_VertexDecl;
+            device.SetVertexBuffer(m_VertexBuffer);
 
             m_ShaderViewProj.SetValue(ViewProjection);
             m_Effect.CurrentTechnique = m_Effect.Techniques[0];
-            m_Effect.Begin();
             EffectPass pass = m_Effect.CurrentTechnique.Passes[0];
 
-            pass.Begin();
+            pass.Apply();
             device.DrawPrimitives(PrimitiveType.LineList, m_LastVert, m_VertCount/2);
-            pass.End();
-            m_Effect.End();
 
             m_LastVert += m_VertCount;
         }

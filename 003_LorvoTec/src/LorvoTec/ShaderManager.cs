@@ -86,7 +86,7 @@ namespace LorvoTec
 				}
 				else
 				{
-					Result = Shader.Clone(m_Device);
+					Result = Shader.Clone();
 				}
 			}
 			

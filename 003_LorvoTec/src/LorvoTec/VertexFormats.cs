@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace LorvoTec
 {
-	public struct VertexPositionNTBTexture
+	public struct VertexPositionNTBTexture : IVertexType
 	{
 		Vector3 vertexPosition;
 		Vector3 vertexNormal;
@@ -35,11 +35,14 @@ namespace LorvoTec
 
 		public static readonly VertexElement[] VertexElements = new VertexElement[]
 		{
-			new VertexElement( 0 ,  0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0 ),
-			new VertexElement( 0 , 12, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 0 ),
-			new VertexElement( 0 , 24, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 1 ),
-			new VertexElement( 0 , 36, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 2 ),
-			new VertexElement( 0 , 48, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0 ),
+			new VertexElement(  0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0 ),
+			new VertexElement( 12, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0 ),
+			new VertexElement( 24, VertexElementFormat.Vector3, VertexElementUsage.Normal, 1 ),
+			new VertexElement( 36, VertexElementFormat.Vector3, VertexElementUsage.Normal, 2 ),
+			new VertexElement( 48, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0 ),
 		};
+
+		public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(VertexElements);
+		VertexDeclaration IVertexType.VertexDeclaration { get { return VertexDeclaration; } }
 	};
 }

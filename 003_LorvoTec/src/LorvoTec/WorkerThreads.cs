@@ -126,8 +126,8 @@ namespace LorvoTec
 			// Should be the one being created right now
 			Thread Self = Thread.CurrentThread;
 
-			// Locks thread affinity, each worker thread on its own hardware thread
-			Self.SetProcessorAffinity(new int[] { m_ThreadID+4});
+			// Workers must not keep the process alive on exit
+			Self.IsBackground = true;
 
 			while (!ThreadManager.m_StopThreads)
 			{

@@ -80,7 +80,7 @@ public class HelpStart
     verts[35] = new VertexPositionNormalTexture(v7, n5, u3);
 
     //upload the vertex buffer
-    VertexBuffer ret = new VertexBuffer(graphics.GraphicsDevice, VertexPositionNormalTexture.SizeInBytes * verts.Length, BufferUsage.None);
+    VertexBuffer ret = new VertexBuffer(graphics.GraphicsDevice, VertexPositionNormalTexture.VertexDeclaration, verts.Length, BufferUsage.None);
     ret.SetData<VertexPositionNormalTexture>(verts);
 
     return ret;

@@ -155,16 +155,12 @@ public class HudPanel : HudItem
 
       if(m_Shader != null) {
         Batch.End();
-        Batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-        m_Shader.Begin();
-        m_Shader.CurrentTechnique.Passes[0].Begin();
+        Batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, m_Shader);
       }
       Batch.Draw(m_Texture, DestRect, SrcRect, new Color(col));
       if(m_Shader != null) {
-        m_Shader.CurrentTechnique.Passes[0].End();
-        m_Shader.End();
         Batch.End();
-        Batch.Begin();
+        Batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
       }
     }
   }

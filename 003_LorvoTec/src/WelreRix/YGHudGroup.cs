@@ -30,7 +30,7 @@ public class HudGroupUtil
   public float Alpha {
     set {
       foreach (HudItem item in m_Items) {
-        Microsoft.Xna.Framework.Graphics.Color c = item.Colour;
+        Microsoft.Xna.Framework.Color c = item.Colour;
         c.A = (byte)(value * 255.0f);
         item.Colour = c;
       }

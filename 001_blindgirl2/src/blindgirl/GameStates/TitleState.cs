@@ -5,11 +5,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 
 
-using LorvoTec.Auxiliary;
-using LorvoTec.Font;
-using LorvoTec.GameState;
 using LorvoTec.Collision;
-using LorvoTec.SpriteBuild;
 using LorvoTec.Hud;
 
 namespace blindgirl.GameStates

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using LorvoTec;
-using LorvoTec.Content;
 
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;

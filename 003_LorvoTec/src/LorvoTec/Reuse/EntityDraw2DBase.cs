@@ -41,6 +41,9 @@ namespace LorvoTec.Reuse
 		// Physical X, Y, Z of the current sprite - used for easier use inside the class since this is Z, not X, Y
 		public float TheY;
 
+		// One/One blend for the additive buckets
+		private BlendState m_BlendAdditive = new BlendState { ColorSourceBlend = Blend.One, ColorDestinationBlend = Blend.One, AlphaSourceBlend = Blend.One, AlphaDestinationBlend = Blend.One };
+
 		#endregion
 
 		public void Reset()
@@ -98,13 +101,11 @@ namespace LorvoTec.Reuse
 			m_IndexCountMax = SheetCount * 6;
 			m_Indices = new short[m_IndexCountMax];
 
-			m_VertexDecl = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+			m_VertexDecl = VertexPositionColorTexture.VertexDeclaration;
 
 			// Create and lock the vertex buffer for the whole sheet - we then just copy the sprites into it as needed
-			int n = VertexPositionColorTexture.SizeInBytes * m_VertexCountMax;
-
-			m_VertexBuffer = new DynamicVertexBuffer(device, n, BufferUsage.WriteOnly);
-			m_IndexBuffer = new IndexBuffer(device, sizeof(short) * m_IndexCountMax, BufferUsage.None, IndexElementSize.SixteenBits);
+			m_VertexBuffer = new DynamicVertexBuffer(device, m_VertexDecl, m_VertexCountMax, BufferUsage.WriteOnly);
+			m_IndexBuffer = new IndexBuffer(device, IndexElementSize.SixteenBits, m_IndexCountMax, BufferUsage.None);
 
 			// Calculate the indices that won't change throughout the whole pass
 			int _Index = 0;
@@ -222,8 +223,6 @@ namespace LorvoTec.Reuse
 
 		public void DrawImmediate(GraphicsDevice graphics, Matrix ViewProjection, EntityDraw2DBucket bucket, Vector4 Tint)
 		{
-			graphics.VertexDeclaration = m_VertexDecl;
-
 			if (bucket.VertexCount > 0)
 			{
 				// Apply tint colour, submit view x projection transform
@@ -232,10 +231,8 @@ namespace LorvoTec.Reuse
 
 				// Begin
 				bucket.Shader.CurrentTechnique = bucket.Shader.Techniques[0];
-				bucket.Shader.Begin();
-
 				EffectPass pass = bucket.Shader.CurrentTechnique.Passes[0];
-				pass.Begin();
+				pass.Apply();
 
 				// Draw current sheet
 				graphics.DrawUserIndexedPrimitives<VertexPositionColorTexture>(
@@ -246,9 +243,6 @@ namespace LorvoTec.Reuse
 						m_Indices,
 						0,
 						bucket.VertexCount / 2);
-
-				pass.End();
-				bucket.Shader.End();
 			}
 
 			bucket.Reset();
@@ -262,7 +256,7 @@ namespace LorvoTec.Reuse
 			}
 
 			m_CommitDone = true;
-			int stride = VertexPositionColorTexture.SizeInBytes;
+			int stride = VertexPositionColorTexture.VertexDeclaration.VertexStride;
 			// Coommit all used entity buckets
 			foreach (EntityDraw2DBucket b in m_Buckets)
 			{
@@ -295,11 +289,10 @@ namespace LorvoTec.Reuse
 		{
 			CommitBuckets();
 
-			graphics.Vertices[0].SetSource(m_VertexBuffer, 0, VertexPositionColorTexture.SizeInBytes);
+			graphics.SetVertexBuffer(m_VertexBuffer);
 			graphics.Indices = m_IndexBuffer;
-			graphics.VertexDeclaration = m_VertexDecl;
 
-			graphics.RenderState.CullMode = CullMode.None;
+			graphics.RasterizerState = RasterizerState.CullNone;
 
 			foreach (EntityDraw2DBucket b in m_Buckets)
 			{
@@ -308,19 +301,13 @@ namespace LorvoTec.Reuse
 					switch (b.Blend)
 					{						
 						case BucketBlend.None:
-							graphics.RenderState.AlphaBlendEnable = false;
+							graphics.BlendState = BlendState.Opaque;
 							break;
 						case BucketBlend.Normal:
-							graphics.RenderState.AlphaBlendEnable = true;
-							graphics.RenderState.BlendFunction = BlendFunction.Add;
-							graphics.RenderState.SourceBlend = Blend.SourceAlpha;
-							graphics.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+							graphics.BlendState = BlendState.NonPremultiplied;
 							break;
 						case BucketBlend.Additive:
-							graphics.RenderState.AlphaBlendEnable = true;
-							graphics.RenderState.BlendFunction = BlendFunction.Add;
-							graphics.RenderState.SourceBlend = Blend.One;
-							graphics.RenderState.DestinationBlend = Blend.One;
+							graphics.BlendState = m_BlendAdditive;
 							break;
 
 					}
@@ -330,22 +317,15 @@ namespace LorvoTec.Reuse
 
 					// Begin
 					b.Shader.CurrentTechnique = b.Shader.Techniques[0];
-					b.Shader.Begin();
-
 					EffectPass pass = b.Shader.CurrentTechnique.Passes[0];
-					pass.Begin();
+					pass.Apply();
 
 					// Draw current sheet
 					graphics.DrawIndexedPrimitives(
 							PrimitiveType.TriangleList,
 							0,
-							0,
-							m_VertexCountMax,
 							b.StartIndex,
 							b.PrimCount);
-
-					pass.End();
-					b.Shader.End();
 				}
 			}
 		}

@@ -9,7 +9,7 @@ namespace LorvoTec.Reuse
 		{
 		}
 
-		public new virtual void InitBuckets(GraphicsDevice device)
+		public override void InitBuckets(GraphicsDevice device)
 		{
 		}
 	}

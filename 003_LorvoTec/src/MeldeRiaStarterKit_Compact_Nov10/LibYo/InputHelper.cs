@@ -35,6 +35,20 @@ namespace LorvoTec
             }
             return false;
         }
+
+        public Vector2 GetDPadStick()
+        {
+            Vector2 ret = new Vector2(0.0f, 0.0f);
+            if (CurState.IsButtonDown(Buttons.DPadUp))
+                ret.Y += 1.0f;
+            if (CurState.IsButtonDown(Buttons.DPadDown))
+                ret.Y -= 1.0f;
+            if (CurState.IsButtonDown(Buttons.DPadLeft))
+                ret.X -= 1.0f;
+            if (CurState.IsButtonDown(Buttons.DPadRight))
+                ret.X += 1.0f;
+            return ret;
+        }
     }
 
     public class InputManager
@@ -123,6 +137,30 @@ namespace LorvoTec
         public RumbleHub RumbleHubMaster()
         {
             return m_Rumbles[m_MasterInput];
+        }
+        public RumbleHub RumbleHub(int RemapPlayer)
+        {
+            return m_Rumbles[GetRemapFor(RemapPlayer)];
+        }
+        public int GetRemapFor(int RemapPlayer)
+        {
+            if (RemapPlayer < m_ActiveTeamRemap.Count)
+            {
+                return m_ActiveTeamRemap[RemapPlayer];
+            }
+            return m_MasterInput;
+        }
+        public int InputConnectedCount()
+        {
+            int res = 0;
+            for (int i = 0; i < 4; ++i)
+            {
+                if (IsInputConnected(i))
+                {
+                    res++;
+                }
+            }
+            return res;
         }
         public InputPlayer DirectPadState(int PadIndex)
         {

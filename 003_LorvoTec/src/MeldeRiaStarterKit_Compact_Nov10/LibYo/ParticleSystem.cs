@@ -68,18 +68,17 @@ namespace LorvoTec
                 CommitTextures();
             }
 
-            m_VertexDecl = new VertexDeclaration( device, CustomVertex4.VertexElements );
+            m_VertexDecl = CustomVertex4.VertexDeclaration;
 												                                
-            int vertexBufferSize = CustomVertex4.SizeInBytes * m_ParticleDef.MaxParticles * 4 * 2;//doubled size for LOCK_NO_OVERWRITE
-            m_VertexCountMax = m_ParticleDef.MaxParticles * 4 * 2;
+            m_VertexCountMax = m_ParticleDef.MaxParticles * 4 * 2;//doubled size for LOCK_NO_OVERWRITE
 
             m_Vertices = new CustomVertex4[m_VertexCountMax];
 
-            m_VertexBuffer = new DynamicVertexBuffer( device, vertexBufferSize, BufferUsage.WriteOnly);
+            m_VertexBuffer = new DynamicVertexBuffer( device, m_VertexDecl, m_VertexCountMax, BufferUsage.WriteOnly);
 
             // Now setup the indices
             int indexCount = m_ParticleDef.MaxParticles * 6 * 2;									
-            m_IndexBuffer = new IndexBuffer( device, sizeof(int) * indexCount, BufferUsage.None, IndexElementSize.ThirtyTwoBits);
+            m_IndexBuffer = new IndexBuffer( device, IndexElementSize.ThirtyTwoBits, indexCount, BufferUsage.None);
             int[] indices = new int[indexCount];
             int i = 0;
             int j = 0;
@@ -199,7 +198,7 @@ namespace LorvoTec
             }
             // Copy geometry into VertexBuffer
 
-            int stride = CustomVertex4.SizeInBytes;
+            int stride = CustomVertex4.VertexDeclaration.VertexStride;
 
             if (m_LastVertexInBufer + curVert > m_VertexCountMax)
             {
@@ -210,35 +209,24 @@ namespace LorvoTec
             int IndexOffset = (m_LastVertexInBufer * 6)/4;
             m_LastVertexInBufer += curVert;
 
-            device.Vertices[0].SetSource(m_VertexBuffer, 0, CustomVertex4.SizeInBytes);
+            device.SetVertexBuffer(m_VertexBuffer);
             device.Indices = m_IndexBuffer;
-            device.VertexDeclaration = m_VertexDecl;
 
-            device.RenderState.AlphaBlendEnable = true;
+            device.BlendState = BlendState.Additive;
 
-            device.RenderState.SourceBlend = Blend.SourceAlpha;
-            device.RenderState.DestinationBlend = Blend.One;
-            device.RenderState.BlendFunction = BlendFunction.Add;
-
-            device.RenderState.SeparateAlphaBlendEnabled = false;
-
-            device.RenderState.DepthBufferWriteEnable = false;
+            device.DepthStencilState = DepthStencilState.DepthRead;
 
             m_ShaderViewProjection.SetValue(ViewProj);
             m_Shader.CurrentTechnique = m_Shader.Techniques[0];
 
             EffectPass pass;
 
-            m_Shader.Begin();
             pass = m_Shader.CurrentTechnique.Passes[0];
-            pass.Begin();
+            pass.Apply();
             
 
             device.DrawIndexedPrimitives( PrimitiveType.TriangleList, 
-                0, 0, m_VertexCountMax, IndexOffset, nPrecise );
-
-            pass.End();
-            m_Shader.End();
+                0, IndexOffset, nPrecise );
         }
     }
 }

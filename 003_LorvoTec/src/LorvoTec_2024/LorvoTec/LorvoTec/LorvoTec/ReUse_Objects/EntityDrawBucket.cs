@@ -102,7 +102,7 @@ namespace LorvoTec.Reuse
 
         // More helpe finction. For ease of use, you should use the
         // special types. e.g. setup4x4atlas
-        public void SetupAtlas(int Wd,int Ht,bool FlipX)
+        public void SetupAtlas(int Wd,int Ht,bool FlipX = false)
         {
             AtlasTileMap = new Vector2[Wd*Ht];
             AtlasTileMapSize = Wd * Ht;

@@ -1,0 +1,33 @@
+using System.IO;
+using System.Xml;
+using LorvoTec;
+using Xunit;
+
+namespace blindgirl.Tests
+{
+    public class EngineDataTests
+    {
+        static string Dump(PropertyNode node)
+        {
+            string s = node.GetName() + "=" + node.GetString() + "(";
+            foreach (PropertyNode child in node.Children())
+                s += Dump(child) + ",";
+            return s + ")";
+        }
+
+        [Fact]
+        public void PropertyDocXmlSurvivesTheBinaryRoundTrip()
+        {
+            string xml = "<Level>\n  <Name>hub</Name>\n  <Room>\n    <ID>3</ID>\n    <Colour>0.5 1 0 1</Colour>\n  </Room>\n  <Room>\n    <ID>4</ID>\n  </Room>\n</Level>\n";
+            PropertyDoc doc = new PropertyDoc();
+            doc.DoLoad(new XmlTextReader(new StringReader(xml)));
+
+            PropertyDoc copy = new PropertyDoc();
+            copy.LoadBinary(doc.SaveBinary());
+
+            Assert.Equal("Level=(Name=hub(),Room=(ID=3(),Colour=0.5 1 0 1(),),Room=(ID=4(),),)", Dump(doc.GetRoot()));
+            Assert.Equal(Dump(doc.GetRoot()), Dump(copy.GetRoot()));
+            Assert.Equal(3, copy.GetRoot().FindChildByName("Room").FindChildByName("ID").GetInt());
+        }
+    }
+}
