@@ -25,7 +25,7 @@ namespace blindgirl.GameStates
                 GameStateRoom.NextLevel = null;
                 GameStateStackRequest r = new GameStateStackRequest();
                 r.State = new GameStateRoom();
-                r.Action = GameStateAction.eGameAppend;
+                r.Action = GameStateAction.PushRemoveAll;
                 GameStateStack.GetInstance().AddCommand(r);
             }
 

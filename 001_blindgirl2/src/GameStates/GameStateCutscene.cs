@@ -119,7 +119,7 @@ namespace blindgirl.GameStates
             {
                 GameStateStackRequest r = new GameStateStackRequest();
                 r.State = new GameStateTheEnd();
-                r.Action = GameStateAction.eGameAppend;
+                r.Action = GameStateAction.PushRemoveAll;
                 GameStateStack.GetInstance().AddCommand(r);
             }
         }
@@ -154,7 +154,7 @@ namespace blindgirl.GameStates
                 {
                     GameStateStackRequest r = new GameStateStackRequest();
                     r.State = new GameStateRoom();
-                    r.Action = GameStateAction.eGameAppend;
+                    r.Action = GameStateAction.PushRemoveAll;
                     GameStateStack.GetInstance().AddCommand(r);
                 }
             }
@@ -175,8 +175,8 @@ namespace blindgirl.GameStates
 
         public override void Draw()
         {
-            RenderTarget2D RT0 = RenderTargetManager.GetInstance().Target(RT.eRT0);
-            RenderTarget2D RT1 = RenderTargetManager.GetInstance().Target(RT.eRT1);
+            RenderTarget2D RT0 = RenderTargetManager.GetInstance().Target(RT.RenderBuffer);
+            RenderTarget2D RT1 = RenderTargetManager.GetInstance().Target(RT.RenderBufferCopy);
 
             if (!m_EndGame)
             {

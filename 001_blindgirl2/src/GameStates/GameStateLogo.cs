@@ -162,7 +162,7 @@ namespace blindgirl.GameStates
                 Done = true;
                 GameStateStackRequest r = new GameStateStackRequest();
                 r.State = new GameStateStart();
-                r.Action = GameStateAction.eGameAppend;
+                r.Action = GameStateAction.PushRemoveAll;
                 GameStateStack.GetInstance().AddCommand(r);
             }
         }
@@ -185,11 +185,11 @@ namespace blindgirl.GameStates
             
                 m_WaveDisplay.Parameters["ColourFloat"].SetValue(new Vector4(bright, bright, bright, 1.0f));
 
-                RenderTarget2D RT0 = RenderTargetManager.GetInstance().Target(RT.eRT0);
-                RenderTarget2D RT1 = RenderTargetManager.GetInstance().Target(RT.eRT1);
-                RenderTarget2D RT2 = RenderTargetManager.GetInstance().Target(RT.eRT2);
-                RenderTarget2D RT3 = RenderTargetManager.GetInstance().Target(RT.eRT3);
-                RenderTarget2D RT4 = RenderTargetManager.GetInstance().Target(RT.eRT4);          
+                RenderTarget2D RT0 = RenderTargetManager.GetInstance().Target(RT.RenderBuffer);
+                RenderTarget2D RT1 = RenderTargetManager.GetInstance().Target(RT.RenderBufferCopy);
+                RenderTarget2D RT2 = RenderTargetManager.GetInstance().Target(RT.HalfResBuffer1);
+                RenderTarget2D RT3 = RenderTargetManager.GetInstance().Target(RT.HalfResBuffer2);
+                RenderTarget2D RT4 = RenderTargetManager.GetInstance().Target(RT.HalfResBuffer3);          
 
                 // compose the logo and distortion
                 Rectangle echoRegion = new Rectangle(0, 0, 512, 512);

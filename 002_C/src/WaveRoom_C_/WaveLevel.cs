@@ -18,7 +18,7 @@ namespace waveroom {
       m_NextRoomID = 1;
     }
 
-    public WaveRoom GetStartPoint(out WaveRoomExit Start, bool P2) {
+    public WaveRoom GetStartPoint(out WaveRoomExit Start, bool P2 = false) {
       WaveRoomExitType Type = WaveRoomExitType.Begin;
 
       if (P2)

@@ -36,6 +36,7 @@ namespace LorvoTec
 
 		private ThreadManager()
 		{
+			Inst = this;	// the workers started below ask for it
 			m_StopThreads = false;
 
 			m_LockObject = new object[WorkerThreadCnt];

@@ -38,6 +38,24 @@ public class HudGroupUtil
   }
 
   //--------------------
+  public Microsoft.Xna.Framework.Vector2 Centre {
+    get {
+      Microsoft.Xna.Framework.Vector2 c = Microsoft.Xna.Framework.Vector2.Zero;
+      foreach (HudItem item in m_Items) c += item.Centre;
+      return c / m_Items.Count;
+    }
+    set {
+      Microsoft.Xna.Framework.Vector2 move = value - Centre;
+      foreach (HudItem item in m_Items) item.Position += move;
+    }
+  }
+
+  //--------------------
+  public void AddZOrder(float z) {
+    foreach (HudItem item in m_Items) item.Zorder += z;
+  }
+
+  //--------------------
   public void SetInputIndex(int index) {
     foreach (HudItem item in m_Items) item.SetInputIndex(index);
   }

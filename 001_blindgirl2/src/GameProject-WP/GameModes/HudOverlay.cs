@@ -162,8 +162,8 @@ namespace blindgirl {
         {
             if (m_Current != null)
             {
-                RenderTarget2D sceneTarget = RenderTargetManager.GetInstance().Target(RT.Scene0);
-                RenderTarget2D restoreTarget = RenderTargetManager.GetInstance().Target(RT.RestoreTarget);
+                RenderTarget2D sceneTarget = RenderTargetManager.GetInstance().Target(RT.RenderBuffer);
+                RenderTarget2D restoreTarget = RenderTargetManager.GetInstance().Target(RT.RenderBufferCopy);
 
                 // Backup the scene to a seperate target
                 Process.ImageCopy(sceneTarget, restoreTarget, Color.White);

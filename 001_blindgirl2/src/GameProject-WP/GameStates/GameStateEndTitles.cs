@@ -86,7 +86,7 @@ namespace blindgirl.GameStates
             GameStateStackRequest exitTrialRequest;
             exitTrialRequest = new GameStateStackRequest();
             exitTrialRequest.State = new GameStateStart();
-            exitTrialRequest.Action = GameStateAction.Replace;
+            exitTrialRequest.Action = GameStateAction.PushRemoveAll;
             GameStateStack.GetInstance().AddCommand(exitTrialRequest);
         }
 

@@ -66,7 +66,7 @@ namespace blindgirl
 
                     if (isWaveTex)
                     {
-                        newBucket.Blend = BucketBlend.AlphaPersist;
+                        newBucket.Blend = BucketBlend.Additive;
                         newBucket.Shader.Parameters["SpriteMap"].SetValue(t);
                         newBucket.Shader.Parameters["WaveSpace"].SetValue(m_WaveSpace);
                         d.AddWaveTextureBucket(newBucket);
@@ -132,14 +132,14 @@ namespace blindgirl
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(8, 1);
                 col.SetupShader(wave3D.Clone(), white);
                 col.Shader.Parameters["Power"].SetValue(0.8333333f);
-                col.Blend = BucketBlend.AlphaPersist;
+                col.Blend = BucketBlend.Additive;
                 m_EchoSimBucket = col;
                 AddBucket(col);
 
                 LorvoTec.SpriteSheet sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/door_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 2);
                 col.SetupShader(colourTex.Clone(), white);
-                col.Blend = BucketBlend.AlphaPersist;
+                col.Blend = BucketBlend.Additive;
                 col.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
                 col.Shader.Parameters["WaveSpace"].SetValue(m_WaveSpace);
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -181,7 +181,7 @@ namespace blindgirl
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_body_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 34);
                 col.SetupShader(colourTex.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/white"));
-                col.Blend = BucketBlend.AlphaPersist;
+                col.Blend = BucketBlend.Additive;
                 col.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
                 col.Shader.Parameters["WaveSpace"].SetValue(m_WaveSpace);
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);

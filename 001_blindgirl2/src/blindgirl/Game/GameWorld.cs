@@ -386,10 +386,10 @@ namespace blindgirl.Game
                 Vector2 pos = new Vector2(e.X, e.Y) + new Vector2(0.5f, 0.5f);
                 Vector2 worldpos = m_Space.TileToWorld(pos);
 
-                if ((e.Type != WaveRoomExitType.Gate) && (e.Type != WaveRoomExitType.ChestGate))
+                if ((e.Type != WaveRoomExitType.Begin) && (e.Type != WaveRoomExitType.Begin2))
                 {
 
-                    if (e.Type == WaveRoomExitType.Note)
+                    if (e.Type == WaveRoomExitType.End)
                     {
                         // interactable note
                         WaveEntityLevelTriggerDef leveldef = new WaveEntityLevelTriggerDef();
@@ -401,7 +401,7 @@ namespace blindgirl.Game
                         m_Entities.AddEntity(levelentity);
                     }
 
-                    if (e.Type == WaveRoomExitType.Normal)
+                    if (e.Type == WaveRoomExitType.Link)
                     {
                         if (m_Level.HasRealLinkFrom(m_Room.ID, e.X, e.Y))
                         {
@@ -410,7 +410,7 @@ namespace blindgirl.Game
                         }
                     }
 
-                    if (e.Type == WaveRoomExitType.Boat)
+                    if (e.Type == WaveRoomExitType.DoomRoom)
                     {
                         // boats always link to real place
                         m_Entities.AddEntity(new EntityLinkTrigger(worldpos, !ExitIgnored(e)));
@@ -484,19 +484,19 @@ namespace blindgirl.Game
                     bool srgb = true;
                     switch (decaldef.DecalType)
                     {
-                        case DecalType.CarFloor:
+                        case DecalType.WaveIlluminated:
                             shader = "Shaders\\TexturedWave";
                             mod = PropAlphaMode.Always;
                             srgb = false;
                             break;
-                        case DecalType.FogSustain:
+                        case DecalType.WaveSensitive:
                             mod = PropAlphaMode.Sustain;
                             break;
-                        case DecalType.FogWater:
+                        case DecalType.AlwaysOn:
                             mod = PropAlphaMode.Always;
                             break;
                     }
-                    int texid = m_EntityCustomTexDB.FindID(decaldef.TextureName, shader, LorvoTec.Reuse.BucketBlend.AlphaBlend);
+                    int texid = m_EntityCustomTexDB.FindID(decaldef.TextureName, shader, LorvoTec.Reuse.BucketBlend.Normal);
                     e = new EntityPropDecal(mod, texid, srgb);
                     e.SetDef(def);
                 }
@@ -664,7 +664,7 @@ namespace blindgirl.Game
                 {
                     Vector2 exitpos = new Vector2(e.X, e.Y);
                     exitpos = m_Space.TileToWorld(exitpos + new Vector2(0.5f, 0.5f));
-                    if ((SqDistanceToExit(exitpos) < 4.0f) && (e.Type != WaveRoomExitType.Gate) && (e.Type != WaveRoomExitType.ChestGate))
+                    if ((SqDistanceToExit(exitpos) < 4.0f) && (e.Type != WaveRoomExitType.Begin) && (e.Type != WaveRoomExitType.Begin2))
                     {
                         SetTriggeredExit(e);
                         m_State = GameWorldState.TriggeredExit;

@@ -54,7 +54,7 @@ namespace blindgirl.GameStates
 					GameStateStackRequest pcR;
 					pcR = new GameStateStackRequest();
 					pcR.State = new GameStateCutScene(false);
-					pcR.Action = GameStateAction.SwapTopDown;
+					pcR.Action = GameStateAction.PushRemoveAll;
 					GameStateStack.GetInstance().AddCommand(pcR);
 
 				}

@@ -41,6 +41,9 @@ namespace LorvoTec.Reuse
 		// Physical X, Y, Z of the current sprite - used for easier use inside the class since this is Z, not X, Y
 		public float TheY;
 
+		// Sprites wholly behind this plane (x,y,z normal, w offset) are not added: the other half of a split screen
+		private Vector4 m_CullPlane;
+
 		// One/One blend for the additive buckets
 		private BlendState m_BlendAdditive = new BlendState { ColorSourceBlend = Blend.One, ColorDestinationBlend = Blend.One, AlphaSourceBlend = Blend.One, AlphaDestinationBlend = Blend.One };
 
@@ -58,6 +61,12 @@ namespace LorvoTec.Reuse
 
 			m_Buckets = new List<EntityDraw2DBucket>(8);
 			m_ColorTint = new Vector4(1.0f, 1.0f, 1.0f, 1.0f);
+			m_CullPlane = new Vector4(0.0f, 0.0f, 0.0f, 1.0f);
+		}
+
+		public void SetCullPlane(Vector4 Plane)
+		{
+			m_CullPlane = Plane;
 		}
 
 		public virtual void InitBuckets(GraphicsDevice device)
@@ -189,6 +198,8 @@ namespace LorvoTec.Reuse
 
 			// Calculate extents of the sprite's plane
 			Vector3 Center = new Vector3(Position.X, TheY, Position.Y);
+			if (Vector3.Dot(new Vector3(m_CullPlane.X, m_CullPlane.Y, m_CullPlane.Z), Center) + m_CullPlane.W < -sz * 1.5f)
+				return;
 			Vector3 P0 = Center + (EntityFwd * sz) - (EntityRight * sz);
 			Vector3 P1 = Center + (EntityFwd * sz) + (EntityRight * sz);
 			Vector3 P2 = Center - (EntityFwd * sz) - (EntityRight * sz);
@@ -283,6 +294,19 @@ namespace LorvoTec.Reuse
 					b.PrimCount = 0;
 				}
 			}
+		}
+
+		// As Draw, with the pixels behind ClipPlane clipped by the bucket shaders that take one
+		public void Draw(GraphicsDevice graphics, Matrix ViewProjection, Vector4 Tint, Vector4 ClipPlane)
+		{
+			foreach (EntityDraw2DBucket b in m_Buckets)
+			{
+				EffectParameter clip = b.Shader.Parameters["ClipPlane"];
+				if (clip != null)
+					clip.SetValue(ClipPlane);
+			}
+
+			Draw(graphics, ViewProjection, Tint);
 		}
 
 		public void Draw(GraphicsDevice graphics, Matrix ViewProjection, Vector4 Tint)

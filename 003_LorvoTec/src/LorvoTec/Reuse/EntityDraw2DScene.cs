@@ -92,11 +92,31 @@ namespace LorvoTec.Reuse
 	{
 		private List<EntityDraw2DSceneEntry>	m_Entries;
 		private EntityDraw2DSceneAnimator	m_CameraAnimator;
+		private float	m_Duration;
 
 		public EntityDraw2DScene()
 		{
 			m_Entries = new List<EntityDraw2DSceneEntry>();
 			m_CameraAnimator = new EntityDraw2DSceneAnimator();
+			m_Duration = 1.0f;
+		}
+
+		public void LoadFromYot(PropertyNode Root)	// A whole scene document: camera/entry, and its length in seconds
+		{
+			Load(Root);
+
+			PropertyNode tn = Root.FindChildByName("Duration");
+			if (tn!=null) m_Duration = tn.GetFloat();
+		}
+
+		// Play starts again from the beginning: the scene itself holds no play state, its time is the player's
+		public void ResetPlay()
+		{
+		}
+
+		public float Duration
+		{
+			get { return (m_Duration); }
 		}
 
 		public void Load(PropertyNode Parent)	// Subnode of a playlist, contins camera/entry
@@ -186,6 +206,11 @@ namespace LorvoTec.Reuse
 		public void SetLocalTime(float LocalTime)
 		{
 			m_LocalTime = LocalTime;
+		}
+
+		public void SetAbsoluteTime(float Time)	// seconds into the scene
+		{
+			m_LocalTime = MathHelper.Clamp(Time / m_Scene.Duration, 0.0f, 1.0f);
 		}
 
 		public void Update(float fTime)

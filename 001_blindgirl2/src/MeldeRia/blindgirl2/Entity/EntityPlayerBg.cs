@@ -622,8 +622,8 @@ namespace blindgirl.Game {
 
         GameStateStackRequest req = new GameStateStackRequest();
         req.State = new GameStates.GameStateRoom();
-        req.Action = GameStateAction.CreateAndPush;
-        GameMain.Inst.Overlay.ScheduleState(req, GameStateRoom.RestartRoom?HudOverlayState.RestartRoom : HudOverlayState.ExitRoom);
+        req.Action = GameStateAction.Push;
+        GameMain.Inst.Overlay.ScheduleState(req, GameStateRoom.RestartRoom?HudOverlayState.RoomRestart : HudOverlayState.LevelExit);
       }
     }
 
@@ -653,10 +653,10 @@ namespace blindgirl.Game {
             }
           }
         }
-        int bucket = (int)BgBucket.GirlMap;
+        int bucket = (int)EntityDrawType.GirlAnim;
         int sheet = 0;
         if (m_PlayerType == PlayerType.Boy) {
-          bucket = (int)BgBucket.BoyMap;
+          bucket = (int)EntityDrawType.BoyAnim;
           sheet = 1;
         }
 
@@ -703,11 +703,11 @@ namespace blindgirl.Game {
 
         if (drawTails) {
           a = Matrix.CreateRotationZ((m_Turn) * 3.14159f);
-          buck = sink.GetBucket((int)BgBucket.TailLeftSide);
+          buck = sink.GetBucket((int)EntityDrawType.GirlTailL);
           buck.UseLocalMatrix = true;
           buck.LocalMatrix = a;
 
-          buck = sink.GetBucket((int)BgBucket.TailRightSide);
+          buck = sink.GetBucket((int)EntityDrawType.GirlTailR);
           buck.UseLocalMatrix = true;
           buck.LocalMatrix = a;
 
@@ -720,22 +720,22 @@ namespace blindgirl.Game {
             anl.X *= tailFlip;
             anr.X *= tailFlip;
 
-            sink.AddBucketQuad(m_TailL.Anchor, anl, 1.5f, (int)BgBucket.TailLeftSide, col, (int)m_TailFrameFrac);
-            sink.AddBucketQuad(m_TailR.Anchor, anr, 1.5f, (int)BgBucket.TailRightSide, col, (int)m_TailFrameFrac);
+            sink.AddBucketQuad(m_TailL.Anchor, anl, 1.5f, (int)EntityDrawType.GirlTailL, col, (int)m_TailFrameFrac);
+            sink.AddBucketQuad(m_TailR.Anchor, anr, 1.5f, (int)EntityDrawType.GirlTailR, col, (int)m_TailFrameFrac);
           }
           else {
             a = Matrix.CreateRotationZ((1f - m_Turn) * 3.14159f);
-            buck = sink.GetBucket((int)BgBucket.FrontFringe);
+            buck = sink.GetBucket((int)EntityDrawType.BoyFringe);
             buck.UseLocalMatrix = true;
             buck.LocalMatrix = a;
             anl.X *= tailFlip*-1f;
 
-            sink.AddBucketQuad(m_TailL.Anchor, anl, 1.5f, (int)BgBucket.FrontFringe, col, (int)m_TailFrameFrac);
+            sink.AddBucketQuad(m_TailL.Anchor, anl, 1.5f, (int)EntityDrawType.BoyFringe, col, (int)m_TailFrameFrac);
 
           }
         }
       } else {
-        sink.AddBucketQuad(Position, new Vector2(0.0f, 1.0f), 2.0f, (int)BgBucket.GirlSad, new Color(new Vector4(0.5f, 0.5f, 0f, 1f)));
+        sink.AddBucketQuad(Position, new Vector2(0.0f, 1.0f), 2.0f, (int)EntityDrawType.TheY, new Color(new Vector4(0.5f, 0.5f, 0f, 1f)));
       }
 
       if (m_SuicideCountdown) {
@@ -746,7 +746,7 @@ namespace blindgirl.Game {
 
         Vector2 dir = new Vector2(dx, -dy);
         sink.SetPieDirection(dir);
-        sink.AddBucketQuad(Position, new Vector2(0.0f, 1.0f), 2.5f, (int)BgBucket.SuicideIndicator, Color.Blue);
+        sink.AddBucketQuad(Position, new Vector2(0.0f, 1.0f), 2.5f, (int)EntityDrawType.TimeToScream, Color.Blue);
       }
 
        

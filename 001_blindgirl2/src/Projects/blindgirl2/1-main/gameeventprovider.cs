@@ -39,7 +39,7 @@ namespace blindgirl
                 // send to the beginning!
                 GameStateStackRequest command = new GameStateStackRequest();
                 command.State = new GameStateCutScene(false);
-                command.Action = GameStateAction.Over;
+                command.Action = GameStateAction.PushRemoveAll;
                 GameStateStack.GetInstance().AddCommand(command);
             }
             if (EventName == "InputActivated")
@@ -76,7 +76,7 @@ namespace blindgirl
                         // send to the beginning on profile signout
                         GameStateStackRequest command = new GameStateStackRequest();
                         command.State = new GameStateStart();
-                        command.Action = GameStateAction.Over;
+                        command.Action = GameStateAction.PushRemoveAll;
                         GameStateStack.GetInstance().AddCommand(command);
                     }
                 }
@@ -86,7 +86,7 @@ namespace blindgirl
                 // send to the beginning
                 GameStateStackRequest command = new GameStateStackRequest();
                 command.State = new GameStateStart();
-                command.Action = GameStateAction.Over;
+                command.Action = GameStateAction.PushRemoveAll;
                 GameStateStack.GetInstance().AddCommand(command);
             }
             if (EventName == "TriggerRoomExit")

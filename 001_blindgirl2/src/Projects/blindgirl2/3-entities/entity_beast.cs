@@ -123,7 +123,7 @@ namespace blindgirl.Game
             }
 
 
-            m_CollisionShape = new LorvoTec.Collision.CollisionDynamic2D(LorvoTec.Collision.CollisionDynamic2DType.sphere_dynamic);
+            m_CollisionShape = new LorvoTec.Collision.CollisionDynamic2D(LorvoTec.Collision.CollisionDynamic2DType.Circle);
             m_CollisionShape.Body = this;
 
             LorvoTec.SpriteSheet tSheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_body_map");

@@ -46,7 +46,7 @@ namespace blindgirl.GameStates
                     GroupOK.Enabled = false;
 
                     tTitle.Text = "controller disconnected!";
-                    if (InputManager.GetInstance().State == InputManagerState.NoControllers)
+                    if (InputManager.GetInstance().State == InputManagerState.SetupError)
                     {
                         tDesc.Text = "Xbox 360 controller has been disconnected.\n \nPlease re-connect the controller and press start.";
                     }
@@ -99,8 +99,8 @@ namespace blindgirl.GameStates
             switch (ErrorType)
             {
                 case GameStateDialogType.InputManagerError:
-                    if (InputManager.GetInstance().State != InputManagerState.NoControllers &&
-                        InputManager.GetInstance().State != InputManagerState.PlayerOneDisconnected)
+                    if (InputManager.GetInstance().State != InputManagerState.SetupError &&
+                        InputManager.GetInstance().State != InputManagerState.InSessionError)
                     {
                         AudioManager.GetInstance().PlayFX("TickYes");
                         // prev state should deal with

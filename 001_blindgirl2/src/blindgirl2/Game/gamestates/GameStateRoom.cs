@@ -205,7 +205,7 @@ namespace blindgirl.GameStates
 
             WaveRoomExit entrance = new WaveRoomExit();
 
-            m_Room = m_Level.GetStartPoint(ref entrance);
+            m_Room = m_Level.GetStartPoint(out entrance);
 
             if (RestartRoom)
             {
@@ -461,9 +461,9 @@ namespace blindgirl.GameStates
                     {
                         if (m_StartTimer.IsFinished())
                         {
-                            GameStateStackRequest request;
+                            GameStateStackRequest request = new GameStateStackRequest();
                             request.State = new GameStateCutScene(true);
-                            request.Action = GameStateAction.ADD;
+                            request.Action = GameStateAction.Push;
 
                             GameStateStack.GetInstance().AddCommand(request);
                         }
@@ -492,9 +492,9 @@ namespace blindgirl.GameStates
 
             if (masterControl.JustPressed(Buttons.Start))
             {
-                GameStateStackRequest request2;
+                GameStateStackRequest request2 = new GameStateStackRequest();
                 request2.State = new GameStateMenu(m_Hub);
-                request2.Action = GameStateAction.ADD;
+                request2.Action = GameStateAction.Push;
 
                 GameStateStack.GetInstance().AddCommand(request2);
             }
@@ -552,7 +552,7 @@ namespace blindgirl.GameStates
                     bool doTransition = true;
 
                     WaveRoomExit exit = m_World.LastExit;
-                    if(exit.Type == WaveRoomExitType.DEFAULT)
+                    if(exit.Type == WaveRoomExitType.Link)
                     {
                         if (!m_Level.HasRealLinkFrom(m_Room.ID, exit.X, exit.Y))
                         {
@@ -569,7 +569,7 @@ namespace blindgirl.GameStates
                         m_TriggerTimer = new Timer(0.5f);
                         m_TriggeredExit = exit;
 
-                        if (exit.Type != WaveRoomExitType.SAVE)
+                        if (exit.Type != WaveRoomExitType.End)
                         {
                             AudioManager.GetInstance().PlayFX("door");
                             EntityPlayerBG.Immune = true;
@@ -587,7 +587,7 @@ namespace blindgirl.GameStates
                             WaveRoom newRoom = null;
                             WaveRoomExit entrance = null;
 
-                            if (exit.Type == WaveRoomExitType.WARP_BEGIN)
+                            if (exit.Type == WaveRoomExitType.DoomRoom)
                             {
                                 newRoom = m_Level.GetRoomByID(255);
                                 entrance = newRoom.Exits[0];
@@ -791,14 +791,14 @@ namespace blindgirl.GameStates
 
             float blurStrength = 0.5f;
 
-            if (m_Triggred && (m_TriggeredExit.Type == WaveRoomExitType.DEFAULT))
+            if (m_Triggred && (m_TriggeredExit.Type == WaveRoomExitType.Link))
             {
                 doBlur = true;
                 blurStrength += m_TriggerTimer.Progress();
             }
 
-            RenderTarget2D target0 = RenderTargetManager.GetInstance().Target(RT.A);
-            RenderTarget2D target1 = RenderTargetManager.GetInstance().Target(RT.B);
+            RenderTarget2D target0 = RenderTargetManager.GetInstance().Target(RT.RenderBuffer);
+            RenderTarget2D target1 = RenderTargetManager.GetInstance().Target(RT.RenderBufferCopy);
 
             m_Graphics.GraphicsDevice.SetRenderTarget(target0);
             m_Graphics.GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 0.0f, 0);
@@ -845,10 +845,10 @@ namespace blindgirl.GameStates
 
             m_LineDraw.Reset();
 
-            RenderTarget2D target2 = RenderTargetManager.GetInstance().Target(RT.C);
-            RenderTarget2D target3 = RenderTargetManager.GetInstance().Target(RT.D);
+            RenderTarget2D target2 = RenderTargetManager.GetInstance().Target(RT.HalfResBuffer1);
+            RenderTarget2D target3 = RenderTargetManager.GetInstance().Target(RT.HalfResBuffer2);
 
-            RenderTarget2D targetOut = RenderTargetManager.GetInstance().Target(RT.OUT);
+            RenderTarget2D targetOut = RenderTargetManager.GetInstance().Target(RT.HalfResBuffer3);
 
             m_PostProcess.m_Blend = BlendState.Opaque;
 

@@ -101,7 +101,7 @@ namespace blindgirl.GameStates
 
 
             // Now copy it to a target
-            RenderTarget2D target = RenderTargetManager.GetInstance().Target(RT.eRT_Screen);
+            RenderTarget2D target = RenderTargetManager.GetInstance().Target(RT.RenderBuffer);
 
             m_Graphics.GraphicsDevice.SetRenderTarget(target);
 

@@ -55,7 +55,7 @@ namespace blindgirl.Game
 
 
             // Collision
-            m_CollisionShape = new CollisionDynamic2D(CollisionDynamic2DType.eDynamicCircle);
+            m_CollisionShape = new CollisionDynamic2D(CollisionDynamic2DType.Circle);
             m_CollisionShape.Body = this;
 
 

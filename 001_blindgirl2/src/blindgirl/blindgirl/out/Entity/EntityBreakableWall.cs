@@ -36,7 +36,7 @@ namespace blindgirl.Game
             Vector2 n2 = m_World.Space.TileToWorld(tilePos + new Vector2(1,1) * 0.5f);
             Vector2 n3 = m_World.Space.TileToWorld(tilePos + new Vector2(-1,1) * 0.5f);
 
-            m_CollisionShape = new CollisionDynamic2D(CollisionDynamic2DType.Ground);
+            m_CollisionShape = new CollisionDynamic2D(CollisionDynamic2DType.SegList);
 
             m_CollisionShape.SegList.Add(new LineSegment2D(n0, n1));
             m_CollisionShape.SegList.Add(new LineSegment2D(n1, n2));

@@ -222,7 +222,7 @@ namespace blindgirl.Game
             {
                 GameStateStackRequest req = new GameStateStackRequest();
                 req.State = new GameStates.GameStateRoom();
-                req.Action = GameStateAction.Replace;
+                req.Action = GameStateAction.Push;
                 GameMain.Inst.Overlay.ScheduleState(req, complete);
             }
         }

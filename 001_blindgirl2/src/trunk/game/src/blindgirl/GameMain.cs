@@ -129,7 +129,7 @@ namespace blindgirl
             blindgirl.GameStates.GameStateLogo NewState = new blindgirl.GameStates.GameStateLogo();
             LorvoTec.GameStateStackRequest NewRequest = new LorvoTec.GameStateStackRequest();
             NewRequest.State = NewState;
-            NewRequest.Action = LorvoTec.GameStateAction.New;
+            NewRequest.Action = LorvoTec.GameStateAction.Push;
             LorvoTec.GameStateStack.GetInstance().AddCommand(NewRequest);
 
             TimeStep = 1f/60f;
@@ -192,8 +192,8 @@ namespace blindgirl
 		/// </summary>
 		protected override void LoadContent()
 		{
-            FontManager.GetInstance().AddFont(FontEnum.KFont_Debug,Content.Load<SpriteFont>("Fonts/DebugFont"));
-            m_FontMain = FontManager.GetInstance().Font(FontEnum.KFont_Debug);
+            FontManager.GetInstance().AddFont(FontEnum.Debug,Content.Load<SpriteFont>("Fonts/DebugFont"));
+            m_FontMain = FontManager.GetInstance().Font(FontEnum.Debug);
             ((TextConsole)Debug.GetInstance()).SetFont(m_FontMain);
 		}
 
@@ -246,7 +246,7 @@ namespace blindgirl
 		/// <param name="gameTime">Provides a snapshot of timing values.</param>
 		protected override void Draw(GameTime gameTime)
 		{
-            RenderTarget2D Target = RenderTargetManager.GetInstance().Target(RT.RT_1);
+            RenderTarget2D Target = RenderTargetManager.GetInstance().Target(RT.RenderBuffer);
             m_Graphics.GraphicsDevice.SetRenderTarget(Target);
 
 

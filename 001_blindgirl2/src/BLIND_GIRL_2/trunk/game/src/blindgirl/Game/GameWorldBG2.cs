@@ -37,11 +37,11 @@ namespace blindgirl.Game
             {
                 if (m_Room.ID == 255)
                 {
-                    m_Room.GetStartPoint(ref ex, true);
+                    m_Room.GetStartPoint(out ex, true);
                 }
                 else
                 {
-                    WaveRoom rm = this.m_Level.GetStartPoint(ref ts, true);
+                    WaveRoom rm = this.m_Level.GetStartPoint(out ts, true);
                     if (rm != null && m_Room.ID == rm.ID)
                     {
                         ex = ts;
