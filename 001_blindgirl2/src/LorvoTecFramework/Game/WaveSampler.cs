@@ -83,7 +83,8 @@ namespace blindgirl.Game
             m_SamplerTarget = new RenderTarget2D[TargetCount];
             for (int j = 0; j < TargetCount; j++)
             {
-                m_SamplerTarget[j] = new RenderTarget2D(m_GraphicsDevice, TargetRes, TargetRes, false, TargetFormat, DepthFormat.None, 1, RenderTargetUsage.PreserveContents);
+                // no multisampling: MonoGame renders nothing into a target asked for 1 sample
+                m_SamplerTarget[j] = new RenderTarget2D(m_GraphicsDevice, TargetRes, TargetRes, false, TargetFormat, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
                 m_UsedTarget[j] = false;
             }
 

@@ -124,7 +124,8 @@ namespace blindgirl.Game
 
             for (i = 0; i < 3; i++)
             {
-                m_WaveTarget[i] = new RenderTarget2D(m_GraphicsDevice, m_Width, m_Height, false, SurfaceFormat.HalfVector4, DepthFormat.None, 1, RenderTargetUsage.PreserveContents);
+                // no multisampling: MonoGame renders nothing into a target asked for 1 sample
+                m_WaveTarget[i] = new RenderTarget2D(m_GraphicsDevice, m_Width, m_Height, false, SurfaceFormat.HalfVector4, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
             }
             
             m_WaveEffect = LorvoTec.ShaderManager.GetInstance().Shader("Shaders/WaveEffect");
@@ -289,9 +290,10 @@ namespace blindgirl.Game
             
             for (int i = 0; i < 2; i++)
             {
+                // no multisampling: MonoGame renders nothing into a target asked for 1 sample
                 m_Target[i] = new RenderTarget2D(m_GraphicsDevice, m_Width,
                    m_Height, false, SurfaceFormat.HalfVector4, DepthFormat.None,
-                   1, RenderTargetUsage.PreserveContents);
+                   0, RenderTargetUsage.PreserveContents);
             }
             
             iPrev = 0;

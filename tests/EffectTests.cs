@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Graphics.PackedVector;
+using Xunit;
+
+namespace blindgirl.Tests
+{
+    public class EffectTests
+    {
+        class Host : Microsoft.Xna.Framework.Game
+        {
+            public Host() { new GraphicsDeviceManager(this); }
+        }
+
+        const int N = 16;
+
+        [Fact]
+        public void WaveEffectStepSpreadsAPulseAndStopsAtADarkMapTexel()
+        {
+            // Pack the game's WaveEffect as the content build does; load it as GameStateLogo's WaveField does.
+            // Needs a display: CI runs the tests under xvfb-run.
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "blindgirl.sln")))
+                dir = Path.GetDirectoryName(dir);
+            string xnb = Path.Combine(AppContext.BaseDirectory, "EffectTest", "Shaders", "WaveEffect.xnb");
+            Directory.CreateDirectory(Path.GetDirectoryName(xnb));
+            ContentTool.EffectPacker.Build(Path.Combine(dir, "001_blindgirl2", "Content", "Shaders", "WaveEffect.glsl"), xnb);
+
+            using (var game = new Host())
+            {
+                ((IGraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
+                GraphicsDevice device = game.GraphicsDevice;
+                Effect wave = new ContentManager(game.Services, "EffectTest").Load<Effect>("Shaders\\WaveEffect");
+
+                // a pulse at (9,8) beside a wall at x = 10 (the map is dark there)
+                var map = new Texture2D(device, N, N);
+                var mapData = new Color[N * N];
+                for (int i = 0; i < mapData.Length; i++)
+                    mapData[i] = i % N == 10 ? Color.Black : Color.White;
+                map.SetData(mapData);
+
+                var previous = new RenderTarget2D(device, N, N, false, SurfaceFormat.HalfVector4, DepthFormat.None);
+                var current = new RenderTarget2D(device, N, N, false, SurfaceFormat.HalfVector4, DepthFormat.None);
+                var next = new RenderTarget2D(device, N, N, false, SurfaceFormat.HalfVector4, DepthFormat.None);
+                var texels = new HalfVector4[N * N];
+                texels[8 * N + 9] = new HalfVector4(0.5f, 0.5f, 0, 0);
+                previous.SetData(texels);
+                texels[8 * N + 9] = new HalfVector4(1, 1, 0, 0);
+                current.SetData(texels);
+
+                // X, Y, Z, W rows, one channel per component: green is damped by half
+                Vector4[] integration = { new Vector4(2), new Vector4(1), new Vector4(0.25f), new Vector4(1, 0.5f, 1, 1) };
+                var point = new SamplerState { Filter = TextureFilter.Point, AddressU = TextureAddressMode.Clamp, AddressV = TextureAddressMode.Clamp };
+                var batch = new SpriteBatch(device);
+
+                device.SetRenderTarget(next);
+                batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
+                wave.Parameters["PreviousTexture"].SetValue(previous);
+                wave.Parameters["MapTexture"].SetValue(map);
+                wave.Parameters["WaveIntegrationTexture"].SetValue(new Vector4(1.0f / N, 1.0f / N, 0.5f, 0));
+                wave.Parameters["WaveIntegrationParams"].SetValue(integration);
+                wave.CurrentTechnique.Passes[0].Apply();
+                device.SamplerStates[0] = point;
+                device.SamplerStates[1] = point;
+                device.SamplerStates[2] = point;
+                batch.Draw(current, new Rectangle(0, 0, N, N), Color.White);
+                batch.End();
+                device.SetRenderTarget(null);
+
+                next.GetData(texels);
+                Func<int, int, Vector4> at = (x, y) => texels[y * N + x].ToVector4();
+
+                // next = W * (X * current - Y * previous + Z * laplacian)
+                Assert.Equal(new Vector4(0.5f, 0.25f, 0, 0), at(9, 8));     // 2 - 0.5 - 0.25 * 4
+                Assert.Equal(new Vector4(0.25f, 0.125f, 0, 0), at(8, 8));   // the pulse spreads
+                Assert.Equal(new Vector4(0.25f, 0.125f, 0, 0), at(9, 7));
+                Assert.Equal(new Vector4(0.25f, 0.125f, 0, 0), at(9, 9));
+                Assert.Equal(Vector4.Zero, at(10, 8));                      // and stops at the wall
+                Assert.Equal(Vector4.Zero, at(11, 8));
+                Assert.Equal(Vector4.Zero, at(7, 8));
+            }
+        }
+    }
+}
