@@ -181,6 +181,8 @@ namespace blindgirl.GameStates
             if (!m_EndGame)
             {
                 m_Graphics.GraphicsDevice.SetRenderTarget(RT0);
+                HudText text = (HudText)m_HudPage.FindItemByName("title");
+                m_Delivery.FillFormat(text.GetFormat());
                 m_SpriteBatch.Begin();
                 m_Graphics.GraphicsDevice.Clear(Color.Black);
                 m_HudPage.Draw(m_SpriteBatch, m_Delivery.Alpha);
