@@ -9,29 +9,13 @@ namespace blindgirl.Tests
 {
     public class AudioTests
     {
-        [DllImport("libc")]
-        static extern int setenv(string name, string value, int overwrite);
-
         [Fact]
         public void PlaceholderBanksPlayThroughTheAudioManager()
         {
-            // No sound card here: unless ALSOFT_CONF is set, let OpenAL Soft write to a WAV file
-            // (before MonoGame opens the device; Environment.SetEnvironmentVariable does not reach native code).
-            if (Environment.GetEnvironmentVariable("ALSOFT_CONF") == null && !OperatingSystem.IsWindows())
-            {
-                string conf = Path.Combine(Path.GetTempPath(), "blindgirl-tests-alsoft.conf");
-                File.WriteAllText(conf, "[general]\ndrivers = wave\n[wave]\nfile = " + Path.Combine(Path.GetTempPath(), "blindgirl-tests.wav") + "\n");
-                setenv("ALSOFT_CONF", conf, 1);
-            }
-
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "blindgirl.sln")))
-                dir = Path.GetDirectoryName(dir);
-            ContentTool.XactWriter.Build(Path.Combine(dir, "001_blindgirl2", "Content", "Audio", "AudioProject.xact"),
-                Path.Combine(AppContext.BaseDirectory, "AudioTest", "Audio"));
+            TestGame.SoundToFile();
 
             AudioManager audio = AudioManager.GetInstance();
-            audio.Initialise("AudioTest\\Audio\\", "AudioProject.xgs");    // relative to the program, as GameMain passes it
+            audio.Initialise("Content\\Audio\\", "AudioProject.xgs");    // the game's built banks, as GameMain opens them
             audio.LoadBanks();
             audio.SetMusicVolume(0.5f);
             audio.SetDefaultVolume(1.0f);

@@ -9,14 +9,6 @@ namespace blindgirl.Tests
 {
     public class ContentTests
     {
-        static string Dump(PropertyNode node)
-        {
-            string s = node.GetName() + "=" + node.GetString() + "(";
-            foreach (PropertyNode child in node.Children())
-                s += Dump(child) + ",";
-            return s + ")";
-        }
-
         [Fact]
         public void DataFileBuiltByTheContentToolLoadsThroughTheContentManager()
         {
@@ -29,7 +21,7 @@ namespace blindgirl.Tests
 
             PropertyDoc doc = new ContentManager(new GameServiceContainer(), "TestContent").Load<PropertyDoc>("Data\\song");
 
-            Assert.Equal("song=(Scale=1.5(),Note=(Cue=C#2(),Duration=1(),),Note=(Cue=D3(),),)", Dump(doc.GetRoot()));
+            Assert.Equal("song=(Scale=1.5(),Note=(Cue=C#2(),Duration=1(),),Note=(Cue=D3(),),)", TestGame.Dump(doc.GetRoot()));
         }
     }
 }

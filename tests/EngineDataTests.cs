@@ -7,14 +7,6 @@ namespace blindgirl.Tests
 {
     public class EngineDataTests
     {
-        static string Dump(PropertyNode node)
-        {
-            string s = node.GetName() + "=" + node.GetString() + "(";
-            foreach (PropertyNode child in node.Children())
-                s += Dump(child) + ",";
-            return s + ")";
-        }
-
         [Fact]
         public void PropertyDocXmlSurvivesTheBinaryRoundTrip()
         {
@@ -25,8 +17,8 @@ namespace blindgirl.Tests
             PropertyDoc copy = new PropertyDoc();
             copy.LoadBinary(doc.SaveBinary());
 
-            Assert.Equal("Level=(Name=hub(),Room=(ID=3(),Colour=0.5 1 0 1(),),Room=(ID=4(),),)", Dump(doc.GetRoot()));
-            Assert.Equal(Dump(doc.GetRoot()), Dump(copy.GetRoot()));
+            Assert.Equal("Level=(Name=hub(),Room=(ID=3(),Colour=0.5 1 0 1(),),Room=(ID=4(),),)", TestGame.Dump(doc.GetRoot()));
+            Assert.Equal(TestGame.Dump(doc.GetRoot()), TestGame.Dump(copy.GetRoot()));
             Assert.Equal(3, copy.GetRoot().FindChildByName("Room").FindChildByName("ID").GetInt());
         }
     }
