@@ -459,6 +459,10 @@ namespace LorvoTec
             {
                 Press |= Buttons.B;
             }
+            if (cur.IsKeyDown(Keys.X))
+            {
+                Press |= Buttons.X;
+            }
 
             m_Inputs[index].CurState = new GamePadState(//There is no setter for the private data!
                 m_Inputs[index].CurState.ThumbSticks,
