@@ -41,6 +41,7 @@ namespace blindgirl.Tests
 
         // No sound card here: unless ALSOFT_CONF is set, OpenAL Soft writes to a WAV file (set before MonoGame
         // opens the device; Environment.SetEnvironmentVariable does not reach native code).
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void SoundToFile()
         {
             if (Environment.GetEnvironmentVariable("ALSOFT_CONF") == null && !OperatingSystem.IsWindows())

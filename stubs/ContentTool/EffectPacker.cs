@@ -19,10 +19,13 @@
 //   // -- pixel shader
 //        Split the code into stages. Without them the whole file is a pixel shader, fed by SpriteBatch's
 //        vertex shader. Text before the first marker goes into both stages.
+//   // technique <Name>
+//        After the pixel shader: the code up to the next such marker is technique <Name>'s own, added to the
+//        pixel shader's code. Each technique has one pass with the same vertex shader.
 //
 // Both stages see `varying vec4 vFrontColor; varying vec4 vTexCoord0;` (SpriteBatch's colour and texture
 // coordinate). A vertex shader sets `gl_Position = ClipPosition(p)`, which applies MonoGame's posFixup.
-// The effect has one technique with one pass and no render states.
+// Without technique markers the effect has one technique, Technique1. Passes set no render states.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -96,6 +99,7 @@ namespace ContentTool
             var parameters = new List<Param>();
             var attributes = new List<Attribute>();
             var sections = new Dictionary<string, string>();
+            var techniques = new List<string>();
             string section = "common";
             var code = new StringBuilder();
 
@@ -110,6 +114,14 @@ namespace ContentTool
                     section = word[2];
                     if (section != "vertex" && section != "pixel")
                         throw new Exception("unknown section: " + line);
+                    continue;
+                }
+                if (word.Length >= 3 && word[0] == "//" && word[1] == "technique")
+                {
+                    sections[section] = code.ToString();
+                    code.Clear();
+                    section = "technique " + word[2];
+                    techniques.Add(word[2]);
                     continue;
                 }
                 if (word.Length >= 2 && word[0] == "//" && word[1] == "param")
@@ -135,7 +147,10 @@ namespace ContentTool
             var stages = new List<Stage>();
             if (vertex != null)
                 stages.Add(MakeStage(true, common + vertex, parameters, attributes));
-            stages.Add(MakeStage(false, common + pixel, parameters, attributes));
+            if (techniques.Count == 0)
+                stages.Add(MakeStage(false, common + pixel, parameters, attributes));
+            foreach (string t in techniques)
+                stages.Add(MakeStage(false, common + pixel + sections["technique " + t], parameters, attributes));
 
             var body = new MemoryStream();
             using (var w = new BinaryWriter(body))
@@ -163,18 +178,22 @@ namespace ContentTool
                 foreach (Param p in parameters)
                     WriteParam(w, p, false);
 
-                // one technique, one pass, no render states
-                w.Write(1);
-                w.Write("Technique1");
-                w.Write(0);
-                w.Write(1);
-                w.Write("Pass1");
-                w.Write(0);
-                w.Write(vertex != null ? 0 : -1);
-                w.Write(stages.Count - 1);
-                w.Write(false);
-                w.Write(false);
-                w.Write(false);
+                // a technique per marker (else Technique1), one pass each, no render states
+                int first = vertex != null ? 1 : 0;
+                w.Write(Math.Max(techniques.Count, 1));
+                for (int t = first; t < stages.Count; t++)
+                {
+                    w.Write(techniques.Count == 0 ? "Technique1" : techniques[t - first]);
+                    w.Write(0);
+                    w.Write(1);
+                    w.Write("Pass1");
+                    w.Write(0);
+                    w.Write(vertex != null ? 0 : -1);
+                    w.Write(t);
+                    w.Write(false);
+                    w.Write(false);
+                    w.Write(false);
+                }
 
                 w.Write(MgfxSignature);
             }

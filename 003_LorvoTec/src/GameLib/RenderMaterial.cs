@@ -21,8 +21,6 @@ namespace LorvoTec
 			m_Constants = new List<MaterialConstantEntry>(4);
 		}
 
-		public RenderShader Shader { get { return m_Shader; } }
-
 		//----------------------------------------------------
 		// Set the texture for an effect parameter (slot), replacing any earlier one.
 		public void SetTexture(string SlotName, Texture tex)

@@ -15,7 +15,7 @@ namespace LorvoTec.Gpu
     /// Each Simulate() : advect velocity by itself, advect the dye, divergence, Jacobi pressure
     /// iterations (warm started), subtract the pressure gradient, build the view.
     /// 
-    /// Effects (GLSL sources in 001_blindgirl2/Content/Shaders-src/GPGPU/), Texture is slot 0 (SpriteBatch's),
+    /// Effects (GLSL sources in 001_blindgirl2/Content/GPGPU/), Texture is slot 0 (SpriteBatch's),
     /// SecondTexture slot 1 (set by SlabOp2) :
     ///   GPGPU\FluidInitTex     TextureResolution, Texture (used by the owner to seed Slab)
     ///   GPGPU\FluidAdvect      TextureResolution, TimeStep, Dissipation, Texture, SecondTexture(velocity)

@@ -116,7 +116,7 @@ namespace LorvoTec
 
             {
                 PropertyDoc doc = new PropertyDoc();
-                doc.Load(@".\content\Data\Achievements.xml");
+                doc.Load(Path.Combine(AppContext.BaseDirectory, "Content", "Data", "Achievements.xml"));
 
                 PropertyNode root = doc.GetRoot();
                 foreach (PropertyNode n in root.Children())

@@ -52,6 +52,7 @@ namespace LorvoTec
 
             while (Pos != m_CurrentWritePos)
             {
+                ThisX += DeltaX;
                 Data = m_Values[Pos] * Step;
                 Vector2 NextPoint = new Vector2(ThisX, Origin.Y - Data);
 
@@ -59,7 +60,6 @@ namespace LorvoTec
                 ThisPoint = NextPoint;
 
                 Pos = IncPos(Pos);
-                ThisX += DeltaX;
             }
 
             Vector2 BL = Origin;

@@ -45,6 +45,7 @@ namespace blindgirl.GameStates
             Vector2 resolution = new Vector2(1280,720);
 
             m_MapRuntime.DrawSim(m_SpriteBatch);
+            m_Graphics.GraphicsDevice.SetRenderTarget(RenderTargetManager.GetInstance().Target(RT.RenderBuffer));
 
             m_SpriteBatch.Begin();
             m_SpriteBatch.Draw(m_MapRuntime.Texture, (resolution - channelSize) * 0.5f, Color.White);

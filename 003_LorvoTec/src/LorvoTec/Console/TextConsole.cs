@@ -58,7 +58,7 @@ namespace LorvoTec
                 {
                     if (m_Lines[i].Length > 0)
                     {
-                        BatchSink.DrawString(m_Font, m_Lines[i], new Vector2(50, fYOffset), new Color(1, 1, 1, Alpha));
+                        BatchSink.DrawString(m_Font, m_Lines[i], new Vector2(50, fYOffset), Color.White * Alpha);
                     }
                     fYOffset += m_FontHeight;
                 }

@@ -10,7 +10,7 @@ namespace LorvoTec
     // Shared highscore table: best scores per category (Highscore.MaxCategory), plus
     // the message-of-the-day entries, kept in a file in the global storage container.
     // Disk access runs on worker threads (ThreadCommandHSCLoad/Synch, ThreadCommandStorageUpdate);
-    // Update() on the main thread publishes the changes and raises Changed.
+    // Update() on the main thread publishes the changes.
     public class HighscoreComponent
     {
         public static string HostType = "HSC";
@@ -22,7 +22,6 @@ namespace LorvoTec
         List<Highscore>[] m_Scores;                         // master lists, best first (lock m_LockObject)
         HighscoreListBuffered[] m_Buffers;                  // what the game reads
         bool[] m_CategoryChanged;                          // set by Insert (lock m_LockObject)
-        bool[] m_CategoryRaise;                            // main thread only
         HighscoreMOTD m_MOTD;
         HighscoreAccessList m_AccessList;
         StringFormat m_Format;
@@ -30,14 +29,11 @@ namespace LorvoTec
         Object m_LockObject;
         volatile bool m_Dirty;
 
-        public event HighscoresChanged Changed;
-
         public HighscoreComponent()
         {
             m_Scores = new List<Highscore>[Highscore.MaxCategory];
             m_Buffers = new HighscoreListBuffered[Highscore.MaxCategory];
             m_CategoryChanged = new bool[Highscore.MaxCategory];
-            m_CategoryRaise = new bool[Highscore.MaxCategory];
             for (int i = 0; i < Highscore.MaxCategory; i++)
             {
                 m_Scores[i] = new List<Highscore>(MaxScores + 1);
@@ -58,29 +54,7 @@ namespace LorvoTec
             return m_Buffers[Category].Current;
         }
 
-        // Current messages of the day/week/month.
-        public List<Highscore> Messages()
-        {
-            return m_MOTD.Current();
-        }
-
-        // Add a score (or a message when Gamer is motd/motw/motm). Any thread.
-        public void AddScore(Highscore score)
-        {
-            if (score.Gamer == null)
-                score.Gamer = "";
-            if (score.Message == null)
-                score.Message = "";
-            score.Gamer = score.Gamer.Replace(';', ',');       // ';' separates the fields on disk
-            score.Message = score.Message.Replace(';', ',');
-
-            lock (m_LockObject)
-            {
-                Insert(score);
-            }
-        }
-
-        // Main thread, once a frame: publish what changed and tell the listeners.
+        // Main thread, once a frame: publish what changed.
         public void Update()
         {
             if (!m_Dirty)
@@ -101,22 +75,9 @@ namespace LorvoTec
                     m_Buffers[i].FlipBuffers();
 
                     m_CategoryChanged[i] = false;
-                    m_CategoryRaise[i] = true;
                 }
 
                 m_MOTD.CalcData();
-            }
-
-            for (int i = 0; i < Highscore.MaxCategory; i++)
-            {
-                if (!m_CategoryRaise[i])
-                    continue;
-
-                m_CategoryRaise[i] = false;
-
-                List<Highscore> current = m_Buffers[i].Current;
-                if (Changed != null && current.Count > 0)
-                    Changed(this, current[0]);
             }
         }
 

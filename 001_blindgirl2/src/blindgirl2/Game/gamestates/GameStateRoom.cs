@@ -511,15 +511,11 @@ namespace blindgirl.GameStates
                 {
                     m_TriggerTimer.Update(fDeltaTime);
 
-                    if (m_TriggerTimer.IsFinished())
+                    // the new room is made on a worker thread whose GPU work waits for frames, so wait frame by frame
+                    if (m_TriggerTimer.IsFinished() && (m_RoomInitComm == null || m_RoomInitComm.IsFinished()))
                     {
                         if (m_RoomInitComm != null)
                         {
-                            while (m_RoomInitComm.IsFinished() == false)
-                            {
-                                ThreadManager.Idle();
-                            }
-
                             m_World.Shutdown();
 
                             m_Room = m_RoomInitComm.World.Room;
@@ -651,6 +647,7 @@ namespace blindgirl.GameStates
                 if (part != null)
                 {
                     m_Delivery.SetPart(part);
+                    m_PoemPartBackup = part;
                 }
             }
 

@@ -162,6 +162,7 @@ namespace blindgirl.Game
         public void ForceOut()
         {
             m_Timer.ForceRelease();
+            m_Counter = m_Part.List.Count;
         }
 
         public void Update(float fTime)
