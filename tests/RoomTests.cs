@@ -51,6 +51,37 @@ namespace blindgirl.Tests
             GameMain.Inst = null;
         }
 
+        // the room pushed as the overlay pushes it, clearing the stack (once any overlay has played out)
+        internal GameStateRoom Enter(string level, int noteID)
+        {
+            FramesUntil(() => !GameMain.Inst.Overlay.IsActive(), 300);
+            GameStateRoom.NextLevel = level;
+            GameStateRoom.NoteID = noteID;
+            GameStateStackRequest request = new GameStateStackRequest();
+            request.State = new GameStateRoom();
+            request.Action = GameStateAction.PushRemoveAll;
+            GameStateStack.GetInstance().AddCommand(request);
+            Frame();
+            return (GameStateRoom)request.State;
+        }
+
+        public void FramesUntil(Func<bool> done, int max)
+        {
+            for (int i = 0; i < max && !done(); i++)
+                Frame();
+            Assert.True(done());
+        }
+
+        internal static GameWorldBG2 WorldOf(GameStateRoom room)
+        {
+            return (GameWorldBG2)Get(room, "m_World");
+        }
+
+        public static System.Collections.IList States()
+        {
+            return (System.Collections.IList)Get(GameStateStack.GetInstance(), "m_States");
+        }
+
         public static object Get(object o, string name)
         {
             for (Type t = o.GetType(); t != null; t = t.BaseType)
@@ -158,37 +189,6 @@ namespace blindgirl.Tests
         {
             for (int i = 0; i < max && !done(); i++)
                 Step(world, 1);
-            Assert.True(done());
-        }
-
-        // the room pushed as the overlay pushes it, clearing the stack (once any overlay has played out)
-        GameStateRoom Enter(string level, int noteID)
-        {
-            FramesUntil(() => !GameMain.Inst.Overlay.IsActive(), 300);
-            GameStateRoom.NextLevel = level;
-            GameStateRoom.NoteID = noteID;
-            GameStateStackRequest request = new GameStateStackRequest();
-            request.State = new GameStateRoom();
-            request.Action = GameStateAction.PushRemoveAll;
-            GameStateStack.GetInstance().AddCommand(request);
-            m_Game.Frame();
-            return (GameStateRoom)request.State;
-        }
-
-        static GameWorldBG2 WorldOf(GameStateRoom room)
-        {
-            return (GameWorldBG2)RoomGame.Get(room, "m_World");
-        }
-
-        static System.Collections.IList States()
-        {
-            return (System.Collections.IList)RoomGame.Get(GameStateStack.GetInstance(), "m_States");
-        }
-
-        void FramesUntil(Func<bool> done, int max)
-        {
-            for (int i = 0; i < max && !done(); i++)
-                m_Game.Frame();
             Assert.True(done());
         }
 
@@ -387,8 +387,8 @@ namespace blindgirl.Tests
             RoomGame.Pads(3);
             try
             {
-                GameStateRoom room = Enter("Data/Levels/level01", 1);
-                GameWorldBG2 world = WorldOf(room);
+                GameStateRoom room = m_Game.Enter("Data/Levels/level01", 1);
+                GameWorldBG2 world = RoomGame.WorldOf(room);
                 Assert.Equal(1, world.Room.ID);
                 EntityPlayer player = world.Player;
                 int index = world.GetPlayer(0) == player ? 0 : 1;
@@ -408,8 +408,8 @@ namespace blindgirl.Tests
 
                 // into the door: the room behind it comes in (made on a worker thread), the players at its doors
                 player.Position = Tile(world, 10.5f, 7.5f);
-                FramesUntil(() => WorldOf(room) != world, 300);
-                world = WorldOf(room);
+                m_Game.FramesUntil(() => RoomGame.WorldOf(room) != world, 300);
+                world = RoomGame.WorldOf(room);
                 Assert.Equal(2, world.Room.ID);
                 Assert.Equal(Tile(world, 1.5f, 7.5f), world.Player.Position);               // at its far side,
                 Assert.Equal(Tile(world, 1.5f, 8.5f), world.GetPlayer(1 - index).Position); // the other at its pair's
@@ -419,8 +419,8 @@ namespace blindgirl.Tests
                 world.Player.Position = door + new Vector2(8, 0);
                 m_Game.Frame();
                 world.Player.Position = door;
-                FramesUntil(() => WorldOf(room) != world, 300);
-                world = WorldOf(room);
+                m_Game.FramesUntil(() => RoomGame.WorldOf(room) != world, 300);
+                world = RoomGame.WorldOf(room);
                 Assert.Equal(1, world.Room.ID);
 
                 // holding X for 3 seconds gives up: a scream, then (X again) back to the hub
@@ -435,7 +435,7 @@ namespace blindgirl.Tests
                 m_Game.Frame();
                 RoomGame.Press();
                 Assert.True(GameMain.Inst.Overlay.IsActive());
-                FramesUntil(() => States().Count == 1 && States()[0] != room, 300);
+                m_Game.FramesUntil(() => RoomGame.States().Count == 1 && RoomGame.States()[0] != room, 300);
                 Assert.True(GameMain.Inst.PlayerContext.InHub());
             }
             finally
@@ -460,25 +460,25 @@ namespace blindgirl.Tests
                 GameStateRoom.RestartRoomID = 2;
                 GameStateRoom.RestartExit = new WaveRoomExit { X = 1, Y = 7 };
                 GameStateRoom.RestartCount = 0;
-                GameStateRoom room = Enter("Data/Levels/level01", 1);
-                GameWorldBG2 world = WorldOf(room);
+                GameStateRoom room = m_Game.Enter("Data/Levels/level01", 1);
+                GameWorldBG2 world = RoomGame.WorldOf(room);
                 Assert.Equal(2, world.Room.ID);
                 Assert.Equal(1, GameStateRoom.RestartCount);
 
                 // onto the note: saved with its restart, the level-complete overlay, back to the hub
                 GameMain.TimeStep = 0.25f;
                 world.Player.Position = Tile(world, 4.5f, 11.5f);
-                FramesUntil(() => save.HasNote(1), 100);
+                m_Game.FramesUntil(() => save.HasNote(1), 100);
                 Assert.Equal(1, save.NoteRestartCount(1));
                 Assert.Equal("level1outro", GameStateRoom.NextHubPoem);
                 Assert.Equal(HudOverlayState.LevelComplete, ((HudOverlayStateEntry)RoomGame.Get(GameMain.Inst.Overlay, "m_Current")).StateType);
-                FramesUntil(() => States().Count == 1 && States()[0] != room, 300);
+                m_Game.FramesUntil(() => RoomGame.States().Count == 1 && RoomGame.States()[0] != room, 300);
 
                 // the hub tells the level's outro, and shows its portal collected, with the restart
-                GameStateRoom hub = (GameStateRoom)States()[0];
+                GameStateRoom hub = (GameStateRoom)RoomGame.States()[0];
                 Assert.True(GameMain.Inst.PlayerContext.InHub());
                 Assert.Equal("level1outro", ((PoemPart)RoomGame.Get(hub, "m_PoemPart")).Name);
-                EntityLevelTrigger portal = Entities<EntityLevelTrigger>(WorldOf(hub)).Find(e => e.NoteID == 1);
+                EntityLevelTrigger portal = Entities<EntityLevelTrigger>(RoomGame.WorldOf(hub)).Find(e => e.NoteID == 1);
                 Assert.True((bool)RoomGame.Get(portal, "m_Cleared"));
                 Assert.Equal(1, (int)RoomGame.Get(portal, "m_RestartCount"));
             }
@@ -500,8 +500,8 @@ namespace blindgirl.Tests
             RoomGame.Pads(3);
             try
             {
-                GameStateRoom room = Enter("Data/Levels/level01", 1);
-                GameWorldBG2 world = WorldOf(room);
+                GameStateRoom room = m_Game.Enter("Data/Levels/level01", 1);
+                GameWorldBG2 world = RoomGame.WorldOf(room);
                 Func<int, bool> plays = i => (bool)RoomGame.Get(world.GetPlayer(i), "m_InputActive");
                 int active = (int)RoomGame.Get(room, "m_CurrentActivePlayer");
 
