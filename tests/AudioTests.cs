@@ -12,8 +12,6 @@ namespace blindgirl.Tests
         [Fact]
         public void PlaceholderBanksPlayThroughTheAudioManager()
         {
-            TestGame.SoundToFile();
-
             AudioManager audio = AudioManager.GetInstance();
             audio.Initialise("Content\\Audio\\", "AudioProject.xgs");    // the game's built banks, as GameMain opens them
             audio.LoadBanks();

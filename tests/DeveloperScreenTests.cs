@@ -15,7 +15,6 @@ namespace blindgirl.Tests
         // RenderBuffer made first never resolves (its texture and colour renderbuffer get the same GL name).
         static TestGame.Host StartHost()
         {
-            TestGame.SoundToFile();
             TestGame.Host host = new TestGame.Host();
             GameStateStack.GetInstance().Initialise(host.Graphics, host.Content, new GameTypeProvider(), new GameEventProvider());
             TextureManager.GetInstance().Initialise(host.Content);

@@ -25,18 +25,6 @@ namespace blindgirl.Tests
             public override void Trigger(string EventName) { Fired.Add(EventName); }
         }
 
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
-        static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, Private).GetValue(o);
-        }
-
-        static void SetField(object o, string name, object value)
-        {
-            o.GetType().GetField(name, Private).SetValue(o, value);
-        }
-
         // a disposed Game shuts MonoGame's sound down for the whole process and leaves it marked as started:
         // mark it not started, so the next sound starts it again
         static void SoundRestarts()
@@ -48,7 +36,6 @@ namespace blindgirl.Tests
         // GameMain with its graphics device and what its Initialize sets up for the HUD and sound; events are recorded
         static GameMain Start(Events events)
         {
-            TestGame.SoundToFile();
             SoundRestarts();
             GameMain game = new GameMain();
             GraphicsDeviceManager gfx = (GraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager));
@@ -72,11 +59,11 @@ namespace blindgirl.Tests
         // what GameMain's constructor set
         static void Stop(GameMain game)
         {
-            ((IList)Field(GameStateStack.GetInstance(), "m_States")).Clear();
-            ((IList)Field(GameStateStack.GetInstance(), "m_PendingStates")).Clear();
+            ((IList)RoomGame.Get(GameStateStack.GetInstance(), "m_States")).Clear();
+            ((IList)RoomGame.Get(GameStateStack.GetInstance(), "m_PendingStates")).Clear();
             InputManager.GetInstance().Reset();
             Press(0);
-            SetField(InputManager.GetInstance(), "m_MasterInput", -1);
+            RoomGame.Set(InputManager.GetInstance(), "m_MasterInput", -1);
             GameMain.RenderColourBlind = false;
             GameMain.Inst = null;
             StorageManager.HasProfileStorage = false;
@@ -89,8 +76,8 @@ namespace blindgirl.Tests
         // the keyboard's slot (4) is the master pad, holding just these buttons this frame and nothing the last
         static void Press(Buttons buttons)
         {
-            SetField(InputManager.GetInstance(), "m_MasterInput", 3);
-            InputPlayer[] pads = (InputPlayer[])Field(InputManager.GetInstance(), "m_Inputs");
+            RoomGame.Set(InputManager.GetInstance(), "m_MasterInput", 3);
+            InputPlayer[] pads = (InputPlayer[])RoomGame.Get(InputManager.GetInstance(), "m_Inputs");
             ButtonState[] dpad = new ButtonState[4];
             Buttons[] dirs = { Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight };
             for (int i = 0; i < 4; i++)
@@ -104,7 +91,7 @@ namespace blindgirl.Tests
         static List<GameStateStackRequest> Run(Buttons buttons)
         {
             Press(buttons);
-            IList pending = (IList)Field(GameStateStack.GetInstance(), "m_PendingStates");
+            IList pending = (IList)RoomGame.Get(GameStateStack.GetInstance(), "m_PendingStates");
             for (int i = 0; i < 20 && pending.Count == 0; i++)
             {
                 GameStateStack.GetInstance().Update(0.05f);
@@ -125,15 +112,15 @@ namespace blindgirl.Tests
 
         static GameState Top()
         {
-            IList states = (IList)Field(GameStateStack.GetInstance(), "m_States");
+            IList states = (IList)RoomGame.Get(GameStateStack.GetInstance(), "m_States");
             return (GameState)states[states.Count - 1];
         }
 
         static List<string> MenuTexts(GameStateMenu menu)
         {
-            HudMenu item = (HudMenu)((HudPage)Field(menu, "m_Page")).FindItemByName("Menu");
+            HudMenu item = (HudMenu)((HudPage)RoomGame.Get(menu, "m_Page")).FindItemByName("Menu");
             List<string> texts = new List<string>();
-            foreach (object menuItem in (IList)Field(Field(item, "m_Menu"), "m_Items"))
+            foreach (object menuItem in (IList)RoomGame.Get(RoomGame.Get(item, "m_Menu"), "m_Items"))
                 texts.Add((string)menuItem.GetType().GetProperty("Text").GetValue(menuItem));
             return texts;
         }
@@ -200,7 +187,7 @@ namespace blindgirl.Tests
                 Assert.Equal(0.4f, GameProfile.MusicVol(), 3);
                 Assert.Equal(3, GameProfile.ColourBlind());
                 Assert.False(GameProfile.Vibration());
-                HudPage page = (HudPage)Field(options, "m_Page");
+                HudPage page = (HudPage)RoomGame.Get(options, "m_Page");
                 Assert.Equal("tritanopia", new HudGroupUtil(page, "option3", "value").GetFormat().c_str().ToString());
 
                 using (FileStream s = File.Create(file))
@@ -232,7 +219,7 @@ namespace blindgirl.Tests
                 new GameEventProvider().Trigger("NewGame");
                 GameStateDialog newGame = (GameStateDialog)Assert.Single(Run(0)).State;
                 Push(newGame);
-                HudPage page = (HudPage)Field(newGame, "m_HudPage");
+                HudPage page = (HudPage)RoomGame.Get(newGame, "m_HudPage");
                 Assert.Equal("NewGame?", ((HudText)page.FindItemByName("Title")).Text);
                 Assert.True(new HudGroupUtil(page, "YesNo", "").Enabled);
                 Assert.False(new HudGroupUtil(page, "Storage", "").Enabled);
@@ -249,19 +236,19 @@ namespace blindgirl.Tests
                 StorageManager.GetInstance().TriggerError = true;
                 GameStateStack.GetInstance().Update(0.05f);
                 GameStateDialog storage = (GameStateDialog)Top();
-                Assert.Equal("no storage device!", ((HudText)((HudPage)Field(storage, "m_HudPage")).FindItemByName("Title")).Text);
+                Assert.Equal("no storage device!", ((HudText)((HudPage)RoomGame.Get(storage, "m_HudPage")).FindItemByName("Title")).Text);
                 Assert.Equal(storage, Assert.Single(Run(Buttons.X)).State);
 
                 // controller lost: shown until the master pad is back
-                SetField(InputManager.GetInstance(), "m_State", InputManagerState.SetupError);
-                SetField(InputManager.GetInstance(), "m_TriggerError", true);
+                RoomGame.Set(InputManager.GetInstance(), "m_State", InputManagerState.SetupError);
+                RoomGame.Set(InputManager.GetInstance(), "m_TriggerError", true);
                 GameStateStack.GetInstance().Update(0.05f);
-                SetField(InputManager.GetInstance(), "m_TriggerError", false);
+                RoomGame.Set(InputManager.GetInstance(), "m_TriggerError", false);
                 GameStateDialog input = (GameStateDialog)Top();
-                page = (HudPage)Field(input, "m_HudPage");
+                page = (HudPage)RoomGame.Get(input, "m_HudPage");
                 Assert.Equal("controller disconnected!", ((HudText)page.FindItemByName("Title")).Text);
                 Assert.True(new HudGroupUtil(page, "Input", "").Enabled);
-                SetField(InputManager.GetInstance(), "m_State", InputManagerState.Setup);
+                RoomGame.Set(InputManager.GetInstance(), "m_State", InputManagerState.Setup);
                 Assert.Equal(input, Assert.Single(Run(0)).State);
             }
             finally

@@ -25,7 +25,6 @@ namespace blindgirl.Tests
 
         public RoomGame()
         {
-            TestGame.SoundToFile();
             StorageDevice.RootPath = Path.Combine(Path.GetTempPath(), "blindgirl-roomtests-" + Path.GetRandomFileName());
             Main = new GameMain();
             Main.RunOneFrame();

@@ -15,7 +15,6 @@ namespace blindgirl.Tests
         [Fact]
         public void SaveWrittenThroughTheConsumerIsReadBackOnTheNextStart()
         {
-            TestGame.SoundToFile();
             string oldRoot = StorageDevice.RootPath;
             bool oldProfile = StorageManager.HasProfileStorage, oldGlobal = StorageManager.HasGlobalStorage;
             StorageDevice.RootPath = Path.Combine(Path.GetTempPath(), "blindgirl-savetests-" + Path.GetRandomFileName());
