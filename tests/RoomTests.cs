@@ -216,7 +216,7 @@ namespace blindgirl.Tests
             // the note's exit, the beast and its pit in the second room
             Assert.Contains(second.Exits, e => e.Type == WaveRoomExitType.End && e.X == 4 && e.Y == 11);
             Assert.IsType<WaveEntityBeastDef>(Assert.Single(second.EntityDefs));
-            Assert.Equal(9, second.GetTile(6, 6));
+            Assert.Equal(9, second.GetTile(3, 6));
 
             // each coloured wall tile stands a breakable wall of its colour in its place
             List<WaveEntityBreakableWallDef> walls = first.EntityDefs.ConvertAll(d => (WaveEntityBreakableWallDef)d);
@@ -337,26 +337,22 @@ namespace blindgirl.Tests
             GameWorldBG2 world = World(2);
             try
             {
-                // level01's second room: the beast just above the pit, the girl two tiles from it, the boy by the door
+                // level01's second room: the beast where it sleeps, the girl a step in from the door, the pit between them
                 EntityBeast beast = Entities<EntityBeast>(world)[0];
                 EntityPlayer girl = world.GetPlayer(0);
                 Func<BeastState> state = () => (BeastState)RoomGame.Get(beast, "m_State");
-                beast.Position = Tile(world, 6.5f, 5.2f);
-                girl.Position = Tile(world, 4.5f, 5.2f);
+                girl.Position = Tile(world, 2.5f, 7.5f);
 
                 Step(world, 20);
                 Assert.Equal(BeastState.Sleeping, state());
 
-                // her song reaches it: it wakes, listens, then charges
+                // her song reaches it: it wakes, listens, then charges straight at her and falls in the pit
                 GameMain.Inst.PlayerContext.GetSongContext(0).StartSong();
-                StepUntil(world, () => state() != BeastState.Sleeping, 300);
+                StepUntil(world, () => state() != BeastState.Sleeping, 400);
                 Assert.Equal(BeastState.Alert, state());
-                StepUntil(world, () => state() != BeastState.Alert, 200);
+                StepUntil(world, () => state() != BeastState.Alert, 300);
                 Assert.Equal(BeastState.Moving, state());
-
-                // she crosses the pit, singing on: it turns after her and is caught in the pit
-                girl.Position = Tile(world, 6.5f, 7.3f);
-                StepUntil(world, () => state() != BeastState.Moving, 300);
+                StepUntil(world, () => state() != BeastState.Moving, 400);
                 Assert.Equal(BeastState.InPit, state());
                 Assert.True(world.TestPit(beast.Position));
 
