@@ -17,11 +17,6 @@ namespace blindgirl.Tests
             m_Game = game;
         }
 
-        static object Top()
-        {
-            return RoomGame.States()[RoomGame.States().Count - 1];
-        }
-
         [Fact]
         public void TheLastNoteOfAStagePlaysTheSongTheEndScenesAndTheEndThenGoesBackToTheHub()
         {
@@ -29,7 +24,7 @@ namespace blindgirl.Tests
             RoomGame.Pads(3);
             Guide.SimulateTrialMode = false;
             m_Game.Frame();
-            Assert.IsType<GameStateStart>(Top());
+            Assert.IsType<GameStateStart>(RoomGame.Top());
             RoomGame.Pads(3);
             SaveData save = GameMain.Inst.SaveData;
             save.NewGame();
@@ -52,16 +47,16 @@ namespace blindgirl.Tests
                 GameStateRoom hub = (GameStateRoom)RoomGame.States()[0];
                 Assert.True(GameMain.Inst.PlayerContext.InHub());
                 Assert.True((bool)RoomGame.Get(hub, "m_FinalPlaySong"));
-                m_Game.FramesUntil(() => Top() is GameStateCutScene, 1000);
+                m_Game.FramesUntil(() => RoomGame.Top() is GameStateCutScene, 1000);
                 Assert.Equal(11, (int)RoomGame.Get(hub, "m_FinalPlayLastPing"));
                 // then The End of stage 1; X goes back to the hub, as the game is not finished
-                m_Game.FramesUntil(() => Top() is GameStateTheEnd, 200);
+                m_Game.FramesUntil(() => RoomGame.Top() is GameStateTheEnd, 200);
                 Assert.Single(RoomGame.States());
                 m_Game.Frame();
                 RoomGame.Press(Keys.X);
                 m_Game.Frame();
                 RoomGame.Press();
-                m_Game.FramesUntil(() => Top() is GameStateRoom, 100);
+                m_Game.FramesUntil(() => RoomGame.Top() is GameStateRoom, 100);
                 Assert.True(GameMain.Inst.PlayerContext.InHub());
             }
             finally

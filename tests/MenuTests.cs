@@ -110,12 +110,6 @@ namespace blindgirl.Tests
             GameStateStack.GetInstance().Update(0.0f);
         }
 
-        static GameState Top()
-        {
-            IList states = (IList)RoomGame.Get(GameStateStack.GetInstance(), "m_States");
-            return (GameState)states[states.Count - 1];
-        }
-
         static List<string> MenuTexts(GameStateMenu menu)
         {
             HudMenu item = (HudMenu)((HudPage)RoomGame.Get(menu, "m_Page")).FindItemByName("Menu");
@@ -235,7 +229,7 @@ namespace blindgirl.Tests
                 // storage lost, on top of whatever state is up: X continue without saving
                 StorageManager.GetInstance().TriggerError = true;
                 GameStateStack.GetInstance().Update(0.05f);
-                GameStateDialog storage = (GameStateDialog)Top();
+                GameStateDialog storage = (GameStateDialog)RoomGame.Top();
                 Assert.Equal("no storage device!", ((HudText)((HudPage)RoomGame.Get(storage, "m_HudPage")).FindItemByName("Title")).Text);
                 Assert.Equal(storage, Assert.Single(Run(Buttons.X)).State);
 
@@ -244,7 +238,7 @@ namespace blindgirl.Tests
                 RoomGame.Set(InputManager.GetInstance(), "m_TriggerError", true);
                 GameStateStack.GetInstance().Update(0.05f);
                 RoomGame.Set(InputManager.GetInstance(), "m_TriggerError", false);
-                GameStateDialog input = (GameStateDialog)Top();
+                GameStateDialog input = (GameStateDialog)RoomGame.Top();
                 page = (HudPage)RoomGame.Get(input, "m_HudPage");
                 Assert.Equal("controller disconnected!", ((HudText)page.FindItemByName("Title")).Text);
                 Assert.True(new HudGroupUtil(page, "Input", "").Enabled);

@@ -81,6 +81,12 @@ namespace blindgirl.Tests
             return (System.Collections.IList)Get(GameStateStack.GetInstance(), "m_States");
         }
 
+        // the state on top of the stack
+        public static GameState Top()
+        {
+            return (GameState)States()[States().Count - 1];
+        }
+
         public static object Get(object o, string name)
         {
             for (Type t = o.GetType(); t != null; t = t.BaseType)
