@@ -466,10 +466,18 @@ namespace blindgirl.Tests
                 Assert.Equal(2, world.Room.ID);
                 Assert.Equal(1, GameStateRoom.RestartCount);
 
-                // onto the note: saved with its restart, the level-complete overlay, back to the hub
-                GameMain.TimeStep = 0.25f;
-                world.Player.Position = Tile(world, 4.5f, 11.5f);
-                m_Game.FramesUntil(() => save.HasNote(1), 100);
+                // from the door onto the note, walked at the game's own step, the other player left on the paired door:
+                // saved with its restart, the level-complete overlay, back to the hub
+                EntityPlayer other = world.GetPlayer(world.GetPlayer(0) == world.Player ? 1 : 0);
+                Vector2 door = other.Position;
+                RoomGame.Press(Keys.Right, Keys.Down);
+                m_Game.FramesUntil(() => world.Space.WorldToTile(world.Player.Position).Y > 11.3f, 1000);
+                RoomGame.Press(Keys.Left);
+                m_Game.FramesUntil(() => save.HasNote(1) || RoomGame.WorldOf(room) != world, 1000);
+                Assert.Same(world, RoomGame.WorldOf(room));
+                Assert.Equal(door, other.Position);
+                Assert.True(save.HasNote(1));
+                RoomGame.Press();
                 Assert.Equal(1, save.NoteRestartCount(1));
                 Assert.Equal("level1outro", GameStateRoom.NextHubPoem);
                 Assert.Equal(HudOverlayState.LevelComplete, ((HudOverlayStateEntry)RoomGame.Get(GameMain.Inst.Overlay, "m_Current")).StateType);

@@ -103,9 +103,18 @@ namespace blindgirl.Game
                 ignoreIndex = 1;
             }
 
+            WaveRoomExit paired = m_Level.GetPairedExit(m_Room, ex);
+            if (paired.IsEqualTo(ex))
+            {
+                // no pair (the note): LastExit is this exit, and the door the other player still stands on stays ignored
+                m_IgnoreExit[1] = m_IgnoreExit[0] ?? m_IgnoreExit[1];
+                m_IgnoreExit[0] = ex;
+                return;
+            }
+
             int otherIndex = 1 - ignoreIndex;
             m_IgnoreExit[ignoreIndex] = ex;
-            m_IgnoreExit[otherIndex] = m_Level.GetPairedExit(m_Room, ex);
+            m_IgnoreExit[otherIndex] = paired;
         }
     }
 }
