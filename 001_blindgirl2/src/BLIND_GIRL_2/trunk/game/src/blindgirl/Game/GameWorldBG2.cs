@@ -86,6 +86,15 @@ namespace blindgirl.Game
         }
         public override void SetTriggeredExit(WaveRoomExit ex)
         {
+            WaveRoomExit paired = m_Level.GetPairedExit(m_Room, ex);
+            if (paired.IsEqualTo(ex))
+            {
+                // no pair (the note): LastExit is this exit, and the door the other player still stands on stays ignored
+                m_IgnoreExit[1] = m_IgnoreExit[0] ?? m_IgnoreExit[1];
+                m_IgnoreExit[0] = ex;
+                return;
+            }
+
             Vector2 pos = new Vector2(ex.X, ex.Y);
 
             pos = m_Space.TileToWorld(pos + new Vector2(0.5f, 0.5f));
@@ -101,15 +110,6 @@ namespace blindgirl.Game
             if (sqDistB < sqDistA)
             {
                 ignoreIndex = 1;
-            }
-
-            WaveRoomExit paired = m_Level.GetPairedExit(m_Room, ex);
-            if (paired.IsEqualTo(ex))
-            {
-                // no pair (the note): LastExit is this exit, and the door the other player still stands on stays ignored
-                m_IgnoreExit[1] = m_IgnoreExit[0] ?? m_IgnoreExit[1];
-                m_IgnoreExit[0] = ex;
-                return;
             }
 
             int otherIndex = 1 - ignoreIndex;
