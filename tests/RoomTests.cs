@@ -229,13 +229,24 @@ namespace blindgirl.Tests
             Assert.Equal(new[] { new Vector2(8.5f, 6.5f), new Vector2(8.5f, 8.5f), new Vector2(8.5f, 9.5f) }, walls.ConvertAll(w => w.TilePosition));
             Assert.Equal(new[] { new Vector4(100, 0, 0, 0), new Vector4(0, 25, 0, 0), new Vector4(0, 0, 100, 0) }, walls.ConvertAll(w => w.WaveColour));
 
+            // a def copied from another carries what it holds: a wall its colour and ground, a portal its level and note
+            WaveEntityBreakableWallDef wallCopy = new WaveEntityBreakableWallDef();
+            wallCopy.CopyData(walls[2]);
+            Assert.Equal(new object[] { walls[2].GroundTile, walls[2].WaveColour }, new object[] { wallCopy.GroundTile, wallCopy.WaveColour });
+            WaveLevel hub = new WaveLevel();
+            hub.Load(PropertyDocCache.GetInstance().PropertyDoc("Data/Levels/hub").GetRoot());
+            WaveEntityLevelTriggerDef portal = (WaveEntityLevelTriggerDef)hub.Rooms[0].EntityDefs.Find(d => d is WaveEntityLevelTriggerDef);
+            WaveEntityLevelTriggerDef portalCopy = new WaveEntityLevelTriggerDef();
+            portalCopy.CopyData(portal);
+            Assert.Equal(new object[] { "level01", 1 }, new object[] { portalCopy.LevelName, portalCopy.NoteID });
+
             // a link is one way unless it says otherwise: then its far end is no door back
             PropertyDoc oneWay = new PropertyDoc();
             oneWay.DoLoad(new System.Xml.XmlTextReader(new StringReader("<Level>\n<Rooms>\n<Room>\n<ID>1</ID>\n<Exits>\n<Exit>\n<Type>link</Type>\n<X>3</X>\n<Y>4</Y>\n</Exit>\n</Exits>\n</Room>\n"
                 + "<Room>\n<ID>2</ID>\n<Exits>\n<Exit>\n<X>5</X>\n<Y>6</Y>\n</Exit>\n</Exits>\n</Room>\n</Rooms>\n<RoomLinks>\n<Link>\n<FromID>1</FromID>\n<ToID>2</ToID>\n"
                 + "<FromExit>\n<X>3</X>\n<Y>4</Y>\n</FromExit>\n<ToExit>\n<X>5</X>\n<Y>6</Y>\n</ToExit>\n</Link>\n</RoomLinks>\n</Level>\n")));
-            level = new WaveLevel();
-            level.Load(oneWay.GetRoot());
+            level.Load(oneWay.GetRoot());     // over level01's: only its own link stays
+            Assert.Single(level.RoomLinks);
             Assert.True(level.HasRealLinkFrom(1, 3, 4));
             Assert.False(level.HasRealLinkFrom(2, 5, 6));
         }
@@ -368,6 +379,13 @@ namespace blindgirl.Tests
                 Step(world, 1);
                 Assert.True(GameStateRoom.RestartRoom);
                 Assert.True(EntityPlayerBG.TriggerExitExternal);
+
+                // a gradient sensor turns to the louder side too: here the sound is on its right
+                DirectionalSensorGrad grad = new DirectionalSensorGrad();
+                grad.SetPosition(Vector2.Zero);
+                ((List<WaveSamplerBuffered>)RoomGame.Get(grad, "m_Samplers")).Find(s => s.SamplePos.X > 0).Buffer[0].X = 1;
+                grad.Update(GameMain.TimeStep, world);
+                Assert.Equal(new Vector2(1, 0), grad.Direction);
             }
             finally
             {
@@ -388,11 +406,16 @@ namespace blindgirl.Tests
             RoomGame.Pads(3);
             try
             {
+                // X held as the room comes in counts down its 3 seconds, as any hold of X does
+                RoomGame.Press(Keys.X);
                 GameStateRoom room = m_Game.Enter("Data/Levels/level01", 1);
                 GameWorldBG2 world = RoomGame.WorldOf(room);
                 Assert.Equal(1, world.Room.ID);
                 EntityPlayer player = world.Player;
                 int index = world.GetPlayer(0) == player ? 0 : 1;
+                m_Game.Frame();
+                Assert.True(GameMain.Inst.PlayerContext.GetSongContext(index).ValidSongControl());
+                RoomGame.Press();
 
                 // A while standing sings the song so far; walking (the D-pad) stops it with a cough
                 m_Game.Frame();

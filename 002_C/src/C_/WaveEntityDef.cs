@@ -197,6 +197,16 @@ namespace waveroom
 			m_EntityType = WaveEntityDefType.LevelTrigger;
 		}
 		
+		// Copy all of the information from another version of this class
+		public override void CopyData(WaveEntityDef oRhs)
+		{
+			base.CopyData(oRhs);
+			WaveEntityLevelTriggerDef Rhs = (WaveEntityLevelTriggerDef)oRhs;
+			
+			m_LevelName = Rhs.LevelName;
+			m_NoteID = Rhs.NoteID;
+		}
+		
 		public String LevelName
 		{
 			get { return m_LevelName; }
@@ -292,6 +302,16 @@ namespace waveroom
 			m_EntityType = WaveEntityDefType.BreakableWall;
 			
 			m_WaveColour = new Vector4(1,1,1,1);
+		}
+		
+		// Copy all of the information from another version of this class
+		public override void CopyData(WaveEntityDef oRhs)
+		{
+			base.CopyData(oRhs);
+			WaveEntityBreakableWallDef Rhs = (WaveEntityBreakableWallDef)oRhs;
+			
+			m_GroundTile = Rhs.GroundTile;
+			m_WaveColour = Rhs.WaveColour;
 		}
 		
 		public int GroundTile

@@ -197,6 +197,7 @@ namespace waveroom {
         }
       }
       {
+        m_RoomLinks.Clear();
         PropertyNode NodeRoomLinks = Root.FindChildByName("RoomLinks");
 
         if (NodeRoomLinks != null)

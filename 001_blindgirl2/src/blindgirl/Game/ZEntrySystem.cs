@@ -17,7 +17,7 @@ namespace blindgirl
             {
                 get
                 {
-                    float blend = ((LifeMax - Life) / 0.2f);
+                    float blend = Math.Min((LifeMax - Life) / 0.2f, 1f);
                     blend *= Life / LifeMax;
                     return blend;
                 }

@@ -78,6 +78,7 @@ namespace blindgirl.GameStates
         {
             if(m_Page != null)
                 m_Page.Shutdown();
+            m_SpriteBatch.Dispose();
             
             base.Shutdown();
         }

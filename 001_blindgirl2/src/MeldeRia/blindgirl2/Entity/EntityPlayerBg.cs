@@ -165,6 +165,7 @@ namespace blindgirl.Game {
 
       m_IdleTimer = new LorvoTec.Timer(5.0f);
       m_IdleTime = 0.0f;
+      m_SuicideTimer = new LorvoTec.Timer(3.0f);
 
       m_Direction = new Vector2(0f, 1f);
 

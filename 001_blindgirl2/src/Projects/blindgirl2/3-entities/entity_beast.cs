@@ -427,7 +427,7 @@ namespace blindgirl.Game
             sink.AddBucketQuad(m_Position, new Vector2(0f, 1f), 1.5f, 34, col, (int)m_BodyFrameFrac);
 
             sink.AddBucketQuad(m_Position, new Vector2(0f, 1f), 1f, m_DrawEye, col, (int)m_EyeFrameFrac);
-            sink.AddBucketQuad(m_Position + m_EyeOffset, new Vector2(0f, 1f), 1f, m_DrawEyeCentre, col, (int)m_EyeFrameFrac);
+            sink.AddBucketQuad(m_Position + m_EyeOffset, new Vector2(0f, 1f), 1f, m_DrawEyeCentre, col, (int)m_PupilFrameFrac);
                                     
             m_ZSystem.Draw(sink, drawCol);
 

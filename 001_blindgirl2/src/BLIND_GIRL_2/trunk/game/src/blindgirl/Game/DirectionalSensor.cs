@@ -203,13 +203,13 @@ namespace blindgirl.Game
         {
             base.Update(fTime, World);
             // cal max values
-            float valueLeft = CalculateMaxValue(m_Samplers[0]);
-            float valueRight = CalculateMaxValue(m_Samplers[1]);
-            float valueUp = CalculateMaxValue(m_Samplers[2]);
-            float valueDown = CalculateMaxValue(m_Samplers[3]);
+            float valueUp = CalculateMaxValue(m_Samplers[0]);
+            float valueDown = CalculateMaxValue(m_Samplers[1]);
+            float valueRight = CalculateMaxValue(m_Samplers[2]);
+            float valueLeft = CalculateMaxValue(m_Samplers[3]);
             Vector2 direction;
-            direction.X = (float)(valueDown - valueUp);
-            direction.Y = (float)(valueRight - valueLeft);
+            direction.X = (float)(valueRight - valueLeft);
+            direction.Y = (float)(valueUp - valueDown);
             
             direction /= this.m_SamplerDistnace;
 
