@@ -66,6 +66,7 @@ namespace blindgirl.Game
             m_TurnDir = -1;
             m_IdleTimer = new Timer(5.0f);
             m_IdleTime = 0.0f;
+            m_SuicideTimer = new Timer(3.0f);
             
             m_Direction = new Vector2(0, 1);
             m_TailL = new BgTail();
