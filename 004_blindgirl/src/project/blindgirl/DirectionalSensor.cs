@@ -173,10 +173,10 @@ namespace blindgirl.Game
 
             float u = CalculateMaxValue(m_Samplers[0]);
             float d = CalculateMaxValue(m_Samplers[1]);
-            float l = CalculateMaxValue(m_Samplers[2]);
-            float r = CalculateMaxValue(m_Samplers[3]);
+            float l = CalculateMaxValue(m_Samplers[3]);
+            float r = CalculateMaxValue(m_Samplers[2]);
 
-            Vector2 grad = new Vector2(r -l, d - u) / m_SamplerDistnace;
+            Vector2 grad = new Vector2(r -l, u - d) / m_SamplerDistnace;
             float fGradMag = grad.Length();         
             if (fGradMag > 0.0001f)
             {
