@@ -120,7 +120,7 @@ namespace blindgirl.Game
 
 			
 			m_FloatEffect.Parameters["ColourFloat"].SetValue(new Vector4(1,1,1,1));
-			m_SpriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteBlendMode.None, Microsoft.Xna.Framework.Graphics.SpriteSortMode.Deferred, Microsoft.Xna.Framework.Graphics.SaveStateMode.None);
+			m_SpriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteBlendMode.None, Microsoft.Xna.Framework.Graphics.SpriteSortMode.Immediate, Microsoft.Xna.Framework.Graphics.SaveStateMode.None);
 			m_FloatEffect.Begin();
 			m_FloatEffect.CurrentTechnique.Passes[0].Begin();
 			Rectangle destinationRectangle = new Rectangle(0, 0, 2, 2);

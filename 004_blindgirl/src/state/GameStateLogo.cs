@@ -191,7 +191,7 @@ namespace blindgirl.GameStates
                 m_WaveTextured2D.Parameters["SpriteTexture"].SetValue(m_LogoTexture);
                 m_WaveTextured2D.Parameters["SpriteCoord"].SetValue(new Vector4(0.0f, 0.0f, 1.0f, 1.0f));
 
-                m_SpriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Deferred, SaveStateMode.None);
+                m_SpriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Immediate, SaveStateMode.None);
                 m_WaveTextured2D.Begin();
                 m_WaveTextured2D.CurrentTechnique.Passes[0].Begin();
                 m_SpriteBatch.Draw(m_Echo.GetTexture(), DestRect, FullRect, Color.White);
@@ -214,7 +214,7 @@ namespace blindgirl.GameStates
                 m_Graphics.GraphicsDevice.SetRenderTarget(0, RTZero);
                 m_Graphics.GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 0.0f, 0);
 
-                m_SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+                m_SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
 
                 float fadeMain = 1.0f;
                 if (m_Timers.Progress() > 0.5f)

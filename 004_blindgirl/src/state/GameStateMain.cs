@@ -60,7 +60,7 @@ namespace blindgirl.GameStates
 
 			    Texture2D Background = TextureManager.GetInstance().Texture("Textures\\noise");
 
-			    m_SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+			    m_SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
 			    m_Effect.Begin();
                 m_Effect.CurrentTechnique.Passes[0].Begin();
 

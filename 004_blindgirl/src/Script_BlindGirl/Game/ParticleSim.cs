@@ -175,7 +175,7 @@ namespace blindgirl.Game
         m_GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 0, 0);
         m_UsedTarget[0] = true;
 
-        batch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+        batch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
         m_FloatEffect.Begin();
         m_FloatEffect.CurrentTechnique.Passes[0].Begin();
 

@@ -63,7 +63,7 @@ namespace blindgirl.Game
             
             int mWidth = m_Map.Width;
 
-            Batch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            Batch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
 
             m_DrawEffect.Begin();
             m_DrawEffect.CurrentTechnique.Passes[0].Begin();

@@ -220,7 +220,7 @@ namespace blindgirl.Game
             fx.Parameters["Base"].SetValue(Base);
             fx.Parameters["TexOffset"].SetValue(texoffset);
 
-            m_SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            m_SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             fx.Begin();
             fx.CurrentTechnique.Passes[0].Begin();
 

@@ -101,7 +101,7 @@ namespace blindgirl.Game
 
 			m_GraphicsDevice.SetRenderTarget( 0, m_Target[ iCurr ] );
 
-			Batch.Begin( SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None );
+			Batch.Begin( SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None );
 
 			m_WaveTextureParam.SetValue( WaveField );
 			m_MapTextureParam.SetValue( WaveMap );
