@@ -77,6 +77,10 @@ namespace blindgirl.Game
         {
             float x = (PlayerHistorySize-1)*f;
             int x0 = (int)x;
+            if (x0 > PlayerHistorySize - 2)
+            {
+                x0 = PlayerHistorySize - 2;
+            }
             float y = x - x0;
 
             return (m_PlayerHistory[x0]).Interp(m_PlayerHistory[x0 + 1], y);
