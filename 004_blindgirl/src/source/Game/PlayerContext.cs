@@ -180,7 +180,7 @@ namespace blindgirl.Game
 
         public int GetCurrentNoteID()
         {
-            return m_CurrentNoteIndex+1;
+            return m_Notes.IndexOf(m_CurrentSong[m_CurrentNoteIndex])+1;
         }
 
         void CreateCurrentSong()
