@@ -9,12 +9,4 @@ using Microsoft.Xna.Framework.Storage;
 
 namespace blindgirl.GameStates
 {
-    enum GameStateDialogType
-    {
-        Dialog,
-        DialogOK,
-        InputManagerError,
-        NoStorageError,
-        None
-    }
 }
