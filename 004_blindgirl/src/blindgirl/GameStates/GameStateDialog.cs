@@ -160,8 +160,7 @@ namespace blindgirl.GameStates
 						StorageManager.GetInstance().SelectStorage();
 						PopMe();
 					}
-
-					if( Yes )
+					else if( Yes )
 					{
 						AudioManager.GetInstance().PlayFX("TickNo");
 						StorageManager.GetInstance().CommitNoStorage();
@@ -194,8 +193,7 @@ namespace blindgirl.GameStates
 					{
 						GameStateStack.GetInstance().TriggerCustomEvent(m_YesEvent);
 					}
-
-					if( No )
+					else if( No )
 					{
 						GameStateStack.GetInstance().TriggerCustomEvent(m_NoEvent);
 					}
