@@ -364,7 +364,7 @@ namespace blindgirl.Game
                1.0f,
                m_DrawEyeCentre,
                colourCopy,
-               (int)m_EyeFrameFrac
+               (int)m_PupilFrameFrac
                 );
 
            // z
