@@ -56,6 +56,8 @@ namespace blindgirl.GameStates
                 m_Page.Shutdown();
             }
 
+            m_SpriteBatch.Dispose();
+
             GameMain.Inst.SaveGame();
 
             base.Shutdown();

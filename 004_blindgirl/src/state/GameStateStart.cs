@@ -43,6 +43,8 @@ namespace blindgirl.GameStates
                 m_Page.Shutdown();
             }
 
+            m_SpriteBatch.Dispose();
+
             AudioManager.GetInstance().StopMusic();
             base.Shutdown();
         }

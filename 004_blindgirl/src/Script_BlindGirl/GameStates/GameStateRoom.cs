@@ -85,6 +85,7 @@ namespace blindgirl.GameStates
       {
         m_HudPage.Shutdown();
         m_World.Shutdown();
+        m_SpriteBatch.Dispose();
 
         base.Shutdown();
       }
