@@ -34,6 +34,8 @@ namespace blindgirl.GameStates
                 m_Page.Shutdown();
             }
 
+            m_SpriteBatch.Dispose();
+
             base.Shutdown();
         }
 

@@ -59,6 +59,8 @@ namespace blindgirl.GameStates
 				m_Page.Shutdown();
 			}
 
+			m_SpriteBatch.Dispose();
+
 			base.Shutdown();
 		}
 
