@@ -198,7 +198,7 @@ namespace blindgirl.Game
 			{
 				float y = Buffer[i] * 32.0f + 32.0f;
 				
-				Rectangle destinationRectangle = new Rectangle(i, (byte)y, 1, 1);
+				Rectangle destinationRectangle = new Rectangle(i, (int)MathHelper.Clamp(y, 0.0f, BufferSize - 1), 1, 1);
 				m_SpriteBatch.Draw(m_Solid, destinationRectangle, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 255));
 			}
 			
