@@ -309,7 +309,7 @@ namespace blindgirl
 			
 			StorageManager.GetInstance().Update();
 			
-			m_DeltaTime = gameTime.ElapsedGameTime.Milliseconds/1000.0f;
+			m_DeltaTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds/1000.0f;
 
             if (m_DeltaTime > 0.05f)
             {
