@@ -21,5 +21,19 @@ namespace blindgirl.Tests
             Assert.Equal(TestGame.Dump(doc.GetRoot()), TestGame.Dump(copy.GetRoot()));
             Assert.Equal(3, copy.GetRoot().FindChildByName("Room").FindChildByName("ID").GetInt());
         }
+
+        [Fact]
+        public void PoolAllocatorCountsEachItemOnceWhenItGrows()
+        {
+            PoolAllocator<StringFormat> pool = new PoolAllocator<StringFormat>(1, 2);
+            StringFormat first = pool.Allocate();
+            StringFormat second = pool.Allocate();      // none free: two more are made
+            Assert.Equal(2, pool.Allocated);
+            Assert.Equal(1, pool.FreeItemsCount);
+
+            pool.Release(first);
+            pool.Release(second);
+            Assert.Equal(0, pool.Allocated);
+        }
     }
 }

@@ -37,10 +37,9 @@ namespace LorvoTec
 
             public T Allocate()
             {
-                m_Allocated++;
-
                 if (m_FreeItems.Count > 0)
                 {
+                    m_Allocated++;
                     int last = m_FreeItems.Count-1;
                     T item = m_FreeItems[last];
                     m_FreeItems.RemoveAt(last);
