@@ -231,12 +231,14 @@ namespace blindgirl.Tests
                 new Highscore { When = when, Gamer = gamer, Score = score, Category = category, Message = "hi" }.Encode(format);
                 return format.c_str().ToString();
             };
+            new Highscore { When = now, Gamer = "Di", Score = 200, Category = 2, Message = "well; done" }.Encode(format);
+            string said = format.c_str().ToString();            // the separator inside a message
             File.WriteAllLines(Path.Combine(folder, "banlist.dat"), new[] { "1", "Cheat", "" });
             File.WriteAllLines(Path.Combine(folder, "highscores.dat"), new[]
             {
                 "1",
                 line("Ann", 500, 0, now), line("Bob", 900, 0, now), line("Ann", 500, 0, now), line("Cheat", 9999, 0, now),
-                line("Cy", 300, 1, now),
+                line("Cy", 300, 1, now), said,
                 line("motd", 0, 0, now), line("motd", 0, 0, now.AddDays(-3)),     // a message of the day expires
                 "",
             });
@@ -247,9 +249,10 @@ namespace blindgirl.Tests
             scores.Update();
             Assert.Equal(new[] { "Bob", "Ann" }, scores.Scores(0).Select(s => s.Gamer));
             Assert.Equal("Cy", Assert.Single(scores.Scores(1)).Gamer);
+            Assert.Equal("well; done", Assert.Single(scores.Scores(2)).Message);
 
             RunOnWorker(new ThreadCommandHSCSynch());
-            Assert.Equal(new[] { "1", line("Bob", 900, 0, now), line("Ann", 500, 0, now), line("Cy", 300, 1, now), line("motd", 0, 0, now), "" },
+            Assert.Equal(new[] { "1", line("Bob", 900, 0, now), line("Ann", 500, 0, now), line("Cy", 300, 1, now), said, line("motd", 0, 0, now), "" },
                 File.ReadAllLines(Path.Combine(folder, "highscores.dat")));
         }
 

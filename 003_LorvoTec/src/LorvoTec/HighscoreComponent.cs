@@ -47,17 +47,17 @@ namespace LorvoTec
                     return false;
 
                 String[] vals = str.Split(';');
-                if (vals.Length != 5 && vals.Length != 6)
+                if (vals.Length < 5)
                     return false;
 
                 When = new DateTime(Int64.Parse(vals[0]));
                 Gamer = vals[1];
                 Score = Int64.Parse(vals[2]);
                 Category = Int32.Parse(vals[3]);
-                Message = vals[4];
-                if (vals.Length == 6)
+                Message = vals.Length == 5 ? vals[4] : String.Join(";", vals, 4, vals.Length - 5);
+                if (vals.Length >= 6)
                 {
-                    IsFriend = Int32.Parse(vals[5]);
+                    IsFriend = Int32.Parse(vals[vals.Length - 1]);
                 }
             }
             catch (Exception e)
