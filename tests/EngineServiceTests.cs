@@ -257,6 +257,16 @@ namespace blindgirl.Tests
         }
 
         [Fact]
+        public void HudTextClonesWithItsPulse()
+        {
+            LorvoTec.Hud.HudText text = new LorvoTec.Hud.HudText { Pulse = true, PulseAmplitude = 0.25f, PulseFrequency = 3 };
+            LorvoTec.Hud.HudText copy = (LorvoTec.Hud.HudText)text.Clone();
+            Assert.True(copy.Pulse);
+            Assert.Equal(0.25f, copy.PulseAmplitude);
+            Assert.Equal(3f, copy.PulseFrequency);
+        }
+
+        [Fact]
         public void ParticleSystemLoadsItsDefinitionEmitsAndDrawsBillboardsThatDie()
         {
             using (TestGame.Host host = new TestGame.Host())

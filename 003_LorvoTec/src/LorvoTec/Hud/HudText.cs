@@ -129,6 +129,9 @@ namespace LorvoTec.Hud
             m_ShadowColour = ((HudText)Source).m_ShadowColour;
             m_HAlign = ((HudText)Source).m_HAlign;
             m_VAlign = ((HudText)Source).m_VAlign;
+            m_Pulse = ((HudText)Source).m_Pulse;
+            m_PulseAmplitude = ((HudText)Source).m_PulseAmplitude;
+            m_PulseFrequency = ((HudText)Source).m_PulseFrequency;
         }
 
         public override void Reset(HudPage Page)
