@@ -103,6 +103,9 @@ namespace blindgirl.Tests
                 field.SetData(texels);
 
                 var composite = new Game.WaveSamplerComposite(device, space);
+                // the composite sets its own copy: the next caller gets the effect as loaded
+                Effect another = LorvoTec.ShaderManager.GetInstance().Shader("Shaders/FloatSpriteOut");
+                Assert.Equal(Vector4.Zero, another.Parameters["TextureResolution"].GetValueVector4());
                 Func<int, int, Vector4, Game.WaveSampler> sampler = (x, y, mask) =>
                 {
                     var s = new Game.WaveSampler { SamplePos = space.TextureToWorld(new Vector2(x + 0.5f, y + 0.5f)), SampleMask = mask };

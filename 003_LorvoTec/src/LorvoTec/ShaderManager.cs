@@ -83,6 +83,8 @@ namespace LorvoTec
 				if (Shader == null)
 				{
 					Result = LoadShader(name);
+					if (Result != null)
+						Result = Result.Clone();
 				}
 				else
 				{
