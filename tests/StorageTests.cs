@@ -24,6 +24,14 @@ namespace blindgirl.Tests
             }
         }
 
+        class BrokenConsumer : StorageConsumer
+        {
+            public override void LoadData(FileStream InputFile)
+            {
+                throw new InvalidDataException("not a save");
+            }
+        }
+
         [Fact]
         public void GlobalStorageSavesAndLoadsThroughTheContainerFolder()
         {
@@ -46,6 +54,13 @@ namespace blindgirl.Tests
             TextConsumer missing = new TextConsumer { Text = "unchanged" };
             manager.LoadStorage("none.txt", missing);
             Assert.Equal("unchanged", missing.Text);
+
+            // a save that cannot be read: the container is let go and storage is selected again
+            manager.LoadStorage("save.txt", new BrokenConsumer());
+            Assert.Equal(StorageState.Wait, manager.State);
+            Assert.Null(manager.GetStorageContainer());
+            manager.Update();
+            Assert.Equal(StorageState.OK, manager.State);
         }
     }
 }

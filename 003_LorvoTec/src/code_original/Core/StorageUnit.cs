@@ -252,6 +252,7 @@ namespace LorvoTec
                 {
                     Debug.GetInstance().AddText("Storage exception (load storage): " + e.Message);
 
+                    CloseContainer();
                     m_State = StorageState.Wait;
                     m_DeviceRequested = false;
                     m_StorageDevice = null;
@@ -277,6 +278,7 @@ namespace LorvoTec
                 {
                     Debug.GetInstance().AddText("Storage exception (save storage): " + e.Message);
 
+                    CloseContainer();
                     m_State = StorageState.Wait;
                     m_DeviceRequested = false;
                     m_StorageDevice = null;
