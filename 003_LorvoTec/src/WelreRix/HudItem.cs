@@ -56,6 +56,7 @@ public class HudItem
     m_Name = Source.m_Name;
     m_Zorder = Source.m_Zorder;
     m_Enabled = Source.m_Enabled;
+    m_Locked = Source.m_Locked;
     m_Group = Source.m_Group;
   }
 
