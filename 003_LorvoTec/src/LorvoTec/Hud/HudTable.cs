@@ -245,7 +245,7 @@ namespace LorvoTec.Hud
                         Row.CustomDraw.sCol = CurrShadCol;
                         if (!Row.CustomDraw.Draw(Row, Pos, new Vector2(Width, FontHeight), Batch, Alpha))
                         {
-                            Pos.Y += FontHeight;
+                            Pos.Y += FontHeight + m_CellSpacing.Y;
                             continue;
                         }
                         CurrCol = Row.CustomDraw.Col;
