@@ -17,7 +17,7 @@ public class HudGroupUtil
 
   //--------------------
   public bool Enabled {
-    get { return m_Items[0].Enabled; }
+    get { return m_Items.Count > 0 && m_Items[0].Enabled; }
     set { foreach (HudItem item in m_Items) item.Enabled = value; }
   }
 
