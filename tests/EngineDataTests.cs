@@ -35,5 +35,13 @@ namespace blindgirl.Tests
             pool.Release(second);
             Assert.Equal(0, pool.Allocated);
         }
+
+        [Fact]
+        public void NoiseRepeatsOverItsGridBelowZeroToo()
+        {
+            Noise noise = new Noise(16);
+            Assert.Equal(noise.Sample(14.5f), noise.Sample(-1.5f), 5);
+            Assert.Equal(noise.SampleC(13.25f), noise.SampleC(-18.75f), 5);     // below minus the grid
+        }
     }
 }

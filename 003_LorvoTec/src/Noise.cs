@@ -32,19 +32,19 @@ namespace LorvoTec
 
         public float Sample(float fPos)
         {
-            int ilow = (int)fPos;
+            int ilow = (int)Math.Floor(fPos);
             float fSafe = fPos - ilow;
             int ihigh = ilow + 1;
 
-            ilow %= m_GridRes;
-            ihigh %= m_GridRes;
+            ilow = ((ilow % m_GridRes) + m_GridRes) % m_GridRes;
+            ihigh = ((ihigh % m_GridRes) + m_GridRes) % m_GridRes;
 
 
             return (m_Grid[ilow] * (1.0f - fSafe)) + (m_Grid[ihigh] * fSafe);
         }
         public float SampleC(float fPos)
         {
-            int ilow = (int)fPos;
+            int ilow = (int)Math.Floor(fPos);
             float fSafe = fPos - ilow;
 
             int ihigh = ilow + 1;
@@ -52,10 +52,10 @@ namespace LorvoTec
             int imid0 = ilow+2;
             int imid1 = ilow - 1;
 
-            imid1 = (imid1+m_GridRes) % m_GridRes;
-            ilow = (ilow+m_GridRes) % m_GridRes;
-            ihigh = (ihigh+m_GridRes) % m_GridRes;
-            imid0 = (imid0+m_GridRes) % m_GridRes;
+            imid1 = ((imid1 % m_GridRes) + m_GridRes) % m_GridRes;
+            ilow = ((ilow % m_GridRes) + m_GridRes) % m_GridRes;
+            ihigh = ((ihigh % m_GridRes) + m_GridRes) % m_GridRes;
+            imid0 = ((imid0 % m_GridRes) + m_GridRes) % m_GridRes;
             return Cubic_Interpolate(m_Grid[imid1], m_Grid[ilow], m_Grid[ihigh], m_Grid[imid0], fSafe);
         }
         private float Cubic_Interpolate(float v0, float v1, float v2, float v3, float x)
