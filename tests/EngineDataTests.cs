@@ -1,6 +1,7 @@
 using System.IO;
 using System.Xml;
 using LorvoTec;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace blindgirl.Tests
@@ -42,6 +43,15 @@ namespace blindgirl.Tests
             Noise noise = new Noise(16);
             Assert.Equal(noise.Sample(14.5f), noise.Sample(-1.5f), 5);
             Assert.Equal(noise.SampleC(13.25f), noise.SampleC(-18.75f), 5);     // below minus the grid
+        }
+
+        [Fact]
+        public void LookAtGivesUnitAxesForAnUpNotAtRightAnglesToTheLook()
+        {
+            Matrix look = MatrixHelp.LookAt(Vector3.One, new Vector3(0, -1, -1), Vector3.Up);     // 45 degrees down
+            Assert.Equal(1, look.Right.Length(), 5);
+            Assert.Equal(1, look.Up.Length(), 5);
+            Assert.Equal(0, Vector3.Dot(look.Right, look.Up), 5);
         }
     }
 }

@@ -14,6 +14,7 @@ namespace LorvoTec
             ViewMat.Right = Vector3.Cross(ViewMat.Forward, -Up);
             Vector3 Normal = ViewMat.Right;
             Normal.Normalize();
+            ViewMat.Right = Normal;
             ViewMat.Up = Vector3.Cross(ViewMat.Forward, ViewMat.Right);
             ViewMat.Up.Normalize();
 
