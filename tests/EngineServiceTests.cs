@@ -492,6 +492,16 @@ namespace blindgirl.Tests
         }
 
         [Fact]
+        public void CameraTakesAScreenPointBackToTheWorldPointDrawnThere()
+        {
+            Camera camera = new Camera();                       // 60 degrees, looking down -z
+            camera.Viewport = new Viewport(0, 0, 640, 480);
+            camera.Calculate();
+            Vector2 screen = camera.WorldToClip(camera.ClipToWorld(new Vector2(160, 360)));
+            Assert.Equal((160, 360), (Math.Round(screen.X, 1), Math.Round(screen.Y, 1)));
+        }
+
+        [Fact]
         public void DistanceToATriangleComesFromItsFaceEdgeOrCorner()
         {
             Triangle tri = new Triangle(Vector3.Zero, Vector3.UnitX, Vector3.UnitZ);   // GetPoint(s, t) = s X + t Z

@@ -98,10 +98,11 @@ namespace LorvoTec {
 
             //we need the dist from the near plane
             float dist = m_CameraProperties.Near;
+            float halfheight = (float)Math.Tan(m_CameraProperties.Fov * 0.5f);
 
             Vector3 pt = new Vector3(viewpt.X - 0.5f, viewpt.Y - 0.5f, -1);
-            pt.X *= 2.0f;
-            pt.Y *= 2.0f;
+            pt.X *= 2.0f * halfheight;
+            pt.Y *= 2.0f * halfheight;
             pt.Y *= -1.0f;
             pt *= dist;
 
