@@ -464,11 +464,12 @@ namespace blindgirl.Tests
             Assert.True(Collision3D.Collide(unit, new Sphere(new Vector3(1.5f, 0, 0), 1), out hit));
             Assert.Equal((new Vector3(0.5f, 0, 0), Vector3.Left, 0.25f), (hit.Position, hit.Normal, hit.Depth));
 
-            // ground 20 x 20 at y 0, in two triangles
+            // ground 20 x 20 at y 0, in two triangles, and a step at y 1 west of the middle
             CollisionTriSoup ground = new CollisionTriSoup();
             ground.Start();
             ground.AddTriangle(new Triangle(new Vector3(-10, 0, -10), new Vector3(10, 0, -10), new Vector3(-10, 0, 10)));
             ground.AddTriangle(new Triangle(new Vector3(10, 0, -10), new Vector3(10, 0, 10), new Vector3(-10, 0, 10)));
+            ground.AddTriangle(new Triangle(new Vector3(-5, 1, -2), new Vector3(0, 1, -2), new Vector3(-5, 1, 3)));
             ground.FinaliseStructure();
             List<Collision3D> contacts = new List<Collision3D>();
             ground.Collide(new Sphere(new Vector3(3, 0.5f, 2), 1), contacts);
@@ -480,6 +481,8 @@ namespace blindgirl.Tests
             Assert.True(ground.Collide(new LineSegment(new Vector3(3, 4, 2), new Vector3(3, -4, 2)), out hit));
             Assert.Equal((new Vector3(3, 0, 2), Vector3.Up, 0.5f), (hit.Position, hit.Normal, hit.Depth));
             Assert.False(ground.Collide(new LineSegment(new Vector3(3, 4, 2), new Vector3(3, 1, 2)), out hit));
+            Assert.True(ground.Collide(new LineSegment(new Vector3(-9, 3, 0), new Vector3(9, -3, 0)), out hit));    // the step, then the ground
+            Assert.Equal((-3, 1), (Math.Round(hit.Position.X, 4), Math.Round(hit.Position.Y, 4)));
 
             // a camera at z 10 looking down -z, 90 degrees, 1 to 100
             Frustum frustum = new Frustum();

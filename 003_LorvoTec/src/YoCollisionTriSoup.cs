@@ -201,6 +201,7 @@ namespace LorvoTec
             int ystep;
             int y = y0;
             if (y0 < y1) ystep = 1; else ystep = -1;
+            float MinDist = 1.0f;
             for (int x = x0; x < x1+1; x++)
             {
                 int newx, newy;
@@ -223,7 +224,6 @@ namespace LorvoTec
 
                 if (TestInside(newx, newy))
                 {
-                    float MinDist = 1.0f;
                     short[] IndexList = m_CheckerBoard[newx, newy].Indices;
                     for (int j = 0; IndexList != null && j < IndexList.Length; j++)
                     {
