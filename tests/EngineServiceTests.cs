@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Xml.Serialization;
 using LorvoTec;
+using LorvoTec.Collision;
 using LorvoTec.Renderable;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -483,6 +484,19 @@ namespace blindgirl.Tests
             Assert.False(ground.Collide(new LineSegment(new Vector3(3, 4, 2), new Vector3(3, 1, 2)), out hit));
             Assert.True(ground.Collide(new LineSegment(new Vector3(-9, 3, 0), new Vector3(9, -3, 0)), out hit));    // the step, then the ground
             Assert.Equal((-3, 1), (Math.Round(hit.Position.X, 4), Math.Round(hit.Position.Y, 4)));
+
+            // circles of radius 1, 1.5 apart; then one out past the world's far corner
+            CollisionWorld2D world = new CollisionWorld2D(10, 10, new Box2D(Vector2.Zero, new Vector2(10, 10)));
+            CollisionDynamic2D other = new CollisionDynamic2D(CollisionDynamic2DType.Circle) { Circle = new Circle2D(new Vector2(5, 5), 1), Body = "other" };
+            world.AddDynamic(other);
+            List<Collision2D> contacts2D = new List<Collision2D>();
+            world.Collide(new Circle2D(new Vector2(6.5f, 5), 1), "me", contacts2D);
+            Assert.Equal((Vector2.UnitX, 0.5f), (Assert.Single(contacts2D).Normal, contacts2D[0].Depth));
+            other.Circle.Origin = new Vector2(10.5f, 9.5f);
+            world.RepositionDynamic(other);
+            contacts2D.Clear();
+            world.Collide(new Circle2D(new Vector2(9.5f, 9.5f), 1), "me", contacts2D);
+            Assert.Equal(1, Assert.Single(contacts2D).Depth);
 
             // a camera at z 10 looking down -z, 90 degrees, 1 to 100
             Frustum frustum = new Frustum();

@@ -119,8 +119,8 @@ namespace LorvoTec.Collision
         private void GetTile(Vector2 WorldPos, out int x, out int y)
         {
             Vector2 pos = m_WorldToLocal * (WorldPos - m_Bounds.Min);
-            x = (int)pos.X;
-            y = (int)pos.Y;
+            x = (int)MathHelper.Clamp(pos.X, 0, m_Width - 1);
+            y = (int)MathHelper.Clamp(pos.Y, 0, m_Height - 1);
         }
 
         public void Collide(Circle2D Sph, object Me, List<Collision2D> CollisionList)
@@ -170,7 +170,7 @@ namespace LorvoTec.Collision
                                     {
                                         float sqrDist = Distance2D.SqrDist(dyn.Circle.Origin, Sph.Origin);
 
-                                        if (sqrDist < Sph.SqrRadius + dyn.Circle.SqrRadius)
+                                        if (sqrDist < (Sph.Radius + dyn.Circle.Radius) * (Sph.Radius + dyn.Circle.Radius))
                                         {
                                             Vector2 Mid = (Sph.Origin + dyn.Circle.Origin) * 0.5f;
 
