@@ -12,6 +12,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
@@ -516,6 +517,45 @@ namespace blindgirl.Tests
             camera.Calculate();
             Vector2 screen = camera.WorldToClip(camera.ClipToWorld(new Vector2(160, 360)));
             Assert.Equal((160, 360), (Math.Round(screen.X, 1), Math.Round(screen.Y, 1)));
+        }
+
+        [Fact]
+        public void InputTeamFollowsPadsThatLeaveOrJoinAgainAndTheDPadHelperHoldsForAnyPad()
+        {
+            if (PlayerProfileManager.GetInstance().Profile(0) == null)
+                PlayerProfileManager.GetInstance().Init(null);
+            InputManager input = InputManager.GetInstance();
+            try
+            {
+                // in setup pad 2 joins the keyboard's player (slot 4) and is gone before the session starts
+                RoomGame.Press();
+                RoomGame.Pads(3, 1);
+                RoomGame.Set(input, "m_State", InputManagerState.Setup);
+                input.Update();
+                input.StartSession(1);
+                input.Update();
+                Assert.Equal((InputManagerState.InSession, 1), (input.State, input.ActiveTeamCount()));
+
+                // a session of pad 1 (not here) and the keyboard ends: the keyboard's player joins again with Start
+                RoomGame.Pads(0, 3);
+                input.StartSession(2);
+                input.EndSession();
+                RoomGame.Press(Keys.Space);
+                input.Update();
+                Assert.Equal((2, PlayerIndex.Four), (input.ActiveTeamCount(), input.PadState(1).Index));
+
+                // pad 1 holds its stick up, the others are idle
+                InputPlayer[] pads = (InputPlayer[])RoomGame.Get(input, "m_Inputs");
+                pads[0].CurState = new GamePadState(new GamePadThumbSticks(Vector2.UnitY, Vector2.Zero), new GamePadTriggers(), new GamePadButtons(0), new GamePadDPad());
+                InputHelperDPad dpad = new InputHelperDPad();
+                input.TotalUpdateHelper(dpad);
+                Assert.True(dpad.m_Up && dpad.m_UpHeld);
+            }
+            finally
+            {
+                RoomGame.Press();
+                input.Reset();
+            }
         }
 
         [Fact]

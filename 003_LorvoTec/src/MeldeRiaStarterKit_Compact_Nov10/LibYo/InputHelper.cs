@@ -200,6 +200,10 @@ namespace LorvoTec
             this.m_State = InputManagerState.Setup;
             m_ActiveTeamRemap.Clear();
             m_ActiveTeamRemap.Add(m_MasterInput);
+            for (int i = 0; i < 4; ++i)
+            {
+                m_Inputs[i].Active = (i == m_MasterInput);
+            }
         }
 
         private bool IsInputConnected(int Index)
@@ -341,6 +345,7 @@ namespace LorvoTec
                                 else
                                 {
                                     m_Inputs[i].Active = false;
+                                    m_ActiveTeamRemap.Remove(i);
                                     Debug.GetInstance().AddText("IM: Deactivate Index = " + i.ToString());
                                 }
                             }
@@ -490,7 +495,7 @@ namespace LorvoTec
             m_Right = false;
         }
 
-        private bool PressedAnalog(InputPlayer state, Buttons but, out bool Held)
+        private bool PressedAnalog(InputPlayer state, Buttons but, ref bool Held)
         {
             Vector2 StickDir = new Vector2(0.0f, 0.0f);
             switch (but)
@@ -515,7 +520,6 @@ namespace LorvoTec
             float CurProjection = Vector2.Dot(state.CurState.ThumbSticks.Left, StickDir);
             float Threshold = 0.5f;
 
-            Held = false;
             if (CurProjection > Threshold)
             {
                 Held = true;
@@ -547,20 +551,20 @@ namespace LorvoTec
                 m_Right = true;
             }
 
-            if (PressedAnalog(state, Buttons.DPadUp, out m_UpHeld))
+            if (PressedAnalog(state, Buttons.DPadUp, ref m_UpHeld))
             {
                 m_Up = true;
             }
-            if (PressedAnalog(state, Buttons.DPadDown, out m_DownHeld))
+            if (PressedAnalog(state, Buttons.DPadDown, ref m_DownHeld))
             {
                 m_Down = true;
             }
 
-            if (PressedAnalog(state, Buttons.DPadLeft, out m_LeftHeld))
+            if (PressedAnalog(state, Buttons.DPadLeft, ref m_LeftHeld))
             {
                 m_Left = true;
             }
-            if (PressedAnalog(state, Buttons.DPadRight, out m_RightHeld))
+            if (PressedAnalog(state, Buttons.DPadRight, ref m_RightHeld))
             {
                 m_Right = true;
             }
