@@ -11,17 +11,17 @@ namespace LorvoTec
 {
     public struct CollisionTriSoupEntry
     {
-        public short[] Indices;
+        public int[] Indices;
 
-        public void AddIndex(short Index)
+        public void AddIndex(int Index)
         {
             if (Indices == null)
-                Indices = new short[1];
+                Indices = new int[1];
             else
             {
                 // resize array
-                short[] OldIndices = Indices;
-                Indices = new short[OldIndices.Length + 1];
+                int[] OldIndices = Indices;
+                Indices = new int[OldIndices.Length + 1];
                 for( int i=0;i<OldIndices.Length;i++)
                     Indices[i] = OldIndices[i];
             }
@@ -84,7 +84,7 @@ namespace LorvoTec
 
             Points = new Vector3[3];
 
-            short TriangleIndex = 0;
+            int TriangleIndex = 0;
             foreach (Triangle Tri in m_TriangleList)
             {
                 m_Triangles[TriangleIndex] = Tri;
@@ -142,7 +142,7 @@ namespace LorvoTec
                 {
                     if (TestInside(i, j))
                     {
-                        short[] IndexList = m_CheckerBoard[i, j].Indices;
+                        int[] IndexList = m_CheckerBoard[i, j].Indices;
                         if (IndexList == null)
                             continue;
                         for (int k = 0; k < IndexList.Length; k++)
@@ -224,7 +224,7 @@ namespace LorvoTec
 
                 if (TestInside(newx, newy))
                 {
-                    short[] IndexList = m_CheckerBoard[newx, newy].Indices;
+                    int[] IndexList = m_CheckerBoard[newx, newy].Indices;
                     for (int j = 0; IndexList != null && j < IndexList.Length; j++)
                     {
                         float Ut, Vt, Testx;
