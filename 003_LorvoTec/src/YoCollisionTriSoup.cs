@@ -137,6 +137,7 @@ namespace LorvoTec
             GetTile(SphMaxs, out EndTileX, out EndTileY);
 
             // For each tile that the sphere falls in, look through the triangle entries to test if colliding with any individual triangle
+            List<int> Tested = new List<int>();
             for( int i=StartTileX;i<EndTileX+1;i++)
                 for (int j = StartTileY; j < EndTileY + 1; j++)
                 {
@@ -147,6 +148,9 @@ namespace LorvoTec
                             continue;
                         for (int k = 0; k < IndexList.Length; k++)
                         {
+                            if (Tested.Contains(IndexList[k]))
+                                continue;
+                            Tested.Add(IndexList[k]);
                             float Ut, Vt;
                             float Out = Distance.SqrDistance(Sph.Origin, m_Triangles[IndexList[k]], out Ut, out Vt);
                             if (Out < Sph.SqrRadius)
