@@ -33,6 +33,7 @@ public class BitChopper
 	{
 		if (m_LeftBits > 0) {
 			m_Buffer[m_BufferCursor++] = (byte)m_LeftValue;
+			m_LeftValue = 0;
 			m_LeftBits = 0;
 		}
 	}
