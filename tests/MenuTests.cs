@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Xml;
 using LorvoTec;
 using LorvoTec.Hud;
 using Microsoft.Xna.Framework;
@@ -151,6 +152,16 @@ namespace blindgirl.Tests
                 for (int i = 0; i < 3; i++)
                     Run(Buttons.DPadDown);
                 Assert.Equal(GameStateAction.Pop, Assert.Single(Run(Buttons.A)).Action);
+                Assert.Equal(new[] { "TriggerRoomExit" }, events.Fired);
+
+                // an item whose Actions are empty only denies
+                PropertyDoc soonDoc = new PropertyDoc();
+                soonDoc.DoLoad(new XmlTextReader(new StringReader("<Menu>\n<MenuItem>\n<Text>Soon</Text>\n<Actions />\n</MenuItem>\n</Menu>\n")));
+                MenuModule soon = new MenuModule();
+                soon.Load(soonDoc.GetRoot());
+                Press(Buttons.A);
+                soon.Update(0.05f);
+                Assert.Empty((IList)RoomGame.Get(GameStateStack.GetInstance(), "m_PendingStates"));
                 Assert.Equal(new[] { "TriggerRoomExit" }, events.Fired);
             }
             finally

@@ -204,7 +204,7 @@ namespace LorvoTec.Hud
 					{
 						AudioManager.GetInstance().PlayFX(m_DenyFX);
 
-                        if(m_Items[m_ItemSelected].Actions[0].Action == MenuAction.ShowMarket)
+                        if(m_Items[m_ItemSelected].Actions.Count != 0 && m_Items[m_ItemSelected].Actions[0].Action == MenuAction.ShowMarket)
                         {
                             GameStateStack.GetInstance().TriggerCustomEvent("CantShowMarket");
                         }
@@ -487,6 +487,8 @@ namespace LorvoTec.Hud
 			base.CopyDataFrom(Source);
 			this.m_MenuFile = (Source as HudMenu).MenuXML;
 			this.m_MenuFontName = (Source as HudMenu).MenuFont;
+			this.m_DescFontName = (Source as HudMenu).DescriptionFont;
+			this.m_PerssistSelection = (Source as HudMenu).PersistSelection;
 		}
 
 		public override void Reset(HudPage Page)
