@@ -53,5 +53,17 @@ namespace blindgirl.Tests
             Assert.Equal(1, look.Up.Length(), 5);
             Assert.Equal(0, Vector3.Dot(look.Right, look.Up), 5);
         }
+
+        [Fact]
+        public void StringFormatWritesNegativeNumbersWithTheirSign()
+        {
+            StringFormat format = new StringFormat();
+            format.Format("x ", -120);
+            format.AddFormatChar(' ');
+            format.AddFormatFloat(-0.25f, 2);
+            format.AddFormatChar(' ');
+            format.AddFormatLong(-9000000000, -1);
+            Assert.Equal("x -120 -0.25 -9000000000", format.c_str().ToString());
+        }
     }
 }

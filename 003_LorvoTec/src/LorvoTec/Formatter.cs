@@ -102,7 +102,7 @@ namespace LorvoTec
             int Count = 0;
             while (Left != 0)
             {
-                m_CharBuffer[Count++] = (char)('0' + (Left % 10));
+                m_CharBuffer[Count++] = (char)('0' + Math.Abs(Left % 10));
                 Left /= 10;
             }
 
@@ -114,6 +114,9 @@ namespace LorvoTec
                     m_CharBuffer[Count++] = '0';
                 }
             }
+
+            if (Value < 0)
+                m_StringBuilder.Append('-');
 
             /* write out backwards */
             Count--;
@@ -144,7 +147,7 @@ namespace LorvoTec
             int Count = 0;
             while (Left != 0)
             {
-                m_CharBuffer[Count++] = (char)('0' + (Left % 10));
+                m_CharBuffer[Count++] = (char)('0' + Math.Abs(Left % 10));
                 Left /= 10;
             }
 
@@ -156,6 +159,9 @@ namespace LorvoTec
                     m_CharBuffer[Count++] = '0';
                 }
             }
+
+            if (Value < 0)
+                m_StringBuilder.Append('-');
 
             /* write out backwards */
             Count--;
@@ -175,6 +181,12 @@ namespace LorvoTec
                 for (int i = 0; i < decs; i++)
                     m_StringBuilder.Append('0');
                 return;
+            }
+
+            if (Value < 0.0f)
+            {
+                m_StringBuilder.Append('-');
+                Value = -Value;
             }
 
             AddFormatInt((int)Value, -1);
