@@ -65,5 +65,20 @@ namespace blindgirl.Tests
             format.AddFormatLong(-9000000000, -1);
             Assert.Equal("x -120 -0.25 -9000000000", format.c_str().ToString());
         }
+
+        [Fact]
+        public void SimplePackerCodesOfTheLongestMessageUnpack()
+        {
+            string message = "";
+            while (message.Length < 127)
+                message += "Sing to the dark, and the dark sings back. ";
+            message = message.Substring(0, 127);
+
+            string code = SimplePacker.Pack(3, message, "blind");
+            int command;
+            string unpacked;
+            Assert.True(SimplePacker.DePack(code.ToLower(), "blind", out command, out unpacked));
+            Assert.Equal((3, message), (command, unpacked));
+        }
     }
 }

@@ -73,7 +73,7 @@ namespace LorvoTec
             // convert any lower characters to upper
             CodeString = CodeString.ToUpper();
 
-            if (CodeString.Length >= 128)
+            if (CodeString.Length >= BufferSize)
             {
                 Command = 0;
                 Message = "";
