@@ -55,6 +55,25 @@ namespace blindgirl.Tests
         }
 
         [Fact]
+        public void PropertyDocLoadsAFileAndLetsItGo()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "blindgirl-tests-doc-" + Path.GetRandomFileName());
+            try
+            {
+                File.WriteAllText(file, "<Level>\n  <Name>hub</Name>\n</Level>\n");
+                PropertyDoc doc = new PropertyDoc();
+                doc.Load(file);
+                Assert.Equal("hub", doc.GetRoot().FindChildByName("Name").GetString());
+                using (FileStream s = new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    Assert.True(s.CanWrite);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void StringFormatWritesNegativeNumbersWithTheirSign()
         {
             StringFormat format = new StringFormat();

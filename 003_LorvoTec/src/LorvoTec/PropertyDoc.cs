@@ -27,6 +27,7 @@ namespace LorvoTec
 			reader.XmlResolver = null;
 
 			DoLoad(reader);
+			reader.Close();
 		}
 
 		public void DoLoad(XmlTextReader reader)
