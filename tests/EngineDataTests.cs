@@ -21,6 +21,11 @@ namespace blindgirl.Tests
             Assert.Equal("Level=(Name=hub(),Room=(ID=3(),Colour=0.5 1 0 1(),),Room=(ID=4(),),)", TestGame.Dump(doc.GetRoot()));
             Assert.Equal(TestGame.Dump(doc.GetRoot()), TestGame.Dump(copy.GetRoot()));
             Assert.Equal(3, copy.GetRoot().FindChildByName("Room").FindChildByName("ID").GetInt());
+
+            // the same file with no whitespace between its elements
+            PropertyDoc tight = new PropertyDoc();
+            tight.DoLoad(new XmlTextReader(new StringReader(xml.Replace("\n", "").Replace("  ", ""))));
+            Assert.Equal(TestGame.Dump(doc.GetRoot()), TestGame.Dump(tight.GetRoot()));
         }
 
         [Fact]

@@ -78,6 +78,7 @@ namespace LorvoTec
 				{
 					PropertyNode New = LoadNode(reader);
 					m_ChildList.Add(New);
+					continue;
 				}
 
 				if (reader.NodeType == XmlNodeType.Text)
@@ -89,7 +90,6 @@ namespace LorvoTec
 				{
 					if (reader.Name == m_Name)  //if the close tag of the element
 					{
-						reader.Read();
 						break;
 					}
 				}
