@@ -26,6 +26,11 @@ namespace blindgirl.Tests
             PropertyDoc tight = new PropertyDoc();
             tight.DoLoad(new XmlTextReader(new StringReader(xml.Replace("\n", "").Replace("  ", ""))));
             Assert.Equal(TestGame.Dump(doc.GetRoot()), TestGame.Dump(tight.GetRoot()));
+
+            // a value holding a tilde, the last of the ASCII the binary form takes
+            doc.GetRoot().Children()[2].AddStringChild("Sign", "hi~");
+            copy.LoadBinary(doc.SaveBinary());
+            Assert.Equal(TestGame.Dump(doc.GetRoot()), TestGame.Dump(copy.GetRoot()));
         }
 
         [Fact]

@@ -14,6 +14,7 @@ namespace LorvoTec
 		private const int MinChar = 32;
 		private const int MaxChar = 126;
 		private const int RangeChar = 94;
+		private const int MaxCharStringLen = RangeStringLen / 2;	// lengths from here on: a string holding MaxChar, its chars coded in MaxChar - MinChar + 1
 		private const int MaxChildren = 10000;	
 
 		private List<PropertyNode> 	m_ChildList;
@@ -123,26 +124,36 @@ namespace LorvoTec
 
 			Len = MathsHelp.Min(Len, RangeStringLen);
 
-			Coder.Pack((uint)Len, RangeStringLen);
+			uint Range = RangeChar;
+			if (Len > 0 && Value.IndexOf((char)MaxChar, 0, Len) >= 0)
+				Range = MaxChar - MinChar + 1;
+
+			Coder.Pack((uint)(Range == RangeChar ? Len : MaxCharStringLen + Len), RangeStringLen);
 
 			for (int i=0;i<Len;i++)
 			{
 				int Num = (int)Value[i];
 
 				Num -= MinChar;
-				Coder.Pack((uint)Num, RangeChar);
+				Coder.Pack((uint)Num, Range);
 			}	
 		}
 
 		private string DecodeString(RangeDecoder Coder)
 		{
 			uint Len = Coder.Unpack(RangeStringLen);
+			uint Range = RangeChar;
+			if (Len >= MaxCharStringLen)
+			{
+				Len -= MaxCharStringLen;
+				Range = MaxChar - MinChar + 1;
+			}
 
 			string ret = "";
 
 			for (uint i=0;i<Len;i++)
 			{
-				int Num = (int)Coder.Unpack(RangeChar);
+				int Num = (int)Coder.Unpack(Range);
 				Num += MinChar;
 
 				ret += (char)Num;
