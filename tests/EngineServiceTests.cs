@@ -423,7 +423,8 @@ namespace blindgirl.Tests
                 graph.Draw(new Vector2(100, 300), new Vector2(200, 200), 10);
                 HistogramGraphDraw lines = new HistogramGraphDraw();
                 lines.Init(device);
-                lines.AddLine(new Vector3(-0.8f, -0.5f, 0), new Vector3(0.8f, -0.5f, 0), Color.Red);     // y 540
+                for (int i = 0; i < 4096; i++)                  // as many lines as it draws in a frame
+                    lines.AddLine(new Vector3(-0.8f, -0.5f, 0), new Vector3(0.8f, -0.5f, 0), Color.Red);     // y 540
 
                 // a window over (600, 100) to (800, 300): what lies within draws at its place, the rest not at all
                 Window2D window = new Window2D();

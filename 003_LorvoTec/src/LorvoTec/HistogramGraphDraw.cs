@@ -10,7 +10,7 @@ namespace LorvoTec
 
         public HistogramGraphDraw()
         {
-            m_LineVertices = new VertexPositionColor[MaxLines];
+            m_LineVertices = new VertexPositionColor[MaxVerts];
             m_LastVert = 0;
             m_VertCount = 0;
         }
@@ -48,14 +48,16 @@ namespace LorvoTec
                 return;
             }
 
+            SetDataOptions Options = SetDataOptions.NoOverwrite;
             if (m_LastVert + m_VertCount > MaxVerts)
             {
                 m_LastVert = 0;
+                Options = SetDataOptions.Discard;
             }
 
             int NumBytes = VertexPositionColor.VertexDeclaration.VertexStride;
 
-            m_VertexBuffer.SetData<VertexPositionColor>(m_LastVert * NumBytes, m_LineVertices, 0, m_VertCount, NumBytes, SetDataOptions.NoOverwrite);
+            m_VertexBuffer.SetData<VertexPositionColor>(m_LastVert * NumBytes, m_LineVertices, 0, m_VertCount, NumBytes, Options);
             device.SetVertexBuffer(m_VertexBuffer);
 
             m_ShaderViewProj.SetValue(ViewProjection);
