@@ -121,12 +121,14 @@ namespace LorvoTec
 
             if (m_VertCount != 0)
             {
+                SetDataOptions Options = SetDataOptions.NoOverwrite;
                 if (m_LastVert + m_VertCount > MaxVerts)
                 {
                     m_LastVert = 0;
+                    Options = SetDataOptions.Discard;
                 }
 
-                m_VertexBuffer.SetData<VertexPositionColor>(m_LastVert * NumBytes, m_LineVertices, 0, m_VertCount, NumBytes, SetDataOptions.NoOverwrite);
+                m_VertexBuffer.SetData<VertexPositionColor>(m_LastVert * NumBytes, m_LineVertices, 0, m_VertCount, NumBytes, Options);
                 device.SetVertexBuffer(m_VertexBuffer);
 
                 m_ShaderViewProj.SetValue(ViewProjection);
@@ -146,12 +148,14 @@ namespace LorvoTec
 
             if (m_VertCount2D != 0)
             {
+                SetDataOptions Options = SetDataOptions.NoOverwrite;
                 if (m_LastVert2D + m_VertCount2D > MaxVerts)
                 {
                     m_LastVert2D = 0;
+                    Options = SetDataOptions.Discard;
                 }
 
-                m_VertexBuffer2D.SetData<VertexPositionColor>(m_LastVert2D * NumBytes, m_LineVertices2D, 0, m_VertCount2D, NumBytes, SetDataOptions.NoOverwrite);
+                m_VertexBuffer2D.SetData<VertexPositionColor>(m_LastVert2D * NumBytes, m_LineVertices2D, 0, m_VertCount2D, NumBytes, Options);
                 device.SetVertexBuffer(m_VertexBuffer2D);
 
                 m_Effect2D.CurrentTechnique = m_Effect2D.Techniques[0];

@@ -268,25 +268,35 @@ namespace LorvoTec.Reuse
 
 			m_CommitDone = true;
 			int stride = VertexPositionColorTexture.VertexDeclaration.VertexStride;
+			// Vertices of this commit yet to upload
+			int CommitVertexCount = 0;
+			foreach (EntityDraw2DBucket b in m_Buckets)
+			{
+				CommitVertexCount += b.VertexCount;
+			}
+			SetDataOptions Options = SetDataOptions.NoOverwrite;
 			// Coommit all used entity buckets
 			foreach (EntityDraw2DBucket b in m_Buckets)
 			{
 				// Check if bucket is occupied
 				if (b.VertexCount > 0)
 				{
-					// Check for overflow
-					if (m_LastVertexInBufer + b.VertexCount > m_VertexCountMax)
+					// Check for overflow: the whole commit goes to the buffer's start, as its buckets draw after it
+					if (m_LastVertexInBufer + CommitVertexCount > m_VertexCountMax)
 					{
 						m_LastVertexInBufer = 0;
+						Options = SetDataOptions.Discard;
 					}
 
 					// Upload primitives
-					m_VertexBuffer.SetData(m_LastVertexInBufer * stride, b.Vertices, 0, b.VertexCount, stride, SetDataOptions.NoOverwrite);
+					m_VertexBuffer.SetData(m_LastVertexInBufer * stride, b.Vertices, 0, b.VertexCount, stride, Options);
+					Options = SetDataOptions.NoOverwrite;
 					b.PrimCount = b.VertexCount / 2;
 					b.StartIndex = (m_LastVertexInBufer * 6) / 4;
 
 					// Advance and reset
 					m_LastVertexInBufer += b.VertexCount;
+					CommitVertexCount -= b.VertexCount;
 					b.Reset();
 				}
 				else

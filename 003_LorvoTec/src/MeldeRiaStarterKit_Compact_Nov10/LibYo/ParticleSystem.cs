@@ -200,11 +200,13 @@ namespace LorvoTec
 
             int stride = CustomVertex4.VertexDeclaration.VertexStride;
 
+            SetDataOptions Options = SetDataOptions.NoOverwrite;
             if (m_LastVertexInBufer + curVert > m_VertexCountMax)
             {
                 m_LastVertexInBufer = 0;
+                Options = SetDataOptions.Discard;
             }
-            m_VertexBuffer.SetData( m_LastVertexInBufer*stride, m_Vertices, 0, curVert, stride, SetDataOptions.NoOverwrite);
+            m_VertexBuffer.SetData( m_LastVertexInBufer*stride, m_Vertices, 0, curVert, stride, Options);
             int nPrecise = curVert/2;
             int IndexOffset = (m_LastVertexInBufer * 6)/4;
             m_LastVertexInBufer += curVert;
