@@ -55,7 +55,7 @@ namespace LorvoTec.Reuse
 			{
 				EntityDraw2DBucket Bucket = new EntityDraw2DBucket(256, newEntry.BucketID);
 				Bucket.SetupShader(shader, texture);
-				Bucket.Blend = BucketBlend.Normal;
+				Bucket.Blend = blend;
 				sink.AddBucket(Bucket);
 			}		
 			
