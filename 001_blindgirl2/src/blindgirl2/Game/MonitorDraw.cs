@@ -115,11 +115,13 @@ namespace blindgirl.Game
 			//draw lines filled up by DrawMonitor
 			int Stride = VertexPositionColor.VertexDeclaration.VertexStride;
 						
+			SetDataOptions Options = SetDataOptions.NoOverwrite;
 			if (m_LastVertLines + m_VertLines > m_MaxVertexCount)
 			{
 				m_LastVertLines = 0;
+				Options = SetDataOptions.Discard;
 			}
-			m_VertexBufferLines2D.SetData<VertexPositionColor>(m_LastVertLines * Stride, m_Lines2D, 0, m_VertLines, Stride, SetDataOptions.NoOverwrite);
+			m_VertexBufferLines2D.SetData<VertexPositionColor>(m_LastVertLines * Stride, m_Lines2D, 0, m_VertLines, Stride, Options);
 			m_GraphicsDevice.SetVertexBuffer(m_VertexBufferLines2D);
 
 			m_Effect2D.CurrentTechnique = m_Effect2D.Techniques[0];
@@ -132,12 +134,14 @@ namespace blindgirl.Game
 		
 
 			//draw boxes filled up by DrawMonitor
+			Options = SetDataOptions.NoOverwrite;
 			if (m_LastVertBoxes + m_VertBoxes > m_MaxVertexCount)
 			{
 				m_LastVertBoxes = 0;
+				Options = SetDataOptions.Discard;
 			}
 
-			m_VertexBufferBoxes2D.SetData<VertexPositionColor>(m_LastVertBoxes * Stride, m_Boxes2D, 0, m_VertBoxes, Stride, SetDataOptions.NoOverwrite);
+			m_VertexBufferBoxes2D.SetData<VertexPositionColor>(m_LastVertBoxes * Stride, m_Boxes2D, 0, m_VertBoxes, Stride, Options);
 			m_GraphicsDevice.SetVertexBuffer(m_VertexBufferBoxes2D);
 			m_GraphicsDevice.Indices = m_IndexBufferBoxes;
 
