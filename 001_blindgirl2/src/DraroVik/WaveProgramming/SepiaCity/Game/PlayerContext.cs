@@ -1,7 +1,0 @@
-using LorvoTec;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-
-namespace blindgirl.Game
-{
-}
