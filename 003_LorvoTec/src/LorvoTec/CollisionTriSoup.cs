@@ -200,7 +200,7 @@ namespace LorvoTec
                 y1 = temp;
             }
             int dx = x1 - x0;
-            int dy = (int)Math.Abs(y1 - y0);
+            int dy = Math.Abs(y1 - y0);
             int error = -(dx + 1) / 2;
             int ystep;
             int y = y0;

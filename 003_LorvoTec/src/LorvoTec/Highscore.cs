@@ -98,7 +98,7 @@ namespace LorvoTec
         {
             try
             {
-                When = new DateTime((long) rd.ReadInt64());
+                When = new DateTime(rd.ReadInt64());
                 Gamer = rd.ReadString();
                 Score = rd.ReadInt64();
                 Category = rd.ReadInt32();
