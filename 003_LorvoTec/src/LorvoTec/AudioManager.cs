@@ -111,8 +111,7 @@ namespace LorvoTec
 
 		public void StartMusic(string Name)
 		{
-			Cue cue = m_MusicSoundBank.GetCue(Name);
-			m_MusicCue = cue;
+			m_MusicCue = m_MusicSoundBank.GetCue(Name);
 			m_MusicCue.Play();
 		}
 		public void StopMusic()

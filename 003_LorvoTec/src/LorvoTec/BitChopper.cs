@@ -54,8 +54,7 @@ public class BitChopper
 		//pump out if we hit the limit
 		while (m_LeftBits > m_MaxBits) {
 
-			int temp = m_LeftValue & m_MaxBitsMask;
-			m_Buffer[m_BufferCursor++] = (byte)temp;
+			m_Buffer[m_BufferCursor++] = (byte)(m_LeftValue & m_MaxBitsMask);
 
 			m_LeftValue >>= m_MaxBits;
 			m_LeftBits -= m_MaxBits;

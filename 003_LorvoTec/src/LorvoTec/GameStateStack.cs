@@ -58,8 +58,7 @@ namespace LorvoTec
             Type t = m_TypeProvider.FindType(classname);
             if (t == null)
                 return null;
-            object o = Activator.CreateInstance(t);
-            return (GameState)o;
+            return (GameState)Activator.CreateInstance(t);
         }
 
         public object CreateObject(string classname)
