@@ -165,14 +165,14 @@ namespace LorvoTec
 
         public void AddContent(string Name, bool Available, bool AvailableInTrial, string Trigger, string TriggerDesc)
         {
-            GameProgressItem Newbie = new GameProgressItem();
-            Newbie.Name = Name;
-            Newbie.Available = Available;
-            Newbie.AvailableInTrial = AvailableInTrial;
-            Newbie.Trigger = Trigger;
-            Newbie.TriggerDesc = TriggerDesc;
-            Newbie.NewContent = true;
-            m_List.Add(Newbie);
+            GameProgressItem Item = new GameProgressItem();
+            Item.Name = Name;
+            Item.Available = Available;
+            Item.AvailableInTrial = AvailableInTrial;
+            Item.Trigger = Trigger;
+            Item.TriggerDesc = TriggerDesc;
+            Item.NewContent = true;
+            m_List.Add(Item);
         }
 
         public void UnlockItem(string Name)
