@@ -40,30 +40,30 @@ namespace LorvoTec
             long DataSize = SampleRate << 1;
             long Step;
             long Step2;
-            long Limit = 0;
+            long j = 0;
             long Bit = 0;
             long i = 0;
             for (i = 0; i < DataSize / 2; i += 2)
             {
-                if (Limit > i)
+                if (j > i)
                 {
-                    SWAP(ref m_Vector[Limit], ref m_Vector[i]);
-                    SWAP(ref m_Vector[Limit + 1], ref m_Vector[i + 1]);
-                    if (Limit / 2 < DataSize / 4)
+                    SWAP(ref m_Vector[j], ref m_Vector[i]);
+                    SWAP(ref m_Vector[j + 1], ref m_Vector[i + 1]);
+                    if (j / 2 < DataSize / 4)
                     {
-                        SWAP(ref m_Vector[DataSize - (i + 2)], ref m_Vector[DataSize - (Limit + 2)]);
-                        SWAP(ref m_Vector[DataSize - (i + 2) + 1], ref m_Vector[DataSize - (Limit + 2) + 1]);
+                        SWAP(ref m_Vector[DataSize - (i + 2)], ref m_Vector[DataSize - (j + 2)]);
+                        SWAP(ref m_Vector[DataSize - (i + 2) + 1], ref m_Vector[DataSize - (j + 2) + 1]);
                     }
                 }
 
                 Bit = DataSize >> 1;
-                while (Bit >= 2 && Limit >= Bit)
+                while (Bit >= 2 && j >= Bit)
                 {
-                    Limit -= Bit;
+                    j -= Bit;
                     Bit >>= 1;
                 }
 
-                Limit += Bit;
+                j += Bit;
             }
 
             for (Step = 2; DataSize > Step; Step = Step2)
@@ -82,13 +82,13 @@ namespace LorvoTec
                 {
                     for (i = Bit; i <= DataSize; i += Step2)
                     {
-                        Limit = i + Step;
+                        j = i + Step;
 
-                        double tempr = wr * m_Vector[Limit - 1] - wi * m_Vector[Limit];
-                        double tempi = wr * m_Vector[Limit] + wi * m_Vector[Limit - 1];
+                        double tempr = wr * m_Vector[j - 1] - wi * m_Vector[j];
+                        double tempi = wr * m_Vector[j] + wi * m_Vector[j - 1];
 
-                        m_Vector[Limit - 1] = m_Vector[i - 1] - (float)tempr;
-                        m_Vector[Limit] = m_Vector[i] - (float)tempi;
+                        m_Vector[j - 1] = m_Vector[i - 1] - (float)tempr;
+                        m_Vector[j] = m_Vector[i] - (float)tempi;
                         m_Vector[i - 1] += (float)tempr;
                         m_Vector[i] += (float)tempi;
                     }
