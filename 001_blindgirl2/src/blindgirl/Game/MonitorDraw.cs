@@ -45,14 +45,14 @@ namespace blindgirl.Game
 			
 			short[] tempIndices = new short[m_MaxIndexCount];
 			int Offset = 0;
-			for (int keepGing = 0; keepGing < m_MaxIndexCount; keepGing += 6)
+			for (int i = 0; i < m_MaxIndexCount; i += 6)
 			{
-				tempIndices[keepGing] = (short)(Offset);
-				tempIndices[keepGing + 1] = (short)(Offset + 1);
-				tempIndices[keepGing + 2] = (short)(Offset + 2);
-				tempIndices[keepGing + 3] = (short)(Offset + 0);
-				tempIndices[keepGing + 4] = (short)(Offset + 2);
-				tempIndices[keepGing + 5] = (short)(Offset + 3);
+				tempIndices[i] = (short)(Offset);
+				tempIndices[i + 1] = (short)(Offset + 1);
+				tempIndices[i + 2] = (short)(Offset + 2);
+				tempIndices[i + 3] = (short)(Offset + 0);
+				tempIndices[i + 4] = (short)(Offset + 2);
+				tempIndices[i + 5] = (short)(Offset + 3);
 				Offset += 4;
 			}
 			m_IndexBufferBoxes.SetData(tempIndices);
