@@ -129,9 +129,9 @@ namespace blindgirl.Game
         public void RemoveSampler(WaveSampler samp)
         {
             bool found = false;
-            foreach (WaveSampler i in m_Samplers)
+            foreach (WaveSampler s in m_Samplers)
             {
-                if (i == samp)
+                if (s == samp)
                 {
                     found = true;
                     break;
@@ -171,10 +171,10 @@ namespace blindgirl.Game
             {
                 Rectangle st = m_Slots[samp.SampleID].DestRect;
                 Vector2 v2 = m_Space.WorldToTexutre(samp.SamplePos);
-                Rectangle wor = new Rectangle((int)v2.X, (int)v2.Y, 1, 1);
+                Rectangle src = new Rectangle((int)v2.X, (int)v2.Y, 1, 1);
 
                 Vector4 mask = samp.SampleMask * 0.01f; // adjust precision
-                batch.Draw(tex, st, wor, new Color(mask));
+                batch.Draw(tex, st, src, new Color(mask));
 
                 samp.SampleCount++;
             } // foreach
