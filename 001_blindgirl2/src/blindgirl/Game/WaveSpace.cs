@@ -168,11 +168,11 @@ namespace blindgirl.Game
 				index = 2;
 			}
 
-			int Descending = int.Parse(Note.Substring(index));
-			Descending = Descending - 2;
-			Descending = Descending * 7;
+			int OctaveOffset = int.Parse(Note.Substring(index));
+			OctaveOffset = OctaveOffset - 2;
+			OctaveOffset = OctaveOffset * 7;
 
-			Pitch = Pitch + Descending;
+			Pitch = Pitch + OctaveOffset;
 		}
 
 		public String			NoteCue;
