@@ -240,12 +240,12 @@ namespace blindgirl.Game
                 else if (ed.EntityType == waveroom.WaveEntityDefType.Prop)
                 {
                     waveroom.WaveEntityDecalDef dec = (waveroom.WaveEntityDecalDef)ed;
-                    String ff = "TexturedRaw";
+                    String shader = "TexturedRaw";
                     PropAlphaMode mode = PropAlphaMode.Always;
                     switch (dec.DecalType)
                     {
                         case waveroom.DecalType.Wave:
-                            ff = "Shaders\\TexturedWave";
+                            shader = "Shaders\\TexturedWave";
                             mode = PropAlphaMode.Always;
                             break;
                         case waveroom.DecalType.Music:
@@ -255,7 +255,7 @@ namespace blindgirl.Game
                             mode = PropAlphaMode.Always;
                             break;
                     }
-                    int entityTexID = m_EntityCustomTexDB.FindID(dec.TextureName, ff, BucketBlend.Additive);
+                    int entityTexID = m_EntityCustomTexDB.FindID(dec.TextureName, shader, BucketBlend.Additive);
                     NewEnt = new EntityPropDecal(mode, entityTexID);
                     NewEnt.SetDef(ed);
                 }

@@ -83,15 +83,15 @@ namespace blindgirl.Game
 
             // Create a grid of poitns.
             Microsoft.Xna.Framework.Graphics.VertexPositionTexture[] vertexMap = new Microsoft.Xna.Framework.Graphics.VertexPositionTexture[Resolution * Resolution];
-            float flt = (float)Resolution;
+            float fRes = (float)Resolution;
             int i = 0;
 
             Random rand = new Random();
-            for (float u = 0; u < flt; u++)
+            for (float u = 0; u < fRes; u++)
             {
-                for (float v = 0; v < flt; v++)
+                for (float v = 0; v < fRes; v++)
                 {
-                    vertexMap[i].Position = new Vector3(v/flt,u/flt,(float)rand.NextDouble()*6.28f);
+                    vertexMap[i].Position = new Vector3(v/fRes,u/fRes,(float)rand.NextDouble()*6.28f);
                     vertexMap[i].TextureCoordinate = new Vector2((float)rand.NextDouble(), (float)rand.NextDouble());
                     i++;
 
