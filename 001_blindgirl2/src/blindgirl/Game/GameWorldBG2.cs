@@ -28,7 +28,7 @@ namespace blindgirl.Game
 
             m_Entities.AddEntity(m_MainPlayer);
 
-            m_Players[0] = (EntityPlayer)m_MainPlayer;
+            m_Players[0] = m_MainPlayer;
             
             WaveRoomExit ex = this.m_Level.GetPairedExit(m_Room, Start);
 
@@ -58,7 +58,7 @@ namespace blindgirl.Game
 
             m_Entities.AddEntity(m_MainPlayer);
 
-            m_Players[1] = (EntityPlayer)m_MainPlayer;
+            m_Players[1] = m_MainPlayer;
 
             m_Players[0].SetInputActive(false);
             

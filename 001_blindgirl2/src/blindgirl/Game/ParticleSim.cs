@@ -181,7 +181,7 @@ namespace blindgirl.Game
             fx.CurrentTechnique.Passes[0].Apply();
 
             Rectangle src = new Rectangle(0, 0, tex.Width, tex.Height);
-            Rectangle dst = new Rectangle(0, 0, ((Texture2D)slab.Target).Width, ((Texture2D)slab.Target).Height);
+            Rectangle dst = new Rectangle(0, 0, slab.Target.Width, slab.Target.Height);
             m_SpriteBatch.Draw(tex, dst, src, Color.Black);
             m_SpriteBatch.End();
             slab.Swap();
