@@ -210,7 +210,7 @@ namespace blindgirl.Game
                 {
                     // extract result data
                     Rectangle st = m_Slots[samp.SampleID].DestRect;
-                    int i = (st.X + st.Y * TargetRes) * 2; // 2 floats per pixel
+                    int i = (st.X + st.Y * TargetRes) * DataSizeInFloats; // 2 floats per pixel
                     samp.SampleResult.X = m_TargetData[i];
                     samp.SampleResult.Y = m_TargetData[i+1];
                     samp.SampleResult.Z = 0.0f;

@@ -173,7 +173,7 @@ namespace blindgirl.Game
 				AvgValue += Math.Abs(BufferRaw[i]);
 			}
 			
-			AvgValue = AvgValue / 64;
+			AvgValue = AvgValue / BufferSize;
 			this.AvgValue = AvgValue;
 			MaxValueReal = MaxValue;
 			

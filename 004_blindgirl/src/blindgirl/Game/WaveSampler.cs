@@ -98,10 +98,10 @@ namespace blindgirl.Game
 
         m_Samplers        = new List<WaveSampler>();
 
-        m_UsedTarget      = new Boolean[4];
-        m_SamplerTarget   = new RenderTarget2D[4];
+        m_UsedTarget      = new Boolean[TargetCount];
+        m_SamplerTarget   = new RenderTarget2D[TargetCount];
         
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < TargetCount; i++)
         {
           m_SamplerTarget[i] = new RenderTarget2D(m_GraphicsDevice, TargetRes, TargetRes,1,WaveSamplerComposite.TargetFormat,RenderTargetUsage.PreserveContents);
           m_UsedTarget[i]    = false;
@@ -218,7 +218,7 @@ namespace blindgirl.Game
               foreach (WaveSampler wsamp in m_Samplers)
               {
                 {
-                  if (wsamp.SampleCount > 4)
+                  if (wsamp.SampleCount > TargetCount)
                   {
                     Rectangle dest_rect   = m_Slots[wsamp.SampleID].DestRect;
                     int index = (dest_rect.X + dest_rect.Y * WaveSamplerComposite.TargetRes) * WaveSamplerComposite.DataSizeInFloats;
