@@ -789,8 +789,7 @@ namespace blindgirl.Game
             }
 
             // and update camera
-            Vector3 cpos = m_CameraPos;
-            Matrix cameraworld = MatrixHelp.LookAt(cpos, new Vector3(0.0f, -1.0f, 0.0f), new Vector3(0.0f, 0.0f, 1.0f));
+            Matrix cameraworld = MatrixHelp.LookAt(m_CameraPos, new Vector3(0.0f, -1.0f, 0.0f), new Vector3(0.0f, 0.0f, 1.0f));
             m_Camera.SetCameraMatrix(cameraworld);
             m_Camera.Calculate();
             return split;
@@ -880,8 +879,7 @@ namespace blindgirl.Game
                     InterpX = InterpY;
                 }
 
-                Vector2 NewCamPos = EdgePos + Normal * InterpX;
-                CamPos = NewCamPos;
+                CamPos = EdgePos + Normal * InterpX;
                 return true;
             }
             else

@@ -214,8 +214,7 @@ namespace blindgirl.Game
                     Vector2 WaveSize = new Vector2(prev.Width, prev.Height);
                     Vector2 WaveCentreZeroOne = new Vector2(CentreCoord.X / WaveSize.X, CentreCoord.Y / WaveSize.Y);
 			
-			        float f = em.Amplitude;
-			        Vector4 Colour = em.Col * f;
+			        Vector4 Colour = em.Col * em.Amplitude;
 			        Colour.W = 0.0f;
 			        effect.Parameters["ColourFloat"].SetValue(Colour);
 			        effect.Parameters["EmitterCentre"].SetValue(WaveCentreZeroOne);

@@ -200,8 +200,7 @@ namespace blindgirl.Game
    
             if (m_UsedTarget[0])
             { // extract results
-                Texture2D sampData = m_SamplerTarget[0];
-                sampData.GetData<float>(m_TargetData);
+                m_SamplerTarget[0].GetData<float>(m_TargetData);
             }
 
             foreach (WaveSampler samp in m_Samplers)

@@ -55,8 +55,7 @@ namespace blindgirl
             {
                 foreach (ZEntry e in m_ZList)
                 {
-                    Vector2 vel = m_StaticVel;
-                    e.Pos += vel * fTime;
+                    e.Pos += m_StaticVel * fTime;
 
                     e.Life -= fTime;
                     if (e.Life < 0)
