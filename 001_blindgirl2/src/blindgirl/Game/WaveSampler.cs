@@ -169,12 +169,12 @@ namespace blindgirl.Game
 
             foreach (WaveSampler samp in m_Samplers)
             {
-                Rectangle st = m_Slots[samp.SampleID].DestRect;
+                Rectangle dst = m_Slots[samp.SampleID].DestRect;
                 Vector2 v2 = m_Space.WorldToTexutre(samp.SamplePos);
                 Rectangle src = new Rectangle((int)v2.X, (int)v2.Y, 1, 1);
 
                 Vector4 mask = samp.SampleMask * 0.01f; // adjust precision
-                batch.Draw(tex, st, src, new Color(mask));
+                batch.Draw(tex, dst, src, new Color(mask));
 
                 samp.SampleCount++;
             } // foreach
@@ -208,8 +208,8 @@ namespace blindgirl.Game
                 if (samp.SampleCount > TargetCount)
                 {
                     // extract result data
-                    Rectangle st = m_Slots[samp.SampleID].DestRect;
-                    int i = (st.X + st.Y * TargetRes) * DataSizeInFloats; // 2 floats per pixel
+                    Rectangle dst = m_Slots[samp.SampleID].DestRect;
+                    int i = (dst.X + dst.Y * TargetRes) * DataSizeInFloats; // 2 floats per pixel
                     samp.SampleResult.X = m_TargetData[i];
                     samp.SampleResult.Y = m_TargetData[i+1];
                     samp.SampleResult.Z = 0.0f;
