@@ -211,8 +211,8 @@ namespace blindgirl.Game
 		public void Debug_Draw(SpriteBatch batch, Vector2 pos)
 		{
 			Texture2D tex = GetSignalViewTexture();
-			Rectangle rector = new Rectangle(0,0,tex.Width,tex.Height);
-			batch.Draw(tex, pos, rector, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 255));
+			Rectangle rect = new Rectangle(0,0,tex.Width,tex.Height);
+			batch.Draw(tex, pos, rect, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 255));
 			
 			Microsoft.Xna.Framework.Graphics.SpriteFont font = LorvoTec.FontManager.GetInstance().Font(LorvoTec.FontEnum.MAIN);
 			batch.DrawString(font, AvgValue.ToString(), pos, Microsoft.Xna.Framework.Graphics.Color.Aqua);
