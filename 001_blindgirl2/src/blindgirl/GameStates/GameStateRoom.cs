@@ -187,9 +187,9 @@ namespace blindgirl.GameStates
             m_Level = new WaveLevel();
             m_Level.Load(doc2.GetRoot());
 
-            WaveRoom wdom = m_Level.Rooms[0];
+            WaveRoom doomRoom = m_Level.Rooms[0];
 
-            wdom.SetID(255);
+            doomRoom.SetID(255);
 
 
             doc = PropertyDocCache.GetInstance().PropertyDoc(levelstring);
@@ -200,7 +200,7 @@ namespace blindgirl.GameStates
 
            
 
-            m_Level.Rooms.Add(wdom);
+            m_Level.Rooms.Add(doomRoom);
 
             m_Level.GenerateProceduralEntityDefs();
 
