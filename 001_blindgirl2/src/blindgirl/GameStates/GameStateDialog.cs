@@ -34,7 +34,7 @@ namespace blindgirl.GameStates
             HudText tDesc = (HudText)m_HudPage.FindItemByName("Desc");
             HudText tTitle = (HudText)m_HudPage.FindItemByName("Title");
 
-            HudGroupUtil noStorage = new HudGroupUtil(m_HudPage, "Input", "");
+            HudGroupUtil GroupInput = new HudGroupUtil(m_HudPage, "Input", "");
             HudGroupUtil GroupStorage = new HudGroupUtil(m_HudPage, "Storage", "");
             HudGroupUtil GroupYesNo = new HudGroupUtil(m_HudPage, "YesNo", "");
             HudGroupUtil GroupOK = new HudGroupUtil(m_HudPage, "OK", "");
@@ -53,12 +53,12 @@ namespace blindgirl.GameStates
                     else
                     {
                         tDesc.Text = "Xbox 360 controller has been disconnected.\n \nPlease re-connect the controller.";
-                        noStorage.Enabled = false;
+                        GroupInput.Enabled = false;
                     }
                     
                     break;
                 case GameStateDialogType.NoStorageError:
-                    noStorage.Enabled = false;
+                    GroupInput.Enabled = false;
                     GroupYesNo.Enabled = false;
                     GroupOK.Enabled = false;
 
@@ -66,7 +66,7 @@ namespace blindgirl.GameStates
                     tDesc.Text = "There is no storage device to save game progress.\n \nPlease attach and/or select a storage device. \n \nIf you choose to continue without a storage device, your progress will not be saved.";
                     break;
                 case GameStateDialogType.Dialog:
-                    noStorage.Enabled = false;
+                    GroupInput.Enabled = false;
                     GroupStorage.Enabled = false;
                     GroupOK.Enabled = false;
 
@@ -74,7 +74,7 @@ namespace blindgirl.GameStates
                     if (tDesc != null) { tDesc.Text = m_Desc; }
                     break;
                 case GameStateDialogType.DialogOK:
-                    noStorage.Enabled = false;
+                    GroupInput.Enabled = false;
                     GroupStorage.Enabled = false;
                     GroupYesNo.Enabled = false;
 
