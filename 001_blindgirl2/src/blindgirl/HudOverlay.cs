@@ -171,11 +171,11 @@ namespace blindgirl {
                 m_GraphicsDevice.SetRenderTarget(sceneTarget);
                 m_GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 0.0f, 0);
 
-                float ss = m_Timer.Value();
-                m_Player.Draw(ss);
+                float alpha = m_Timer.Value();
+                m_Player.Draw(alpha);
 
                 Process.m_Blend = BlendState.NonPremultiplied;
-                Process.ImageCopy(restoreTarget, sceneTarget, new Color(new Vector4(1.0f, 1.0f, 1.0f, 1.0f - ss)));
+                Process.ImageCopy(restoreTarget, sceneTarget, new Color(new Vector4(1.0f, 1.0f, 1.0f, 1.0f - alpha)));
             }
         }
 
