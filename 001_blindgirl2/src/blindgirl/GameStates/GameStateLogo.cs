@@ -193,7 +193,7 @@ namespace blindgirl.GameStates
 
                 // compose the logo and distortion
                 Rectangle echoRegion = new Rectangle(0, 0, 512, 512);
-                Rectangle logoTexture = new Rectangle(384, 104, 512, 512);
+                Rectangle logoRegion = new Rectangle(384, 104, 512, 512);
 
                 m_PostProcess.m_Blend = BlendState.Opaque;
 
@@ -208,7 +208,7 @@ namespace blindgirl.GameStates
                 // distort the logo
                 m_SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive);
                 m_WaveTextured2D.CurrentTechnique.Passes[0].Apply();
-                m_SpriteBatch.Draw(m_Echo.GetTexture(), logoTexture, echoRegion, Color.White);
+                m_SpriteBatch.Draw(m_Echo.GetTexture(), logoRegion, echoRegion, Color.White);
                 m_SpriteBatch.End();
 
                 // produce the edge glow
@@ -231,7 +231,7 @@ namespace blindgirl.GameStates
                 m_SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
  
                 m_WaveDisplay.CurrentTechnique.Passes[0].Apply();
-                m_SpriteBatch.Draw(m_Field.Texture, logoTexture, echoRegion, Color.White);
+                m_SpriteBatch.Draw(m_Field.Texture, logoRegion, echoRegion, Color.White);
 
                 m_SpriteBatch.End();
 
