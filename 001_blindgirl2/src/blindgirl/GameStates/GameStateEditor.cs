@@ -39,7 +39,7 @@ namespace blindgirl.GameStates
         }
         public override void Draw()
         {
-            Vector2 channelSize = m_MapRuntime.GetSize();
+            Vector2 mapSize = m_MapRuntime.GetSize();
             
 
             Vector2 resolution = new Vector2(1280,720);
@@ -48,7 +48,7 @@ namespace blindgirl.GameStates
             m_Graphics.GraphicsDevice.SetRenderTarget(RenderTargetManager.GetInstance().Target(RT.RenderBuffer));
 
             m_SpriteBatch.Begin();
-            m_SpriteBatch.Draw(m_MapRuntime.Texture, (resolution - channelSize) * 0.5f, Color.White);
+            m_SpriteBatch.Draw(m_MapRuntime.Texture, (resolution - mapSize) * 0.5f, Color.White);
             m_SpriteBatch.End();
             return;
         }
