@@ -52,10 +52,10 @@ namespace blindgirl.GameStates
         void AddScreen(string PageName)
         {
             PropertyDoc prop = PropertyDocCache.GetInstance().PropertyDoc(PageName);
-            TitlePageEntry tpe = new TitlePageEntry();
-            tpe.HudPage = HudPage.LoadFromDoc(prop);
-            tpe.HudPage.ResetItems();
-            m_TitleList.Add(tpe);
+            TitlePageEntry title = new TitlePageEntry();
+            title.HudPage = HudPage.LoadFromDoc(prop);
+            title.HudPage.ResetItems();
+            m_TitleList.Add(title);
         }
 
         protected override void DoInit()
@@ -87,8 +87,8 @@ namespace blindgirl.GameStates
                 bEnabled = profile.CanPurchase;
             }
 
-            HudGroupUtil hgu = new HudGroupUtil(m_HudPage,"trial","");
-            hgu.Enabled = bEnabled;
+            HudGroupUtil bGroup = new HudGroupUtil(m_HudPage,"trial","");
+            bGroup.Enabled = bEnabled;
         }
 
         void BackToMenu()
