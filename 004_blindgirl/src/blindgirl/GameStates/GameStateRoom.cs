@@ -153,8 +153,8 @@ namespace blindgirl.GameStates
 
         m_SingTexture = TextureManager.GetInstance().Texture("Textures\\sing_timer\\sing_timer" + no_text);
 
-        PropertyDoc hud_page_name = PropertyDocCache.GetInstance().PropertyDoc("Data\\HudPages\\GameHudLayout");
-        m_HudPage = HudPage.LoadFromDoc(hud_page_name);
+        PropertyDoc hud_page_doc = PropertyDocCache.GetInstance().PropertyDoc("Data\\HudPages\\GameHudLayout");
+        m_HudPage = HudPage.LoadFromDoc(hud_page_doc);
 
         m_PiePanel      = (HudPanel)m_HudPage.FindItemByName("PieItemA");
       
