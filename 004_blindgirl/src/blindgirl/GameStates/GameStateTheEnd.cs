@@ -44,9 +44,9 @@ namespace blindgirl.GameStates
 			bool bTopState = GameStateStack.GetInstance().IsTop(this);
 			if( bTopState )
 			{
-				bool A = InputManager.GetInstance().DirectPadStateMaster().JustPressed(Buttons.X);
+				bool indicate = InputManager.GetInstance().DirectPadStateMaster().JustPressed(Buttons.X);
 
-				if( A )
+				if( indicate )
 				{
 					GameStateRoom.NextLevel = null;
 					GameStateRoom.NoteID = 0;
