@@ -41,7 +41,7 @@ namespace blindgirl.GameStates
             m_Page.SetInputIndex(InputManager.GetInstance().MasterIndex());
             m_Options = new List<HudGroupUtil>();
 
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < MaxOptions; ++i)
             {
                 HudGroupUtil opt = new HudGroupUtil(m_Page, "option"+(i+1).ToString(), "value");
 
