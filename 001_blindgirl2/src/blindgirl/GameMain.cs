@@ -194,7 +194,7 @@ namespace blindgirl
 		{
             FontManager.GetInstance().AddFont(FontEnum.Debug,Content.Load<SpriteFont>("Fonts/DebugFont"));
             m_FontMain = FontManager.GetInstance().Font(FontEnum.Debug);
-            ((TextConsole)Debug.GetInstance()).SetFont(m_FontMain);
+            Debug.GetInstance().SetFont(m_FontMain);
 		}
 
 		/// <summary>

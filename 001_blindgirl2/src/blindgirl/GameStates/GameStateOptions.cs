@@ -96,7 +96,7 @@ namespace blindgirl.GameStates
                 {
                     --m_Selected;
                 }
-                m_Selected = (int)MathHelper.Clamp(m_Selected,0,3);
+                m_Selected = MathHelper.Clamp(m_Selected,0,3);
 
                 if (OldSelection != m_Selected)
                 {
