@@ -189,8 +189,7 @@ namespace blindgirl
 
         public bool IsNoteFull(int id)
         {
-            int c = NoteRestartCount(id);
-            return c == 0;
+            return NoteRestartCount(id) == 0;
         }
 
         public int NoteRestartCount(int id)
