@@ -445,7 +445,7 @@ namespace blindgirl.GameStates
                         {
                             trigger.Ping();
 
-                            if (noteID == 22)
+                            if (noteID == SaveData.MaxNotes)
                             {
                                 if (GameMain.Inst.PlayerContext.GetSongContext(1).CompleteStatus() > 2)
                                 {

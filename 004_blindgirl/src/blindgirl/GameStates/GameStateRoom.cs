@@ -241,7 +241,7 @@ namespace blindgirl.GameStates
               {
                 et.Ping();
 
-                if (current_note_no == 22)
+                if (current_note_no == SaveData.MaxNotes)
                 {
                   AudioManager.GetInstance().StartMusic("bgstart");
                 }
