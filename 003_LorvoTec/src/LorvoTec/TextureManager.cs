@@ -148,8 +148,8 @@ namespace LorvoTec
         {
             try
             {
-                string ATWDesktop = @"C:\Users\devuser\Documents\";
-                string outputPath = System.IO.Path.Combine(ATWDesktop, "TextureCache.txt");
+                string documentsPath = @"C:\Users\devuser\Documents\";
+                string outputPath = System.IO.Path.Combine(documentsPath, "TextureCache.txt");
 
                 using (System.IO.StreamWriter file = new System.IO.StreamWriter(outputPath))
                 {
