@@ -114,7 +114,7 @@ namespace LorvoTec
                 }
             }
 
-            Vector3 DragParticleSpace = m_ParticleDef.m_GlobalAcc * fDeltaTime;
+            Vector3 FrameAcc = m_ParticleDef.m_GlobalAcc * fDeltaTime;
             float FrameDrag = m_ParticleDef.m_Drag * fDeltaTime;
 
             for (int i = 0; i < m_ActiveCount; ++i)
@@ -128,7 +128,7 @@ namespace LorvoTec
                 }
                 else//particle alive and well
                 {
-                    m_Particles[i].m_Velocity += DragParticleSpace;
+                    m_Particles[i].m_Velocity += FrameAcc;
                     m_Particles[i].m_Velocity -= m_Particles[i].m_Velocity * FrameDrag;
                     m_Particles[i].m_Position += m_Particles[i].m_Velocity * fDeltaTime;
                 }
@@ -207,7 +207,7 @@ namespace LorvoTec
                 Options = SetDataOptions.Discard;
             }
             m_VertexBuffer.SetData( m_LastVertexInBufer*stride, m_Vertices, 0, curVert, stride, Options);
-            int nPrecise = curVert/2;
+            int nPrims = curVert/2;
             int IndexOffset = (m_LastVertexInBufer * 6)/4;
             m_LastVertexInBufer += curVert;
 
@@ -228,7 +228,7 @@ namespace LorvoTec
             
 
             device.DrawIndexedPrimitives( PrimitiveType.TriangleList, 
-                0, IndexOffset, nPrecise );
+                0, IndexOffset, nPrims );
         }
     }
 }
