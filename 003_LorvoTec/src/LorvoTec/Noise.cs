@@ -33,19 +33,19 @@ namespace LorvoTec
         public float Sample(float fPos)
         {
             int ilow = (int)Math.Floor(fPos);
-            float fSafe = fPos - ilow;
+            float fFrac = fPos - ilow;
             int ihigh = ilow + 1;
 
             ilow = ((ilow % m_GridRes) + m_GridRes) % m_GridRes;
             ihigh = ((ihigh % m_GridRes) + m_GridRes) % m_GridRes;
 
 
-            return (m_Grid[ilow] * (1.0f - fSafe)) + (m_Grid[ihigh] * fSafe);
+            return (m_Grid[ilow] * (1.0f - fFrac)) + (m_Grid[ihigh] * fFrac);
         }
         public float SampleC(float fPos)
         {
             int ilow = (int)Math.Floor(fPos);
-            float fSafe = fPos - ilow;
+            float fFrac = fPos - ilow;
 
             int ihigh = ilow + 1;
 
@@ -56,7 +56,7 @@ namespace LorvoTec
             ilow = ((ilow % m_GridRes) + m_GridRes) % m_GridRes;
             ihigh = ((ihigh % m_GridRes) + m_GridRes) % m_GridRes;
             imid0 = ((imid0 % m_GridRes) + m_GridRes) % m_GridRes;
-            return Cubic_Interpolate(m_Grid[imid1], m_Grid[ilow], m_Grid[ihigh], m_Grid[imid0], fSafe);
+            return Cubic_Interpolate(m_Grid[imid1], m_Grid[ilow], m_Grid[ihigh], m_Grid[imid0], fFrac);
         }
         private float Cubic_Interpolate(float v0, float v1, float v2, float v3, float x)
         {
