@@ -25,7 +25,7 @@ namespace LorvoTec
 			m_TimeAcc = 0;
 			m_TimeMax = Interval;
 
-			float normalPass = 0;
+			float weightSum = 0;
 
 			m_HistoryWeight[0] = 0;
 			for (int i = 1; i < m_HistoryCount; i++)
@@ -37,12 +37,12 @@ namespace LorvoTec
 
 				m_HistoryWeight[i] = w;
 
-				normalPass += w;
+				weightSum += w;
 			}
 
 			for (int i = 1; i < m_HistoryCount; i++)
 			{
-				m_HistoryWeight[i] /= normalPass;
+				m_HistoryWeight[i] /= weightSum;
 			}
 		}
 
