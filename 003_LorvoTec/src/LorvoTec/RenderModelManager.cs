@@ -7,10 +7,10 @@ namespace LorvoTec
 {
     public struct ModelEntry
     {
-        public ModelEntry(string name, RenderModel sh)
+        public ModelEntry(string name, RenderModel model)
         {
             Name = name;
-            Model = sh;
+            Model = model;
         }
 
         public string Name;
