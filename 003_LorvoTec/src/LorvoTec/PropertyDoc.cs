@@ -83,10 +83,10 @@ namespace LorvoTec
 		protected override PropertyDoc Read(ContentReader input, PropertyDoc existingInstance)
 		{
 			int Length = input.ReadInt32();
-			byte[] shader = input.ReadBytes(Length);
+			byte[] Data = input.ReadBytes(Length);
 
 			PropertyDoc	NewDoc	= new PropertyDoc();
-			NewDoc.LoadBinary(shader);
+			NewDoc.LoadBinary(Data);
 
 			return (NewDoc);
 		}
