@@ -514,8 +514,7 @@ namespace LorvoTec
                     break;
             }
 
-            GamePadThumbSticks pres = state.PrevState.ThumbSticks;
-            float PrevProjection = Vector2.Dot(pres.Left, StickDir);
+            float PrevProjection = Vector2.Dot(state.PrevState.ThumbSticks.Left, StickDir);
 
             float CurProjection = Vector2.Dot(state.CurState.ThumbSticks.Left, StickDir);
             float Threshold = 0.5f;
