@@ -192,8 +192,8 @@ namespace LorvoTec
                 m_Range <<= RangeCoder.NumHighBits;
                 m_Low <<= RangeCoder.NumHighBits;
                 m_Code <<= RangeCoder.NumHighBits;
-                m_Low &= (uint)(RangeCoder.OverflowMask - 1);
-                m_Code &= (uint)(RangeCoder.OverflowMask - 1);
+                m_Low &= RangeCoder.OverflowMask - 1;
+                m_Code &= RangeCoder.OverflowMask - 1;
                 if (m_Code < m_Low)
                 {
                     m_Code |= RangeCoder.OverflowMask;
@@ -210,7 +210,7 @@ namespace LorvoTec
             m_InputByteCursor = 0;
             for (int i = 0; i < 32/RangeCoder.NumHighBits; i++)
             {
-                m_Code <<= 8;
+                m_Code <<= RangeCoder.NumHighBits;
                 m_Code |= InputNextByte();
             }
 
