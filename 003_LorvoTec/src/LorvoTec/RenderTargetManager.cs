@@ -18,7 +18,7 @@ namespace LorvoTec
 		RenderTarget2D[] m_Targets;
 		private RenderTargetManager()
 		{
-			m_Targets = new RenderTarget2D[6];
+			m_Targets = new RenderTarget2D[(int)RT.MaxRenderTarget];
 
 		}
 		public void Initialise(GraphicsDeviceManager gfx,int Widht, int Height)
