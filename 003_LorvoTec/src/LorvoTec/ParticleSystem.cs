@@ -157,10 +157,10 @@ namespace LorvoTec
 				    m_Vertices[curVert].PositionScale.Y = pos.Y;
 				    m_Vertices[curVert].PositionScale.Z = pos.Z;
 				    m_Vertices[curVert].PositionScale.W = 1.0f;
-				    m_Vertices[curVert].Rotation.X = 0.0f;
-				    m_Vertices[curVert].Rotation.Y = 0.0f;
-				    m_Vertices[curVert].Rotation.Z = alpha;
-				    m_Vertices[curVert].Rotation.W = this.m_Particles[p].m_Random;
+				    m_Vertices[curVert].Corner.X = 0.0f;
+				    m_Vertices[curVert].Corner.Y = 0.0f;
+				    m_Vertices[curVert].Corner.Z = alpha;
+				    m_Vertices[curVert].Corner.W = this.m_Particles[p].m_Random;
 				    curVert++;
 
 				    pos = m_Particles[p].m_Position + (X + Y);
@@ -168,10 +168,10 @@ namespace LorvoTec
 				    m_Vertices[curVert].PositionScale.Y = pos.Y;
 				    m_Vertices[curVert].PositionScale.Z = pos.Z;
 				    m_Vertices[curVert].PositionScale.W = 1.0f;
-				    m_Vertices[curVert].Rotation.X = 1.0f;
-				    m_Vertices[curVert].Rotation.Y = 0.0f;
-				    m_Vertices[curVert].Rotation.Z = alpha;
-				    m_Vertices[curVert].Rotation.W = this.m_Particles[p].m_Random;
+				    m_Vertices[curVert].Corner.X = 1.0f;
+				    m_Vertices[curVert].Corner.Y = 0.0f;
+				    m_Vertices[curVert].Corner.Z = alpha;
+				    m_Vertices[curVert].Corner.W = this.m_Particles[p].m_Random;
 				    curVert++;
 
 				    pos = m_Particles[p].m_Position + (X - Y);
@@ -179,10 +179,10 @@ namespace LorvoTec
 				    m_Vertices[curVert].PositionScale.Y = pos.Y;
 				    m_Vertices[curVert].PositionScale.Z = pos.Z;
 				    m_Vertices[curVert].PositionScale.W = 1.0f;
-				    m_Vertices[curVert].Rotation.X = 1.0f;
-				    m_Vertices[curVert].Rotation.Y = 1.0f;
-				    m_Vertices[curVert].Rotation.Z = alpha;
-				    m_Vertices[curVert].Rotation.W = this.m_Particles[p].m_Random;
+				    m_Vertices[curVert].Corner.X = 1.0f;
+				    m_Vertices[curVert].Corner.Y = 1.0f;
+				    m_Vertices[curVert].Corner.Z = alpha;
+				    m_Vertices[curVert].Corner.W = this.m_Particles[p].m_Random;
 				    curVert++;
 
 				    pos = m_Particles[p].m_Position - (X + Y);
@@ -190,10 +190,10 @@ namespace LorvoTec
 				    m_Vertices[curVert].PositionScale.Y = pos.Y;
 				    m_Vertices[curVert].PositionScale.Z = pos.Z;
 				    m_Vertices[curVert].PositionScale.W = 1.0f;
-				    m_Vertices[curVert].Rotation.X = 0.0f;
-				    m_Vertices[curVert].Rotation.Y = 1.0f;
-				    m_Vertices[curVert].Rotation.Z = alpha;
-				    m_Vertices[curVert].Rotation.W = this.m_Particles[p].m_Random;
+				    m_Vertices[curVert].Corner.X = 0.0f;
+				    m_Vertices[curVert].Corner.Y = 1.0f;
+				    m_Vertices[curVert].Corner.Z = alpha;
+				    m_Vertices[curVert].Corner.W = this.m_Particles[p].m_Random;
 				    curVert++;
             }
             // Copy geometry into VertexBuffer

@@ -6,7 +6,7 @@ namespace LorvoTec
     internal struct CustomVertex4 : IVertexType
     {
         public Vector4 PositionScale;
-        public Vector4 Rotation;
+        public Vector4 Corner;
 
         /// <summary>
         /// Gets the size of the vertex.
