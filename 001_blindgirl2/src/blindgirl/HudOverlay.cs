@@ -26,7 +26,7 @@ namespace blindgirl {
             if (scene)
             {
                 Scene = new EntityDraw2DScene();
-                Scene.LoadFromYot(doc.GetRoot());            
+                Scene.LoadFromDoc(doc.GetRoot());            
             }
             else
             {

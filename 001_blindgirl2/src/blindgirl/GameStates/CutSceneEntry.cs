@@ -9,7 +9,7 @@ namespace blindgirl.GameStates {
     public CutSceneEntry(string Name, float Time) {
       PropertyDoc cutScene = LorvoTec.PropertyDocCache.GetInstance().PropertyDoc(Name);
       Scene = new EntityDraw2DScene();
-      Scene.LoadFromYot(cutScene.GetRoot());
+      Scene.LoadFromDoc(cutScene.GetRoot());
       TimeSustain = Time;
       TimeSustain = Scene.Duration - 1.3f;
     }

@@ -51,7 +51,7 @@ namespace blindgirl.GameStates
             PropertyDoc doc = PropertyDocCache.GetInstance().PropertyDoc(hudName);
 
             m_Page = HudPage.LoadFromDoc(doc);
-            // load in a .yot file for the draw 2d scene
+            // load in the scene PropertyDoc for the draw 2d scene
 
 
 
@@ -59,7 +59,7 @@ namespace blindgirl.GameStates
             doc = PropertyDocCache.GetInstance().PropertyDoc(sceneName);
 
             m_Scene = new EntityDraw2DScene();
-            m_Scene.LoadFromYot(doc.GetRoot());
+            m_Scene.LoadFromDoc(doc.GetRoot());
             m_Player = new EntityDraw2DScenePlayer();
             m_Scene.RegisterPlayer(m_Player);
             m_Player.Iinitalise(m_Graphics.GraphicsDevice);

@@ -101,7 +101,7 @@ namespace LorvoTec.Reuse
 			m_Duration = 1.0f;
 		}
 
-		public void LoadFromYot(PropertyNode Root)	// A whole scene document: camera/entry, and its length in seconds
+		public void LoadFromDoc(PropertyNode Root)	// A whole scene document: camera/entry, and its length in seconds
 		{
 			Load(Root);
 
