@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace LorvoTec.Gpu
 {
     /// <summary>
-    /// A small GPU fluid step on the Slab* classes (PostProcess.cs).
+    /// A small GPU fluid step on the Slab* classes (Slab.cs).
     /// 
     /// Slab       : velocity, in texels per second in .xy (texture space, +y down). The owner seeds it
     ///              (GPGPU\FluidInitTex) while First is true.
