@@ -424,8 +424,7 @@ namespace LorvoTec.Hud
 						progress = 1.0f;
 					}
 
-					Vector4 col = Source * (1.0f - progress) + FadeColour * progress;
-					return col;
+					return Source * (1.0f - progress) + FadeColour * progress;
 				}
 
 				case MenuState.PostActivate:
