@@ -97,8 +97,7 @@ namespace waveroom
 						Type DefaultType = Type.GetType(ClassName.GetString());
 						if (DefaultType != null)
 						{
-							object NewObject = Activator.CreateInstance(DefaultType);
-							WaveEntityDef Def = (WaveEntityDef)NewObject;
+							WaveEntityDef Def = (WaveEntityDef)Activator.CreateInstance(DefaultType);
 							Def.Load(Child);
 							Items.Add(Def);
 						}
