@@ -94,10 +94,10 @@ namespace waveroom
 					PropertyNode ClassName = Child.FindChildByName("ClassName");
 					if (ClassName != null) 
 					{
-						Type DefaultType = Type.GetType(ClassName.GetString());
-						if (DefaultType != null)
+						Type DefType = Type.GetType(ClassName.GetString());
+						if (DefType != null)
 						{
-							WaveEntityDef Def = (WaveEntityDef)Activator.CreateInstance(DefaultType);
+							WaveEntityDef Def = (WaveEntityDef)Activator.CreateInstance(DefType);
 							Def.Load(Child);
 							Items.Add(Def);
 						}

@@ -527,9 +527,9 @@ namespace waveroom
 			{
 				foreach (PropertyNode ExitData in Node.Children())
 				{
-					WaveRoomExit FoundNode = new WaveRoomExit();
-					FoundNode.Load(ExitData);
-					m_Exits.Add(FoundNode);
+					WaveRoomExit Exit = new WaveRoomExit();
+					Exit.Load(ExitData);
+					m_Exits.Add(Exit);
 				}
 			}
 			
@@ -581,9 +581,9 @@ namespace waveroom
 			return m_Paired;
 		}
 		
-		public void SetTo(WaveRoom from, int x, int y)
+		public void SetTo(WaveRoom to, int x, int y)
 		{
-			m_To = from;
+			m_To = to;
 			m_ToExit = new WaveRoomExit();
 			m_ToExit.X = x;
 			m_ToExit.Y = y;
@@ -622,22 +622,22 @@ namespace waveroom
 			Root.AddIntChild("FromID", m_From.ID);
 			Root.AddIntChild("ToID", m_To.ID);
 			Root.AddBoolChild("OneWay", m_OneWay);
-			PropertyNode All = new PropertyNode();
-			All.SetName ("FromExit");
-			m_FromExit.Save(All);
-			Root.AddChild(All);
+			PropertyNode ExitData = new PropertyNode();
+			ExitData.SetName ("FromExit");
+			m_FromExit.Save(ExitData);
+			Root.AddChild(ExitData);
 			
-			All = new PropertyNode();
-			All.SetName ("ToExit");
-			m_ToExit.Save(All);
-			Root.AddChild(All);
+			ExitData = new PropertyNode();
+			ExitData.SetName ("ToExit");
+			m_ToExit.Save(ExitData);
+			Root.AddChild(ExitData);
 			
 			if (m_Paired)
 			{
-				All = new PropertyNode();
-				All.SetName ("PairedExit");
-				m_PairedExit.Save(All);
-				Root.AddChild(All);
+				ExitData = new PropertyNode();
+				ExitData.SetName ("PairedExit");
+				m_PairedExit.Save(ExitData);
+				Root.AddChild(ExitData);
 			}
 		}
 		
