@@ -394,19 +394,19 @@ namespace LorvoTec.Hud
 			{
 				foreach (MenuItem Item in m_Items)
 				{
-					float one = Item.Alpha * 0.5f + 0.5f;
-					one = one * Alpha;
+					float itemAlpha = Item.Alpha * 0.5f + 0.5f;
+					itemAlpha = itemAlpha * Alpha;
 
 					Vector2 Measure = font.MeasureString(Item.Text);
 					Measure.X = (int) Measure.X;
-					batch.DrawString(font, Item.Text, MenuPos - Measure * 0.5f + new Vector2(2.0f, 2.0f), new Color(0.0f, 0.0f, 0.0f, one));
+					batch.DrawString(font, Item.Text, MenuPos - Measure * 0.5f + new Vector2(2.0f, 2.0f), new Color(0.0f, 0.0f, 0.0f, itemAlpha));
 
 					float disabled = 1.0f;
 					if (Item.Disabled == true)
 					{
 						disabled = 0.7f;
 					}
-					batch.DrawString(font, Item.Text, MenuPos - Measure * 0.5f, new Color(disabled, disabled, disabled, one));
+					batch.DrawString(font, Item.Text, MenuPos - Measure * 0.5f, new Color(disabled, disabled, disabled, itemAlpha));
 
 					MenuPos.Y += Measure.Y;
 				}
