@@ -69,22 +69,22 @@ namespace LorvoTec.Hud
 		{
 			bool DemoMode = GameProgress.GetInstance().IsDemo();
 
-			PropertyNode TitleProp = MenuRoot.FindChildByName("Title");
-			if (TitleProp != null)
+			PropertyNode Prop = MenuRoot.FindChildByName("Title");
+			if (Prop != null)
 			{
-				m_MenuTitle = TitleProp.GetString();
+				m_MenuTitle = Prop.GetString();
 			}
 
-			TitleProp = MenuRoot.FindChildByName("ChangeSelectionFX");
-			if (TitleProp != null)
+			Prop = MenuRoot.FindChildByName("ChangeSelectionFX");
+			if (Prop != null)
 			{
-				m_ChangeSelectionFX = TitleProp.GetString();
+				m_ChangeSelectionFX = Prop.GetString();
 			}
 
-			TitleProp = MenuRoot.FindChildByName("ActivateFX");
-			if (TitleProp != null)
+			Prop = MenuRoot.FindChildByName("ActivateFX");
+			if (Prop != null)
 			{
-				m_ActivateFX = TitleProp.GetString();
+				m_ActivateFX = Prop.GetString();
 			}
 
 			foreach (PropertyNode MenuItemProp in MenuRoot.Children())

@@ -142,26 +142,26 @@ namespace LorvoTec.Hud
         {
             base.Load(Parent);
 
-            PropertyNode StrProp = Parent.FindChildByName("HeaderFontName");
-            if (StrProp != null)
+            PropertyNode Prop = Parent.FindChildByName("HeaderFontName");
+            if (Prop != null)
             {
-                m_HeaderFontName = StrProp.GetString();
+                m_HeaderFontName = Prop.GetString();
             }
-            StrProp = Parent.FindChildByName("CellSpacing");
-            if (StrProp != null)
+            Prop = Parent.FindChildByName("CellSpacing");
+            if (Prop != null)
             {
-                float spacing = StrProp.GetFloat();
+                float spacing = Prop.GetFloat();
                 m_CellSpacing = new Vector2(spacing, spacing);
             }
-            StrProp = Parent.FindChildByName("CellSpacingV");
-            if (StrProp != null)
+            Prop = Parent.FindChildByName("CellSpacingV");
+            if (Prop != null)
             {
-                m_CellSpacing = StrProp.GetVector2();
+                m_CellSpacing = Prop.GetVector2();
             }
-            StrProp = Parent.FindChildByName("Columns");
-            if (StrProp != null)
+            Prop = Parent.FindChildByName("Columns");
+            if (Prop != null)
             {
-                foreach (PropertyNode Column in StrProp.Children())
+                foreach (PropertyNode Column in Prop.Children())
                 {
                     HudTableColumn Col = new HudTableColumn();
                     Col.Load(Column);

@@ -171,55 +171,55 @@ namespace LorvoTec.Hud
         {
             base.Load(Parent);
 
-            PropertyNode FontName = Parent.FindChildByName("FontName");
-            if (FontName != null)
+            PropertyNode Prop = Parent.FindChildByName("FontName");
+            if (Prop != null)
             {
-                m_FontName = FontName.GetString();
+                m_FontName = Prop.GetString();
             }
-            FontName = Parent.FindChildByName("Text");
-            if (FontName != null)
+            Prop = Parent.FindChildByName("Text");
+            if (Prop != null)
             {
-                m_Text = FontName.GetString();
+                m_Text = Prop.GetString();
             }
-            FontName = Parent.FindChildByName("HAlign");
-            if (FontName != null)
+            Prop = Parent.FindChildByName("HAlign");
+            if (Prop != null)
             {
-                m_HAlign = (HAlign)Enum.Parse(typeof(HAlign), FontName.GetString());
+                m_HAlign = (HAlign)Enum.Parse(typeof(HAlign), Prop.GetString());
             }
-            FontName = Parent.FindChildByName("VAlign");
-            if (FontName != null)
+            Prop = Parent.FindChildByName("VAlign");
+            if (Prop != null)
             {
-                m_VAlign = (VAlign)Enum.Parse(typeof(VAlign), FontName.GetString());
+                m_VAlign = (VAlign)Enum.Parse(typeof(VAlign), Prop.GetString());
             }
-            FontName = Parent.FindChildByName("DropShadow");
-            if (FontName != null)
+            Prop = Parent.FindChildByName("DropShadow");
+            if (Prop != null)
             {
-                m_DropShadow = FontName.GetBool();
+                m_DropShadow = Prop.GetBool();
             }
-            FontName = Parent.FindChildByName("ShadowOffset");
-            if (FontName != null)
+            Prop = Parent.FindChildByName("ShadowOffset");
+            if (Prop != null)
             {
-                m_ShadowOffset = FontName.GetVector2();
+                m_ShadowOffset = Prop.GetVector2();
             }
-            FontName = Parent.FindChildByName("ShadowColour");
-            if (FontName != null)
+            Prop = Parent.FindChildByName("ShadowColour");
+            if (Prop != null)
             {
-                ShadowColour = FontName.GetColor();
+                ShadowColour = Prop.GetColor();
             }
-            FontName = Parent.FindChildByName("Pulse");
-            if (FontName != null)
+            Prop = Parent.FindChildByName("Pulse");
+            if (Prop != null)
             {
-                m_Pulse = FontName.GetBool();
+                m_Pulse = Prop.GetBool();
             }
-            FontName = Parent.FindChildByName("PulseAmplitude");
-            if (FontName != null)
+            Prop = Parent.FindChildByName("PulseAmplitude");
+            if (Prop != null)
             {
-                m_PulseAmplitude = FontName.GetFloat();
+                m_PulseAmplitude = Prop.GetFloat();
             }
-            FontName = Parent.FindChildByName("PulseFrequency");
-            if (FontName != null)
+            Prop = Parent.FindChildByName("PulseFrequency");
+            if (Prop != null)
             {
-                m_PulseFrequency = FontName.GetFloat();
+                m_PulseFrequency = Prop.GetFloat();
             }
         }
 
