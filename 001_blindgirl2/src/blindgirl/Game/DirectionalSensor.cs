@@ -208,8 +208,8 @@ namespace blindgirl.Game
             float valueRight = CalculateMaxValue(m_Samplers[2]);
             float valueLeft = CalculateMaxValue(m_Samplers[3]);
             Vector2 direction;
-            direction.X = (float)(valueRight - valueLeft);
-            direction.Y = (float)(valueUp - valueDown);
+            direction.X = valueRight - valueLeft;
+            direction.Y = valueUp - valueDown;
             
             direction /= this.m_SamplerDistnace;
 

@@ -110,7 +110,7 @@ namespace blindgirl.Game
             float usedSample = 0f;
             foreach(WaveSampler samp in m_Samplers)
             {
-                usedSample += (float)Math.Abs(samp.SampleResult.X);
+                usedSample += Math.Abs(samp.SampleResult.X);
             }
 
             if (usedSample > 0.001f)
