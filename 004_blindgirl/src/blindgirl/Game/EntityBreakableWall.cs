@@ -72,7 +72,7 @@ namespace blindgirl.Game
 
         public override void Init(GameWorld World)
         {
-            m_Definition = (waveroom.WaveEntityBreakableWallDef)(object)m_Def;
+            m_Definition = (waveroom.WaveEntityBreakableWallDef)m_Def;
             base.Init(World);
         }
 
@@ -113,7 +113,7 @@ namespace blindgirl.Game
             foreach (WaveSampler samp in m_Samplers)
             {
                 //sample out the various elements
-                fIntensity += (float)Math.Abs(Vector4.Dot(samp.SampleResult, m_Definition.WaveColour));
+                fIntensity += Math.Abs(Vector4.Dot(samp.SampleResult, m_Definition.WaveColour));
             }
 
             if (fIntensity > 0.001f)

@@ -54,14 +54,14 @@ namespace blindgirl.Game
             bucket = new EntityDraw2DBucket(8, 0);
             bucket.SetupShader(WaveSim.Clone(device),WhiteTex);
             bucket.ShaderTint.SetValue(new Vector4(0.4f,1f,1f,1f));
-            bucket.Shader.Parameters["Power"].SetValue(5.0f/(float)9.0f);
+            bucket.Shader.Parameters["Power"].SetValue(5.0f/9.0f);
             m_WaveTextureBuckets.Add(bucket);
             AddBucket(bucket);
 
             // wave source echo.
             bucket = new EntityDraw2DBucket(8, 1);
             bucket.SetupShader(WaveSim.Clone(device),WhiteTex);
-            bucket.Shader.Parameters["Power"].SetValue(3.0f/(float)3.6f);
+            bucket.Shader.Parameters["Power"].SetValue(3.0f/3.6f);
             bucket.Blend = BucketBlend.Additive;
             m_EchoSimBucket = bucket;
             AddBucket(bucket);
