@@ -164,10 +164,10 @@ namespace blindgirl.Game
             m_DirectionAcc = m_DirectionAcc + directionAvg*(accValue*15.0f)*fTime;
 
             // normalise
-            float lenSqr = m_DirectionAcc.Length();
+            float lenAcc = m_DirectionAcc.Length();
 
 
-            if(lenSqr>0.001f)
+            if(lenAcc>0.001f)
             {
                 directionAvg = m_DirectionAcc;
                 directionAvg.Normalize();
