@@ -21,10 +21,10 @@ namespace blindgirl.Game
             Vector2 tilePos = m_World.Space.WorldToTile(this.Position);
             m_NoiseTime = 0f;
 
-            WaveSampler sampLeft = new WaveSampler();
-            sampLeft.SamplePos = this.Position;
-            sampLeft.SampleMask = m_Definition.WaveColour;
-            m_Samplers.Add(sampLeft);
+            WaveSampler samp = new WaveSampler();
+            samp.SamplePos = this.Position;
+            samp.SampleMask = m_Definition.WaveColour;
+            m_Samplers.Add(samp);
         }
 
         private void CreateDynamic()
