@@ -119,8 +119,8 @@ namespace blindgirl
                 Microsoft.Xna.Framework.Graphics.Texture2D white = LorvoTec.TextureManager.GetInstance().Texture("Textures/white");
 
                 Effect wave3D = ShaderManager.GetInstance().Shader("Shaders/WaveDisplay3D");
-                Effect colourTex = ShaderManager.GetInstance().Shader("Shaders/TexturedWave");
-                Effect clipTer = ShaderManager.GetInstance().Shader("Shaders/TexturedRawClip");
+                Effect wave = ShaderManager.GetInstance().Shader("Shaders/TexturedWave");
+                Effect clip = ShaderManager.GetInstance().Shader("Shaders/TexturedRawClip");
 
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(8, 0);
                 col.SetupShader(wave3D.Clone(), white);
@@ -138,7 +138,7 @@ namespace blindgirl
 
                 LorvoTec.SpriteSheet sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/door_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 2);
-                col.SetupShader(colourTex.Clone(), white);
+                col.SetupShader(wave.Clone(), white);
                 col.Blend = BucketBlend.Additive;
                 col.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
                 col.Shader.Parameters["WaveSpace"].SetValue(m_WaveSpace);
@@ -150,24 +150,24 @@ namespace blindgirl
             public void InitBuckets2(GraphicsDevice device)
             {
                 LorvoTec.Reuse.EntityDraw2DBucket col;
-                Effect colourTex = ShaderManager.GetInstance().Shader("Shaders/TexturedWave");
-                Effect clipTer = ShaderManager.GetInstance().Shader("Shaders/TexturedRawClip");
+                Effect wave = ShaderManager.GetInstance().Shader("Shaders/TexturedWave");
+                Effect clip = ShaderManager.GetInstance().Shader("Shaders/TexturedRawClip");
                 Effect pie = ShaderManager.GetInstance().Shader("Shaders/Pie3D");
 
                 LorvoTec.SpriteSheet sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/door_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 3);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(64, 4);
-                col.SetupShader(clipTer.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_empty"));
+                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_empty"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(64, 5);
-                col.SetupShader(clipTer.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_full"));
+                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_full"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
@@ -180,7 +180,7 @@ namespace blindgirl
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_body_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 34);
-                col.SetupShader(colourTex.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/white"));
+                col.SetupShader(wave.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/white"));
                 col.Blend = BucketBlend.Additive;
                 col.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
                 col.Shader.Parameters["WaveSpace"].SetValue(m_WaveSpace);
@@ -190,28 +190,28 @@ namespace blindgirl
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_eye_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 35);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend=BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_green_eye_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 37);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_blue_eye_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 39);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_white_eye_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 41);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
@@ -220,28 +220,28 @@ namespace blindgirl
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_pupil_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 36);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_green_pupil_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 38);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_blue_pupil_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 40);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_white_pupil_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 42);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
@@ -250,14 +250,14 @@ namespace blindgirl
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_tail_left");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 7);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_tail_right");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 8);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
@@ -265,21 +265,21 @@ namespace blindgirl
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_map");
                 StartEntityBuckets();
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 6);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/boy/boy_map");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 9);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/boy/boy_fringe");
                 col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 10);
-                col.SetupShader(clipTer.Clone(), sheet.Texture);
+                col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
