@@ -78,8 +78,8 @@ namespace blindgirl.Game
             m_PupilFrameFrac = 0f;
             m_BodyFrameFrac = 0f;
 
-            m_DrawEye = 35;
-            m_DrawEyeCentre = 36;
+            m_DrawEye = (int)EntityDrawType.BeastEye;
+            m_DrawEyeCentre = (int)EntityDrawType.BeastEyeCentre;
 
             m_Emitter = new WaveEmitter();
             m_Emitter.Enabled = false;
@@ -106,20 +106,20 @@ namespace blindgirl.Game
             int flag = 0;
             if (m_Definition.WaveColour.Y > 0.2f)
             {
-                m_DrawEye = 37;
-                m_DrawEyeCentre = 38;
+                m_DrawEye = (int)EntityDrawType.BeastGreenEye;
+                m_DrawEyeCentre = (int)EntityDrawType.BeastGreenEyeCentre;
                 ++flag;
             }
             if (m_Definition.WaveColour.Z > 0.2f)
             {
-                m_DrawEye = 39;
-                m_DrawEyeCentre = 40;
+                m_DrawEye = (int)EntityDrawType.BeastBlueEye;
+                m_DrawEyeCentre = (int)EntityDrawType.BeastBlueEyeCentre;
                 ++flag;
             }
             if (flag == 2)
             {
-                m_DrawEye = 41;
-                m_DrawEyeCentre = 42;
+                m_DrawEye = (int)EntityDrawType.BeastWhiteEye;
+                m_DrawEyeCentre = (int)EntityDrawType.BeastWhiteEyeCentre;
             }
 
 
@@ -424,7 +424,7 @@ namespace blindgirl.Game
             drawCol.W = m_Alpha;
             Color col = new Color(drawCol);
             
-            sink.AddBucketQuad(m_Position, new Vector2(0f, 1f), 1.5f, 34, col, (int)m_BodyFrameFrac);
+            sink.AddBucketQuad(m_Position, new Vector2(0f, 1f), 1.5f, (int)EntityDrawType.BeastBody, col, (int)m_BodyFrameFrac);
 
             sink.AddBucketQuad(m_Position, new Vector2(0f, 1f), 1f, m_DrawEye, col, (int)m_EyeFrameFrac);
             sink.AddBucketQuad(m_Position + m_EyeOffset, new Vector2(0f, 1f), 1f, m_DrawEyeCentre, col, (int)m_PupilFrameFrac);

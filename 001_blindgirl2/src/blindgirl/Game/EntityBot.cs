@@ -93,7 +93,7 @@ namespace blindgirl.Game
 
             Vector4 colour = new Vector4(1, 1, 1, 1);
 
-            sink.AddBucketQuad(m_Position, new Vector2(0, 1), 1.5f, 35, new Color(colour), 0);
+            sink.AddBucketQuad(m_Position, new Vector2(0, 1), 1.5f, (int)EntityDrawType.BeastEye, new Color(colour), 0);
 
             m_Monitor.Debug_Draw(null, m_Position);
 

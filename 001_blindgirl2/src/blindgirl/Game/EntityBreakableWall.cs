@@ -59,19 +59,19 @@ namespace blindgirl.Game
             }
             m_World.CollisionWorld.AddDynamic(m_CollisionShape);
 
-            m_DrawTypeOff = 16;
-            m_DrawTypeOn = 19;
+            m_DrawTypeOff = (int)EntityDrawType.WallBreakIndicator;
+            m_DrawTypeOn = (int)EntityDrawType.WallBreakIndicatorOn;
 
             if (m_Definition.WaveColour.Y > 0.9f)
             {
-                m_DrawTypeOff = 17;
-                m_DrawTypeOn = 20;
+                m_DrawTypeOff = (int)EntityDrawType.WallBreakIndicatorGreen;
+                m_DrawTypeOn = (int)EntityDrawType.WallBreakIndicatorOnGreen;
             }
 
             if (m_Definition.WaveColour.Z > 0.9f)
             {
-                m_DrawTypeOff = 18;
-                m_DrawTypeOn = 21;
+                m_DrawTypeOff = (int)EntityDrawType.WallBreakIndicatorBlue;
+                m_DrawTypeOn = (int)EntityDrawType.WallBreakIndicatorOnBlue;
             }
         }
 

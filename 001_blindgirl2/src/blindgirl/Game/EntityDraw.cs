@@ -26,7 +26,7 @@ namespace blindgirl
             public EntityDrawCustomTextureDB(Vector4 space)
             {
                 m_WaveSpace = space;
-                m_NextBucketID = 43;
+                m_NextBucketID = (int)EntityDrawType.Max;
                 m_Entires = new List<EntityDrawCustomTextureDBEntry>();
                 m_TargetSinks = new List<EntityDraw>();
             }
@@ -122,14 +122,14 @@ namespace blindgirl
                 Effect wave = ShaderManager.GetInstance().Shader("Shaders/TexturedWave");
                 Effect clip = ShaderManager.GetInstance().Shader("Shaders/TexturedRawClip");
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(8, 0);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(8, (int)EntityDrawType.WaveSim);
                 col.SetupShader(wave3D.Clone(), white);
                 col.ShaderTint.SetValue(new Vector4(0.4f, 1, 1, 1));
                 col.Shader.Parameters["Power"].SetValue(0.5555556f);
                 m_WaveTextureBuckets.Add(col);
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(8, 1);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(8, (int)EntityDrawType.EchoSim);
                 col.SetupShader(wave3D.Clone(), white);
                 col.Shader.Parameters["Power"].SetValue(0.8333333f);
                 col.Blend = BucketBlend.Additive;
@@ -137,7 +137,7 @@ namespace blindgirl
                 AddBucket(col);
 
                 LorvoTec.SpriteSheet sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/door_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 2);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.RoomDoor);
                 col.SetupShader(wave.Clone(), white);
                 col.Blend = BucketBlend.Additive;
                 col.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
@@ -155,23 +155,23 @@ namespace blindgirl
                 Effect pie = ShaderManager.GetInstance().Shader("Shaders/Pie3D");
 
                 LorvoTec.SpriteSheet sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/door_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 3);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.RoomDoorNormal);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(64, 4);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(64, (int)EntityDrawType.NoteNormal);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_empty"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(64, 5);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(64, (int)EntityDrawType.NoteFull);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_full"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(64, 15);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(64, (int)EntityDrawType.TimeToScream);
                 col.SetupShader(pie.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/time_to_scream"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
@@ -179,7 +179,7 @@ namespace blindgirl
 
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_body_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 34);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastBody);
                 col.SetupShader(wave.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/white"));
                 col.Blend = BucketBlend.Additive;
                 col.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
@@ -189,28 +189,28 @@ namespace blindgirl
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_eye_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 35);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastEye);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend=BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_green_eye_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 37);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastGreenEye);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_blue_eye_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 39);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastBlueEye);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_white_eye_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 41);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastWhiteEye);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -219,28 +219,28 @@ namespace blindgirl
 
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_pupil_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 36);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastEyeCentre);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_green_pupil_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 38);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastGreenEyeCentre);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_blue_pupil_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 40);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastBlueEyeCentre);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_white_pupil_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, 42);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastWhiteEyeCentre);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -249,14 +249,14 @@ namespace blindgirl
 
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_tail_left");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 7);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.GirlTailL);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_tail_right");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 8);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.GirlTailR);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -264,21 +264,21 @@ namespace blindgirl
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_map");
                 StartEntityBuckets();
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 6);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.GirlAnim);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/boy/boy_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 9);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.BoyAnim);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
                 AddBucket(col);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/boy/boy_fringe");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 10);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.BoyFringe);
                 col.SetupShader(clip.Clone(), sheet.Texture);
                 col.Blend = BucketBlend.Normal;
                 col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -294,87 +294,87 @@ namespace blindgirl
                 Effect gray = LorvoTec.ShaderManager.GetInstance().Shader("Shaders/GrayTextured");
 
                 LorvoTec.Reuse.EntityDraw2DBucket col;
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, 16);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicator);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_off"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, 17);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorGreen);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_off_green"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, 18);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorBlue);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_off_blue"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, 12);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.Z);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/z"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, 13);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.Q);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/q"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(8, 14);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(8, (int)EntityDrawType.TheY);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/controller/xbox_button_y"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
                 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, 19);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOn);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_on"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, 20);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOnGreen);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_on_green"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, 21);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOnBlue);
                 col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_on_blue"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 28);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteSharpEmpty);
                 col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_hash_notcollected"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 29);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteDotEmpty);
                 col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_dot_notcollected"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 30);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneEightEmpty);
                 col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/quaver_notcollected"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 31);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneQuarterEmpty);
                 col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/crotchet_notcollected"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 22);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteSharp);
                 col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_hash_normal"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 23);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteDot);
                 col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_dot_normal"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 24);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneEight);
                 col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/quaver_normal"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, 25);
+                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneQuarter);
                 col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/crotchet_normal"));
                 col.Blend = BucketBlend.Normal;
                 AddBucket(col);

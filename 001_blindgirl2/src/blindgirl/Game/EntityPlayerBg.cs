@@ -141,7 +141,7 @@ namespace blindgirl.Game {
       m_ZSystem = new ZEntrySystem();
       m_ZSystem.SetStaticVel(new Vector2(0f, 0.3f));
       m_ZSystem.SetXNoiseScale(0.01f);
-      m_ZSystem.SetDrawType(13);
+      m_ZSystem.SetDrawType((int)EntityDrawType.Q);
       m_ZTimer = new LorvoTec.Timer(0.1f);
       m_MakeZs = false;
 
