@@ -219,8 +219,8 @@ namespace blindgirl.Game
             SpriteSheet sheet = TextureManager.GetInstance().Sheet("Textures/door_map");
             m_FrameCount = sheet.WidthCount;
 
-            AddPart(new EntityPropDrawPart(3, 1.5f));
-            AddPart(new EntityPropDrawPart(2, 1.5f));
+            AddPart(new EntityPropDrawPart((int)EntityDrawType.RoomDoorNormal, 1.5f));
+            AddPart(new EntityPropDrawPart((int)EntityDrawType.RoomDoor, 1.5f));
         }
 
         public override void Update(float fTime)

@@ -51,7 +51,7 @@ namespace blindgirl.Game
             Effect TexturedEffect = ShaderManager.GetInstance().Shader("TexturedRaw");
 
             // Top layer debug
-            bucket = new EntityDraw2DBucket(8, 0);
+            bucket = new EntityDraw2DBucket(8, (int)EntityDrawType.WaveSim);
             bucket.SetupShader(WaveSim.Clone(device),WhiteTex);
             bucket.ShaderTint.SetValue(new Vector4(0.4f,1f,1f,1f));
             bucket.Shader.Parameters["Power"].SetValue(5.0f/9.0f);
@@ -59,7 +59,7 @@ namespace blindgirl.Game
             AddBucket(bucket);
 
             // wave source echo.
-            bucket = new EntityDraw2DBucket(8, 1);
+            bucket = new EntityDraw2DBucket(8, (int)EntityDrawType.EchoSim);
             bucket.SetupShader(WaveSim.Clone(device),WhiteTex);
             bucket.Shader.Parameters["Power"].SetValue(3.0f/3.6f);
             bucket.Blend = BucketBlend.Additive;
@@ -69,7 +69,7 @@ namespace blindgirl.Game
             SpriteSheet sheet = TextureManager.GetInstance().Sheet("Textures/door_map");
 
             // door backing.
-            bucket = new EntityDraw2DBucket(512 / 4, 2);
+            bucket = new EntityDraw2DBucket(512 / 4, (int)EntityDrawType.RoomDoor);
             bucket.SetupShader(WaveTextured.Clone(device), WhiteTex);
             bucket.Blend = BucketBlend.Additive;
             bucket.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
@@ -89,7 +89,7 @@ namespace blindgirl.Game
             SpriteSheet sheet = TextureManager.GetInstance().Sheet("Textures/door_map");
 
             // Door overlay.
-            bucket = new EntityDraw2DBucket(512 / 4, 3);
+            bucket = new EntityDraw2DBucket(512 / 4, (int)EntityDrawType.RoomDoorNormal);
             bucket.SetupShader(TexturedEffect.Clone(device), sheet.Texture);
             bucket.Blend = BucketBlend.Amount;
             bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -97,19 +97,19 @@ namespace blindgirl.Game
 
 
             // falling note, uncollected
-            bucket = new EntityDraw2DBucket(256 / 4, 4);
+            bucket = new EntityDraw2DBucket(256 / 4, (int)EntityDrawType.NoteNormal);
             bucket.SetupShader(TexturedEffect.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_note_empty"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
             // falling note, collected
-            bucket = new EntityDraw2DBucket(256 / 4, 5);
+            bucket = new EntityDraw2DBucket(256 / 4, (int)EntityDrawType.NoteFull);
             bucket.SetupShader(TexturedEffect.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_note_full"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
             // scream indicator.
-            bucket = new EntityDraw2DBucket(256 / 4, 11);
+            bucket = new EntityDraw2DBucket(256 / 4, (int)EntityDrawType.TimeToScream);
             bucket.SetupShader(PieEffect.Clone(device), TextureManager.GetInstance().Texture("Textures/time_to_scream"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
@@ -118,7 +118,7 @@ namespace blindgirl.Game
             // beast
             sheet = TextureManager.GetInstance().Sheet("Textures/beast_body_map");
 
-            bucket = new EntityDraw2DBucket(512 / 4, 26);
+            bucket = new EntityDraw2DBucket(512 / 4, (int)EntityDrawType.BeastBody);
             bucket.SetupShader(WaveTextured.Clone(device), TextureManager.GetInstance().Texture("Textures/white"));
             bucket.Blend = BucketBlend.Additive;            
             bucket.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
@@ -129,7 +129,7 @@ namespace blindgirl.Game
             AddBucket(bucket);
 
             sheet = TextureManager.GetInstance().Sheet("Textures/beast_eye_map");
-            bucket = new EntityDraw2DBucket(512 / 4, 27);
+            bucket = new EntityDraw2DBucket(512 / 4, (int)EntityDrawType.BeastEye);
             bucket.SetupShader(TexturedEffect.Clone(device), sheet.Texture);
             bucket.Blend = BucketBlend.Amount;
             bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -139,14 +139,14 @@ namespace blindgirl.Game
             // beast
             sheet = TextureManager.GetInstance().Sheet("Textures/beast_green_eye_map");
 
-            bucket = new EntityDraw2DBucket(512 / 4, 29);
+            bucket = new EntityDraw2DBucket(512 / 4, (int)EntityDrawType.BeastGreenEye);
             bucket.SetupShader(TexturedEffect.Clone(device), sheet.Texture);
             bucket.Blend = BucketBlend.Amount;
             bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);            
             AddBucket(bucket);
 
             sheet = TextureManager.GetInstance().Sheet("Textures/beast_pupil_map");
-            bucket = new EntityDraw2DBucket(512 / 4, 28);
+            bucket = new EntityDraw2DBucket(512 / 4, (int)EntityDrawType.BeastEyeCentre);
             bucket.SetupShader(TexturedEffect.Clone(device), sheet.Texture);
             bucket.Blend = BucketBlend.Amount;
             bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -154,7 +154,7 @@ namespace blindgirl.Game
 
 
             sheet = TextureManager.GetInstance().Sheet("Textures/beast_green_pupil_map");
-            bucket = new EntityDraw2DBucket(512 / 4, 30);
+            bucket = new EntityDraw2DBucket(512 / 4, (int)EntityDrawType.BeastGreenEyeCentre);
             bucket.SetupShader(TexturedEffect.Clone(device), sheet.Texture);
             bucket.Blend = BucketBlend.Amount;
             bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -168,14 +168,14 @@ namespace blindgirl.Game
 
 
             sheet = TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_tail_left");
-            bucket = new EntityDraw2DBucket(128 / 4, 7);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.GirlTailL);
             bucket.SetupShader(TexturedEffect.Clone(device), sheet.Texture);
             bucket.Blend = BucketBlend.Amount;
             bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
             AddBucket(bucket);
 
             sheet = TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_tail_right");
-            bucket = new EntityDraw2DBucket(128 / 4, 8);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.GirlTailR);
             bucket.SetupShader(TexturedEffect.Clone(device), sheet.Texture);
             bucket.Blend = BucketBlend.Amount;
             bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -185,7 +185,7 @@ namespace blindgirl.Game
 
             StartEntityBuckets();
 
-            bucket = new EntityDraw2DBucket(128 / 4, 6);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.GirlAnim);
             bucket.SetupShader(TexturedEffect.Clone(device), sheet.Texture);
             bucket.Blend = BucketBlend.Amount;
             bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
@@ -216,70 +216,70 @@ namespace blindgirl.Game
             EntityDraw2DBucket bucket;
 
             // Breakable barrier, uncollected
-            bucket = new EntityDraw2DBucket(256, 12);
+            bucket = new EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicator);
             bucket.SetupShader(TexturedEffect.Clone(device), TextureManager.GetInstance().Texture("Textures/breakable_off"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
             // z
-            bucket = new EntityDraw2DBucket(256, 9);
+            bucket = new EntityDraw2DBucket(256, (int)EntityDrawType.Z);
             bucket.SetupShader(TexturedEffect.Clone(device), TextureManager.GetInstance().Texture("Textures/z"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
 
             // q
-            bucket = new EntityDraw2DBucket(256, 10);
+            bucket = new EntityDraw2DBucket(256, (int)EntityDrawType.Q);
             bucket.SetupShader(TexturedEffect.Clone(device), TextureManager.GetInstance().Texture("Textures/q"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
             // Breakable barrier, collected
-            bucket = new EntityDraw2DBucket(256, 13);
+            bucket = new EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOn);
             bucket.SetupShader(TexturedEffect.Clone(device), TextureManager.GetInstance().Texture("Textures/breakable_on"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
 
             // faded notes.
-            bucket = new EntityDraw2DBucket(128 / 4, 20);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.NoteSharpEmpty);
             bucket.SetupShader(TexturedFaded.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_notes/notation_hash_notcollected"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
-            bucket = new EntityDraw2DBucket(128 / 4, 21);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.NoteDotEmpty);
             bucket.SetupShader(TexturedFaded.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_notes/notation_dot_notcollected"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
-            bucket = new EntityDraw2DBucket(128 / 4, 22);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.NoteOneEightEmpty);
             bucket.SetupShader(TexturedFaded.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_notes/quaver_notcollected"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
-            bucket = new EntityDraw2DBucket(128 / 4, 23);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.NoteOneQuarterEmpty);
             bucket.SetupShader(TexturedFaded.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_notes/crotchet_notcollected"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
 
             // collected notes
-            bucket = new EntityDraw2DBucket(128 / 4, 14);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.NoteSharp);
             bucket.SetupShader(TexturedFaded.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_notes/notation_hash_normal"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
-            bucket = new EntityDraw2DBucket(128 / 4, 15);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.NoteDot);
             bucket.SetupShader(TexturedFaded.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_notes/notation_dot_normal"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
-            bucket = new EntityDraw2DBucket(128 / 4, 16);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.NoteOneEight);
             bucket.SetupShader(TexturedFaded.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_notes/quaver_normal"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);
 
-            bucket = new EntityDraw2DBucket(128 / 4, 17);
+            bucket = new EntityDraw2DBucket(128 / 4, (int)EntityDrawType.NoteOneQuarter);
             bucket.SetupShader(TexturedFaded.Clone(device), TextureManager.GetInstance().Texture("Textures/musical_notes/crotchet_normal"));
             bucket.Blend = BucketBlend.Amount;
             AddBucket(bucket);

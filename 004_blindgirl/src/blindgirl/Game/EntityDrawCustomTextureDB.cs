@@ -24,7 +24,7 @@ namespace blindgirl.Game
         public EntityDrawCustomTextureDB(Vector4 space)
         {
             m_WaveSpace = space;
-            m_NextBucketID = 31;
+            m_NextBucketID = (int)EntityDrawType.Max;
             m_Entires = new List<EntityDrawCustomTextureDBEntry>();
             m_TargetSinks = new List<EntityDraw>();
         }

@@ -45,7 +45,7 @@ namespace blindgirl.Game
             m_ZSystem = new ZEntrySystem();
             m_ZSystem.SetStaticVel(new Vector2(0, 0.3f));
             m_ZSystem.SetXNoiseScale(0.01f);
-            m_ZSystem.SetDrawType(10);
+            m_ZSystem.SetDrawType((int)EntityDrawType.Q);
             m_ZTimer = new Timer(0.1f);
             m_MakeZs = false;
 
@@ -560,7 +560,7 @@ namespace blindgirl.Game
             }
 
 
-            EntityDraw2DBucket bucket = sink.GetBucket(6);
+            EntityDraw2DBucket bucket = sink.GetBucket((int)EntityDrawType.GirlAnim);
             bucket.UseLocalMatrix = true;
             Matrix m = Matrix.CreateRotationZ((1- m_Turn) * 3.14159f);
             bucket.LocalMatrix = m;
@@ -609,11 +609,11 @@ namespace blindgirl.Game
             if (allowturn)
             {
                 m = Matrix.CreateRotationZ(m_Turn * 3.14159f);
-                bucket = sink.GetBucket(7);
+                bucket = sink.GetBucket((int)EntityDrawType.GirlTailL);
                 bucket.UseLocalMatrix = true;
                 bucket.LocalMatrix = m;
 
-                bucket = sink.GetBucket(8);
+                bucket = sink.GetBucket((int)EntityDrawType.GirlTailR);
                 bucket.UseLocalMatrix = true;
                 bucket.LocalMatrix = m;
                 
@@ -624,8 +624,8 @@ namespace blindgirl.Game
                 LocalDir.X = LocalDir.X * scale;
                 RightDir.X = RightDir.X * scale;
 
-                sink.AddBucketQuad(m_TailL.Anchor, LocalDir, 1.5f, 7, Col,(int)m_TailFrameFrac);
-                sink.AddBucketQuad(m_TailR.Anchor, RightDir, 1.5f, 8, Col,(int)m_TailFrameFrac);
+                sink.AddBucketQuad(m_TailL.Anchor, LocalDir, 1.5f, (int)EntityDrawType.GirlTailL, Col,(int)m_TailFrameFrac);
+                sink.AddBucketQuad(m_TailR.Anchor, RightDir, 1.5f, (int)EntityDrawType.GirlTailR, Col,(int)m_TailFrameFrac);
             }
 
 
@@ -639,7 +639,7 @@ namespace blindgirl.Game
                 
                 Vector2 pieDir = new Vector2(A, -B);
                 sink.SetPieDirection(pieDir);
-                sink.AddBucketQuad(Position, new Vector2(0,1), 2.5f, 11, Color.Blue);
+                sink.AddBucketQuad(Position, new Vector2(0,1), 2.5f, (int)EntityDrawType.TimeToScream, Color.Blue);
             }
             base.Draw(sink);
         }
@@ -986,7 +986,7 @@ namespace blindgirl.Game
             m_Scale = 1.0f;
             m_XNoiseScale = 0.3f;
             m_StaticVel = new Vector2(0, 1.0f);
-            m_DrawType = 9;
+            m_DrawType = (int)EntityDrawType.Z;
         }
 
 
