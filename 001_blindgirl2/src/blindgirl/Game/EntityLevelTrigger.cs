@@ -183,7 +183,7 @@ namespace blindgirl.Game
         {
             waveroom.WaveEntityLevelTriggerDef def = (waveroom.WaveEntityLevelTriggerDef)m_Def;
 
-            HudOverlayState complete = HudOverlayState.LevelEnter;
+            HudOverlayState overlayState = HudOverlayState.LevelEnter;
 
             if (def.LevelName != null)
             {
@@ -196,7 +196,7 @@ namespace blindgirl.Game
                 GameStates.GameStateRoom.NextLevel = null;
                 GameStates.GameStateRoom.NoteID = 0;
 
-                complete = HudOverlayState.LevelComplete;
+                overlayState = HudOverlayState.LevelComplete;
 
                 int prevComplete = GameMain.Inst.PlayerContext.GetSongContext(1).CompleteStatus();
                 bool itAdded = GameMain.Inst.SaveData.AddNote(def.NoteID, GameStates.GameStateRoom.RestartCount);
@@ -218,12 +218,12 @@ namespace blindgirl.Game
                 }
             }
 
-            if (complete != HudOverlayState.GameComplete)
+            if (overlayState != HudOverlayState.GameComplete)
             {
                 GameStateStackRequest req = new GameStateStackRequest();
                 req.State = new GameStates.GameStateRoom();
                 req.Action = GameStateAction.Push;
-                GameMain.Inst.Overlay.ScheduleState(req, complete);
+                GameMain.Inst.Overlay.ScheduleState(req, overlayState);
             }
         }
 
