@@ -155,7 +155,7 @@ namespace blindgirl.Game
                 LorvoTec.Debug.GetInstance().AddLine2D(p, p + new Vector2(0.0f, m_Accumulator * 100.0f), Color.White);
             }
 
-            int tileid = (int)EntityDrawType.WallBreakIndicator;
+            int drawType = (int)EntityDrawType.WallBreakIndicator;
             float fAlpha = m_Accumulator * 2.0f;
             fAlpha = MathHelper.Clamp(fAlpha, 0.0f, 1.0f);
 
@@ -163,7 +163,7 @@ namespace blindgirl.Game
 
             if (m_Destroyed)
             {
-                tileid = (int)EntityDrawType.WallBreakIndicatorOn;
+                drawType = (int)EntityDrawType.WallBreakIndicatorOn;
                 fAlpha = 1.0f - m_TimerFade.Progress();
             }
             else
@@ -178,7 +178,7 @@ namespace blindgirl.Game
             sink.AddBucketQuad(m_Position + noise,
                 new Vector2(0.0f, 1.0f),
                 1.0f,
-                tileid,
+                drawType,
                 new Color(col));
             base.Draw(sink);
         }

@@ -617,14 +617,14 @@ namespace blindgirl.Game
                 bucket.UseLocalMatrix = true;
                 bucket.LocalMatrix = m;
                 
-                Vector2 LocalDir = -m_TailL.Direction;
+                Vector2 LeftDir = -m_TailL.Direction;
                 Vector2 RightDir = -m_TailR.Direction;
 
                 float scale = 1.0f - m_Turn*2;
-                LocalDir.X = LocalDir.X * scale;
+                LeftDir.X = LeftDir.X * scale;
                 RightDir.X = RightDir.X * scale;
 
-                sink.AddBucketQuad(m_TailL.Anchor, LocalDir, 1.5f, (int)EntityDrawType.GirlTailL, Col,(int)m_TailFrameFrac);
+                sink.AddBucketQuad(m_TailL.Anchor, LeftDir, 1.5f, (int)EntityDrawType.GirlTailL, Col,(int)m_TailFrameFrac);
                 sink.AddBucketQuad(m_TailR.Anchor, RightDir, 1.5f, (int)EntityDrawType.GirlTailR, Col,(int)m_TailFrameFrac);
             }
 
