@@ -902,8 +902,8 @@ namespace blindgirl.Game
 
             m_EntityDraw[index].SetTextures(m_FieldSim.Texture, m_Echo.GetTexture());
 
-            m_EntityDraw[index].AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, 0, Color.White);
-            m_EntityDraw[index].AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, 1, Color.White);
+            m_EntityDraw[index].AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, (int)EntityDrawType.WaveSim, Color.White);
+            m_EntityDraw[index].AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, (int)EntityDrawType.EchoSim, Color.White);
 
 
             m_Entities.Draw(m_EntityDraw[index]);
@@ -935,7 +935,7 @@ namespace blindgirl.Game
             }
             m_EntityDrawBloom[index].SetTextures(m_FieldSim.Texture, m_Echo.GetTexture());
 
-            m_EntityDrawBloom[index].AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, 1, Color.White);
+            m_EntityDrawBloom[index].AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, (int)EntityDrawType.EchoSim, Color.White);
             m_Entities.Draw(m_EntityDrawBloom[index]);
         }
 

@@ -44,7 +44,7 @@ namespace blindgirl
                 m_XNoiseScale = 0.3f;
                 m_StaticVel = new Vector2(0, 1.0f);
 
-                m_DrawType = 12;
+                m_DrawType = (int)EntityDrawType.Z;
             }
 
             public void SetStaticVel(Vector2 vel) { m_StaticVel = vel; }

@@ -501,8 +501,8 @@ namespace blindgirl.Game
             // Setup the entity draw:
             m_EntityDraw.SetTextures(m_FieldSim.Texture, m_Echo.GetTexture());
 
-            m_EntityDraw.AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, 0, Color.White);
-            m_EntityDraw.AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, 1, Color.White);
+            m_EntityDraw.AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, (int)EntityDrawType.WaveSim, Color.White);
+            m_EntityDraw.AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, (int)EntityDrawType.EchoSim, Color.White);
 
             m_Entities.Draw(m_EntityDraw);
 
@@ -513,7 +513,7 @@ namespace blindgirl.Game
         public void DrawBloom()
         {
             m_EntityDrawBloom.SetTextures(m_FieldSim.Texture, m_Echo.GetTexture());
-            m_EntityDrawBloom.AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, 1, Color.White);
+            m_EntityDrawBloom.AddBucketQuad(m_Space.Centre, new Vector2(0.0f, 1.0f), 32.0f, (int)EntityDrawType.EchoSim, Color.White);
             m_Entities.Draw(m_EntityDrawBloom);
             m_EntityDrawBloom.Draw(m_GraphicsDevice, m_Camera.m_ViewProj, new Vector4(1.0f, 1.0f, 1.0f, 1.0f));
             m_EntityDrawBloom.Reset();
