@@ -115,174 +115,174 @@ namespace blindgirl
             {
                 m_WaveTextureBuckets = new List<EntityDraw2DBucket>();
 
-                LorvoTec.Reuse.EntityDraw2DBucket col;
+                LorvoTec.Reuse.EntityDraw2DBucket bucket;
                 Microsoft.Xna.Framework.Graphics.Texture2D white = LorvoTec.TextureManager.GetInstance().Texture("Textures/white");
 
                 Effect wave3D = ShaderManager.GetInstance().Shader("Shaders/WaveDisplay3D");
                 Effect wave = ShaderManager.GetInstance().Shader("Shaders/TexturedWave");
                 Effect clip = ShaderManager.GetInstance().Shader("Shaders/TexturedRawClip");
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(8, (int)EntityDrawType.WaveSim);
-                col.SetupShader(wave3D.Clone(), white);
-                col.ShaderTint.SetValue(new Vector4(0.4f, 1, 1, 1));
-                col.Shader.Parameters["Power"].SetValue(0.5555556f);
-                m_WaveTextureBuckets.Add(col);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(8, (int)EntityDrawType.WaveSim);
+                bucket.SetupShader(wave3D.Clone(), white);
+                bucket.ShaderTint.SetValue(new Vector4(0.4f, 1, 1, 1));
+                bucket.Shader.Parameters["Power"].SetValue(0.5555556f);
+                m_WaveTextureBuckets.Add(bucket);
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(8, (int)EntityDrawType.EchoSim);
-                col.SetupShader(wave3D.Clone(), white);
-                col.Shader.Parameters["Power"].SetValue(0.8333333f);
-                col.Blend = BucketBlend.Additive;
-                m_EchoSimBucket = col;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(8, (int)EntityDrawType.EchoSim);
+                bucket.SetupShader(wave3D.Clone(), white);
+                bucket.Shader.Parameters["Power"].SetValue(0.8333333f);
+                bucket.Blend = BucketBlend.Additive;
+                m_EchoSimBucket = bucket;
+                AddBucket(bucket);
 
                 LorvoTec.SpriteSheet sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/door_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.RoomDoor);
-                col.SetupShader(wave.Clone(), white);
-                col.Blend = BucketBlend.Additive;
-                col.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
-                col.Shader.Parameters["WaveSpace"].SetValue(m_WaveSpace);
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                m_WaveTextureBuckets.Add(col);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.RoomDoor);
+                bucket.SetupShader(wave.Clone(), white);
+                bucket.Blend = BucketBlend.Additive;
+                bucket.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
+                bucket.Shader.Parameters["WaveSpace"].SetValue(m_WaveSpace);
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                m_WaveTextureBuckets.Add(bucket);
+                AddBucket(bucket);
             }
 
             public void InitBuckets2(GraphicsDevice device)
             {
-                LorvoTec.Reuse.EntityDraw2DBucket col;
+                LorvoTec.Reuse.EntityDraw2DBucket bucket;
                 Effect wave = ShaderManager.GetInstance().Shader("Shaders/TexturedWave");
                 Effect clip = ShaderManager.GetInstance().Shader("Shaders/TexturedRawClip");
                 Effect pie = ShaderManager.GetInstance().Shader("Shaders/Pie3D");
 
                 LorvoTec.SpriteSheet sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/door_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.RoomDoorNormal);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.RoomDoorNormal);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(64, (int)EntityDrawType.NoteNormal);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_empty"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(64, (int)EntityDrawType.NoteNormal);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_empty"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(64, (int)EntityDrawType.NoteFull);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_full"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(64, (int)EntityDrawType.NoteFull);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_note_full"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(64, (int)EntityDrawType.TimeToScream);
-                col.SetupShader(pie.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/time_to_scream"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
-                m_PieDirection = col.Shader.Parameters["LimitDir"];
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(64, (int)EntityDrawType.TimeToScream);
+                bucket.SetupShader(pie.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/time_to_scream"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
+                m_PieDirection = bucket.Shader.Parameters["LimitDir"];
 
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_body_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastBody);
-                col.SetupShader(wave.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/white"));
-                col.Blend = BucketBlend.Additive;
-                col.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
-                col.Shader.Parameters["WaveSpace"].SetValue(m_WaveSpace);
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                m_WaveTextureBuckets.Add(col);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastBody);
+                bucket.SetupShader(wave.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/white"));
+                bucket.Blend = BucketBlend.Additive;
+                bucket.Shader.Parameters["SpriteMap"].SetValue(sheet.Texture);
+                bucket.Shader.Parameters["WaveSpace"].SetValue(m_WaveSpace);
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                m_WaveTextureBuckets.Add(bucket);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_eye_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastEye);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend=BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastEye);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend=BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_green_eye_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastGreenEye);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastGreenEye);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_blue_eye_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastBlueEye);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastBlueEye);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_white_eye_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastWhiteEye);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastWhiteEye);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
 
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_pupil_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastEyeCentre);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastEyeCentre);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_green_pupil_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastGreenEyeCentre);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastGreenEyeCentre);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_blue_pupil_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastBlueEyeCentre);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastBlueEyeCentre);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/beast_white_pupil_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastWhiteEyeCentre);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(128, (int)EntityDrawType.BeastWhiteEyeCentre);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
 
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_tail_left");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.GirlTailL);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.GirlTailL);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_tail_right");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.GirlTailR);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.GirlTailR);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/blindgirl/girl_map");
                 StartEntityBuckets();
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.GirlAnim);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.GirlAnim);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/boy/boy_map");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.BoyAnim);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.BoyAnim);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 sheet = LorvoTec.TextureManager.GetInstance().Sheet("Textures/boy/boy_fringe");
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.BoyFringe);
-                col.SetupShader(clip.Clone(), sheet.Texture);
-                col.Blend = BucketBlend.Normal;
-                col.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.BoyFringe);
+                bucket.SetupShader(clip.Clone(), sheet.Texture);
+                bucket.Blend = BucketBlend.Normal;
+                bucket.SetupAtlas(sheet.WidthCount, sheet.HeightCount);
+                AddBucket(bucket);
 
                 AddNotes(device);
             }
@@ -293,91 +293,91 @@ namespace blindgirl
                 Effect clip = LorvoTec.ShaderManager.GetInstance().Shader("Shaders/TexturedRawClip");
                 Effect gray = LorvoTec.ShaderManager.GetInstance().Shader("Shaders/GrayTextured");
 
-                LorvoTec.Reuse.EntityDraw2DBucket col;
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicator);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_off"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                LorvoTec.Reuse.EntityDraw2DBucket bucket;
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicator);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_off"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorGreen);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_off_green"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorGreen);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_off_green"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorBlue);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_off_blue"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorBlue);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_off_blue"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.Z);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/z"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.Z);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/z"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.Q);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/q"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.Q);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/q"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(8, (int)EntityDrawType.TheY);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/controller/xbox_button_y"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(8, (int)EntityDrawType.TheY);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/controller/xbox_button_y"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
                 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOn);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_on"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOn);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_on"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOnGreen);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_on_green"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOnGreen);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_on_green"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOnBlue);
-                col.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_on_blue"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(256, (int)EntityDrawType.WallBreakIndicatorOnBlue);
+                bucket.SetupShader(clip.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/breakable_on_blue"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteSharpEmpty);
-                col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_hash_notcollected"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteSharpEmpty);
+                bucket.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_hash_notcollected"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteDotEmpty);
-                col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_dot_notcollected"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteDotEmpty);
+                bucket.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_dot_notcollected"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneEightEmpty);
-                col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/quaver_notcollected"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneEightEmpty);
+                bucket.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/quaver_notcollected"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneQuarterEmpty);
-                col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/crotchet_notcollected"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneQuarterEmpty);
+                bucket.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/crotchet_notcollected"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteSharp);
-                col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_hash_normal"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteSharp);
+                bucket.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_hash_normal"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteDot);
-                col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_dot_normal"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteDot);
+                bucket.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/notation_dot_normal"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneEight);
-                col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/quaver_normal"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneEight);
+                bucket.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/quaver_normal"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
 
-                col = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneQuarter);
-                col.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/crotchet_normal"));
-                col.Blend = BucketBlend.Normal;
-                AddBucket(col);
+                bucket = new LorvoTec.Reuse.EntityDraw2DBucket(32, (int)EntityDrawType.NoteOneQuarter);
+                bucket.SetupShader(gray.Clone(), LorvoTec.TextureManager.GetInstance().Texture("Textures/musical_notes/crotchet_normal"));
+                bucket.Blend = BucketBlend.Normal;
+                AddBucket(bucket);
             }
         }
     }
