@@ -24,15 +24,15 @@ namespace LorvoTec
 		public void Initialise(GraphicsDeviceManager gfx,int Widht, int Height)
 		{
 			//Main render target for composite
-			m_Targets[0] = new RenderTarget2D(gfx.GraphicsDevice, Widht, Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 4, RenderTargetUsage.PreserveContents);
+			m_Targets[(int)RT.RenderBuffer] = new RenderTarget2D(gfx.GraphicsDevice, Widht, Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 4, RenderTargetUsage.PreserveContents);
 
 			//full square - mask uvs to to real resolution in shaders
-			m_Targets[1] = new RenderTarget2D(gfx.GraphicsDevice, Widht, Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
+			m_Targets[(int)RT.RenderBufferCopy] = new RenderTarget2D(gfx.GraphicsDevice, Widht, Height, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
 
-			m_Targets[2] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
-			m_Targets[3] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
-			m_Targets[4] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
-			m_Targets[5] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
+			m_Targets[(int)RT.HalfResBuffer1] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
+			m_Targets[(int)RT.HalfResBuffer2] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
+			m_Targets[(int)RT.HalfResBuffer3] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
+			m_Targets[(int)RT.HalfResBuffer4] = new RenderTarget2D(gfx.GraphicsDevice, Widht / 2, Height / 2, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
 		}
 
 		public RenderTarget2D Target(RT TargetID)
